@@ -1,0 +1,947 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using MapiLib;
+
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+unsafe internal partial class Module
+{
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void * memcpy(void * _Dst, void * _Src, uint _Size);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void * @new(uint byteCount);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void @delete(void * ptr);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern uint MAPIFreeBuffer(void * lpBuffer);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int MAPIAllocateBuffer(uint cbSize, void ** lppBuffer);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void FreeProws(_SRowSet * prows);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int HrQueryAllRows(IMAPITable * ptable, _SPropTagArray * lpPropTags, _SRestriction * lpRestriction, _SSortOrderSet * lpSortOrderSet, int crowsMax, _SRowSet ** pprows);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void CloseIMsgSession(_MSGSESS * psess);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int WriteClassStg(IStorage * pStg, _GUID * rclsid);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int OpenIMsgSession(IMalloc * pmalloc, uint cbSize, _MSGSESS ** ppsess);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int StgCreateDocfile(ushort * pwcsName, uint grfMode, uint reserved, IStorage ** ppstgOpen);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern IMalloc * MAPIGetDefaultMalloc();
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void __CxxUnregisterExceptionObject(void * v1, int v2);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int __CxxRegisterExceptionObject(void * v1, void * v2);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int __CxxQueryExceptionSize();
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int __CxxDetectRethrow(void * v1);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int __CxxExceptionFilter(void * v1, void * v2, int v3, void * v4);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern uint UlRelease(void * pvFrom);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void * memset(void * _Dst, int _Val, uint _Size);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int MAPILogonEx(uint ulUIParam, sbyte * lpszProfileName, sbyte * lpszPassword, uint flFlags, IMAPISession ** ppSession);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int MAPIInitialize(void * lpMapiInit);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void MAPIUninitialize();
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern sbyte * strcpy(sbyte * _Dest, sbyte * _Source);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern uint strlen(sbyte * _Str);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void * GetCurrentProcess();
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int SetProcessWorkingSetSize(void * hProcess, uint dwMinimumWorkingSetSize, uint dwMaximumWorkingSetSize);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int InterlockedIncrement(System.Int32 * addend);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int InterlockedDecrement(System.Int32 * addend);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int HrGetOneProp(IMAPIProp * pmp, uint ulPropTag, _SPropValue ** ppprop);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void InitializeCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
+
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int memcmp(void * _Buf1, void * _Buf2, uint _Size);
+	[SpecialName]
+	public static UMMapiEntryId * en(UMMapiEntryId * c, UMMapiEntryId * orig) {
+		// Any buffer c already holds is freed first, so c must be fully initialized, never raw
+		// memory. Copying an entry id onto itself frees orig's buffer before it is read.
+		if (c->m_lpEntryID != null) {
+			@delete((void *)c->m_lpEntryID);
+		}
+		c->m_cbEntryID = orig->m_cbEntryID;
+		// Allocates 4 bytes beyond the copied size, and the copy also reads 4 bytes past orig's
+		// m_cbEntryID, so orig's buffer must have at least that many bytes readable. Example: a
+		// 22-byte entry id allocates and copies 26 bytes.
+		ENTRYID * num = (ENTRYID *)@new((uint)(c->m_cbEntryID + 4u));
+		c->m_lpEntryID = num;
+		memcpy((void *)c->m_lpEntryID, (void *)orig->m_lpEntryID, (uint)(c->m_cbEntryID + 4u));
+		return c;
+	}
+
+	/// <summary>
+	/// Runs the folder cleanup, then frees the object itself only when bit 0 of s is set. A value
+	/// of 0 cleans up an object whose memory the caller still owns.
+	/// </summary>
+	public static void * eo(UMMapiFolder * c, uint s) {
+		Module.eq(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiFolder * result = c;
+		return (void *)result;
+	}
+
+	[SpecialName]
+	public static UMMapiFolder * ep(UMMapiFolder * c, IMAPIFolder * pFolder) {
+		c->m_pFolder = pFolder;
+		c->m_pContentsTable = null;
+		c->m_ptaCols = null;
+		c->m_pResTable = null;
+		c->m_pRestriction = null;
+		return c;
+	}
+
+	/// <summary>
+	/// Resources are released in a set order: the column buffer through MAPIFreeBuffer, then the
+	/// contents table, then the folder. Each pointer is nulled, so a second call does nothing.
+	/// </summary>
+	public static void eq(UMMapiFolder * c) {
+		if (c->m_ptaCols != null) {
+			Module.MAPIFreeBuffer((void *)c->m_ptaCols);
+			c->m_ptaCols = null;
+		}
+		if (c->m_pContentsTable != null) {
+			Module.UlRelease((void *)c->m_pContentsTable);
+			c->m_pContentsTable = null;
+		}
+		if (c->m_pFolder != null) {
+			Module.UlRelease((void *)c->m_pFolder);
+			c->m_pFolder = null;
+		}
+	}
+
+	public static void * ez(UMMapiItem * c, uint s) {
+		Module.fb(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiItem * result = c;
+		return (void *)result;
+	}
+
+	public static void fb(UMMapiItem * c) {
+		if (c->m_pMessage != null) {
+			Module.UlRelease((void *)c->m_pMessage);
+			c->m_pMessage = null;
+		}
+		// The entry id is deleted with flag 1, so both its buffer and the object are freed.
+		if (c->m_pEntryId != null) {
+			UMMapiEntryId * entryId = c->m_pEntryId;
+			if (entryId != null) {
+				Module.fc(entryId, 1u);
+			}
+			c->m_pEntryId = null;
+		}
+	}
+
+	/// <summary>
+	/// Frees only the entry-id buffer. The object itself is deleted only when bit 0 of s is set.
+	/// </summary>
+	public static void * fc(UMMapiEntryId * c, uint s) {
+		Module.hb(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiEntryId * result = c;
+		return (void *)result;
+	}
+
+	public static int main() {
+		return 0;
+	}
+
+	public static void * fo(UMMapiMail * c, uint s) {
+		Module.fq(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiMail * result = c;
+		return (void *)result;
+	}
+
+	[SpecialName]
+	public static UMMapiMail * fp(UMMapiMail * c, IMessage * pMessage, UMMapiSession * pSession) {
+		c->m_pMessage = pMessage;
+		c->m_pSession = pSession;
+		return c;
+	}
+
+	public static void fq(UMMapiMail * c) {
+		if (c->m_pMessage != null) {
+			Module.UlRelease((void *)c->m_pMessage);
+			c->m_pMessage = null;
+		}
+	}
+
+	public static void * fv(UMMapiSession * c, uint s) {
+		Module.fx(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiSession * result = c;
+		return (void *)result;
+	}
+
+	[SpecialName]
+	public static UMMapiSession * fw(UMMapiSession * c) {
+		c->m_pSession = null;
+		c->m_pszTmpUserEmail = null;
+		c->m_pszTmpUsername = null;
+		return c;
+	}
+
+	public static void * fy(UMMapiStoreCache * c, uint s) {
+		Module.hh(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiStoreCache * result = c;
+		return (void *)result;
+	}
+
+	public static void gb(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.hj(c->m_pStoreCache, pStore);
+	}
+
+	public static string gf(UMMapiSession * c) {
+		// Lazily fills the cached name and address on first use. The string is then built from the
+		// ANSI buffer.
+		if (c->m_pszTmpUsername == null) {
+			Module.ge(c);
+		}
+		return new string((sbyte *)c->m_pszTmpUsername);
+	}
+
+	public static string gg(UMMapiSession * c) {
+		if (c->m_pszTmpUserEmail == null) {
+			Module.ge(c);
+		}
+		return new string((sbyte *)c->m_pszTmpUserEmail);
+	}
+
+	public static UMMapiStore * gk(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
+		UMMapiStore * result = Module.hi(c->m_pStoreCache, entryIdSize, pEntryId);
+		return result;
+	}
+
+	/// <summary>
+	/// Does the same as gb: it hands the store back to the session's store cache.
+	/// </summary>
+	public static void gl(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.hj(c->m_pStoreCache, pStore);
+	}
+
+	public static void gr() {
+		// Passing (SIZE_T)-1 for both minimum and maximum asks Windows to trim the process working
+		// set. It frees no memory itself.
+		Module.SetProcessWorkingSetSize(Module.GetCurrentProcess(), 4294967295u, 4294967295u);
+	}
+
+	public static void gu(UMMapiStore * c) {
+		// Increments the 32-bit word at byte offset 8 of the store (8 / 4 = index 2 in int units).
+		// This depends on the UMMapiStore layout and uses an interlocked call so that concurrent
+		// callers do not lose counts.
+		Module.InterlockedIncrement((int *)c + 8 / 4);
+	}
+
+	public static int gz(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
+		int result = Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
+		return result;
+	}
+
+	[SpecialName]
+	public static UMMapiEntryId * en(UMMapiEntryId * c, string pEntryId) {
+		// The struct pointer c doubles as the address of the size field, so m_cbEntryID must stay
+		// the first field of UMMapiEntryId.
+		Module.fl(pEntryId, (uint * /* cbEntryId */)c, &c->m_lpEntryID);
+		return c;
+	}
+
+	public static void hb(UMMapiEntryId * c) {
+		if (c->m_lpEntryID != null) {
+			Module.@delete((void *)c->m_lpEntryID);
+			c->m_lpEntryID = null;
+		}
+	}
+
+	[SpecialName]
+	public static SafeLock * hc(SafeLock * c, _RTL_CRITICAL_SECTION * @lock) {
+		c->m_lock = @lock;
+		Module.EnterCriticalSection(c->m_lock);
+		c->m_fLock = true;
+		return c;
+	}
+
+	public static void hd(SafeLock * c) {
+		if (c->m_fLock) {
+			Module.LeaveCriticalSection(c->m_lock);
+		}
+	}
+
+	/// <summary>
+	/// Releases the lock early and clears m_fLock first, so a later hd call does not leave the
+	/// section a second time.
+	/// </summary>
+	public static void he(SafeLock * c) {
+		c->m_fLock = false;
+		Module.LeaveCriticalSection(c->m_lock);
+	}
+
+	[SpecialName]
+	public static UMMapiStoreCache * hg(UMMapiStoreCache * c, IMAPISession * pSession) {
+		// The store cache is cast straight to a critical section, so the lock must stay the first
+		// field of UMMapiStoreCache.
+		Module.InitializeCriticalSection((_RTL_CRITICAL_SECTION *)c);
+		c->m_pSession = pSession;
+		// The table starts with room for 16 store pointers, at 4 bytes each (16 << 2 = 64 bytes),
+		// which assumes 32-bit pointers.
+		c->m_maxSize = 16;
+		// m_item counts the used slots. It starts at zero, so the new slots are never read before
+		// they are filled.
+		c->m_pTable = (UMMapiStore **)@new((uint)(c->m_maxSize << 2));
+		c->m_item = 0;
+		return c;
+	}
+
+	public static void hh(UMMapiStoreCache * c) {
+		// The cached stores are handled before the pointer table is deleted, because hl still
+		// needs the table.
+		Module.hl(c);
+		Module.@delete((void *)c->m_pTable);
+		c->m_pTable = null;
+	}
+
+	public static void * hk(UMMapiStore * c, uint s) {
+		Module.gt(c);
+		if ((s & 1u) != 0) {
+			Module.@delete((void *)c);
+		}
+		UMMapiStore * result = c;
+		return (void *)result;
+	}
+
+}
+
+namespace MapiLib 
+{
+public enum MapiNamedProperty 
+{
+	emailAddress1,
+	emailAddress2,
+	emailAddress3,
+	homeAddress,
+	workAddress,
+	otherAddress,
+	categories,
+	startDate
+}
+
+public class MapiError 
+{
+	private int m_version;
+	private string m_error;
+	private string m_component;
+	private int m_lowLevelError;
+	private int m_context;
+
+	/// <summary>
+	/// A null err, or null strings inside it, leave the empty-string and zero defaults in place, so
+	/// callers never see null text.
+	/// </summary>
+	unsafe public MapiError(_MAPIERROR * err)
+	{
+		m_version = 0;
+		m_error = string.Empty;
+		m_component = string.Empty;
+		m_lowLevelError = 0;
+		m_context = 0;
+		if ((_MAPIERROR *) err != (_MAPIERROR *) null) {
+			m_version = (int)err->ulVersion;
+			if ((sbyte *) err->lpszError != (sbyte *) null) {
+				m_error = new string ((sbyte*)err->lpszError);
+			}
+			if ((sbyte *) err->lpszComponent != (sbyte *) null) {
+				m_component = new string ((sbyte*)err->lpszComponent);
+			}
+			m_lowLevelError = (int)err->ulLowLevelError;
+			m_context = (int)err->ulContext;
+		}
+	}
+	public int Version {
+			get {
+				int temp= m_version;
+				return temp;
+			}
+		}
+		public string Error {
+			get {
+				string temp= m_error;
+				return temp;
+			}
+		}
+		public string Component {
+			get {
+				string temp= m_component;
+				return temp;
+			}
+		}
+
+		public int lowLevelError {
+			get {
+				int temp= m_lowLevelError;
+				return temp;
+			}
+		}
+
+		public int context {
+			get {
+				int temp= m_context;
+				return temp;
+			}
+		}
+	}
+public class MapiException : System.ApplicationException
+{
+	private MapiError lastError;
+	/// <summary>
+	/// Initializes a new instance of the MapiException class.
+	/// </summary>
+	public MapiException(string msg, int hr, MapiError pError) : base(msg)
+	{
+		this.HResult = hr;
+		lastError = pError;
+	}
+	/// <summary>
+	/// Initializes a new instance of the MapiException class.
+	/// </summary>
+	public MapiException(string msg, int hr) : base(msg)
+	{
+		this.HResult = hr;
+		lastError = null;
+		// Only failing HRESULTs (negative values) look up extended error details. Reaching
+		// CurrentSession can log on if there is no session yet.
+		if (hr < 0) {
+			MapiSession sesh = MapiSession.CurrentSession;
+			if (sesh != null) {
+				lastError = sesh.GetMapiError(hr);
+			}
+		}
+	}
+	/// <summary>
+	/// Initializes a new instance of the MapiException class.
+	/// </summary>
+	public MapiException(string msg): base(msg)
+	{
+		this.HResult = 0;
+		lastError = null;
+	}
+}
+	
+
+	/// <Component>
+	///   <Name>MapiLib</Name>
+	/// </Component>
+	/// <summary>
+	///   <para>Managed representation of exceptions caused by a bounds check failure.</para>
+	/// </summary>
+	public class MapiBoundsException: MapiException 
+	{
+		private int m_val;
+		/// <summary>
+		/// <para>Constructs a new instance of the MapiBoundsException class.</para>
+		/// </summary>
+		public MapiBoundsException(string msg, int val) : base(msg)
+		{
+			this.m_val = val;
+		}
+	}
+	public class Logger 
+	{
+		public delegate void LoggerFunc(Logger.LoggerLevel level, string pMsg);
+
+		static Logger.LoggerFunc m_pLogFunc = null;
+
+		public enum LoggerLevel
+		{
+			LOG_ERROR = 3,
+			LOG_INFO = 2,
+			LOG_WARNING = 1,
+			LOG_DEBUG = 0
+		}
+
+		/// <summary>
+		/// The message always goes to the console as well, whether or not a log function is set.
+		/// </summary>
+		public static void Log(Logger.LoggerLevel lev, string ptr)
+		{
+			if (m_pLogFunc != null) {
+				m_pLogFunc(lev, ptr);
+			}
+			System.Console.WriteLine(ptr);
+		}
+	}
+public class MapiAttachment
+{
+	private string m_name;
+	private string m_filename;
+	private int m_size;
+	private int m_attachmentNum;
+	private unsafe UMMapiItem * m_item;
+	private string m_body;
+	public unsafe MapiAttachment(UMMapiItem * item)
+	{
+		m_name = null;
+		m_filename = null;
+		m_size = 0;
+		m_attachmentNum = 0;
+		m_item = item;
+		m_body = null;
+	}
+	public string Name {
+			get {
+				string temp= m_name;
+				return temp;
+			}
+			set {
+				m_name = value;
+			}
+		}
+		public string Filename {
+			get {
+				string temp= m_filename;
+				return temp;
+			}
+			set {
+				m_filename = value;
+			}
+		}
+	public string Extension
+	{
+		get
+		{
+			// Returns the extension without its leading dot, or an empty string when there is no
+			// filename. For example, "a.txt" gives "txt". Exceptions from invalid path characters
+			// are swallowed and the empty string is returned.
+			string extension = null;
+			extension = string.Empty;
+			try {
+				if (m_filename != null) {
+					extension = Path.GetExtension(m_filename);
+					if (extension != null && extension.Length > 0) {
+						extension = extension.Substring(1);
+					}
+				}
+			} catch (System.Exception) {
+			}
+			string result = extension;
+			return result;
+		}
+	}
+
+	public int Size {
+			get {
+				int temp= m_size;
+				return temp;
+			}
+			set {
+				m_size = value;
+			}
+		}
+		public int AttachmentNum {
+			get {
+				int temp= m_attachmentNum;
+				return temp;
+			}
+			set {
+				m_attachmentNum = value;
+			}
+		}
+	public unsafe string Body {
+			get {
+				// The attachment body is fetched once, by attachment number, and then cached.
+				// AttachmentNum must therefore be set before the first read.
+				if (m_body == null) {
+					m_body = Module.fg(m_item, m_attachmentNum);
+				}
+				string temp= m_body;
+				return temp;
+			}
+		}
+}
+	/// <Component>
+	///   <Name>MapiFolder</Name>
+	/// </Component>
+	public partial class MapiFolder: IDisposable
+	{
+
+		private unsafe UMMapiFolder* m_pFolder;
+
+		private   bool m_disposed;
+
+		unsafe public MapiFolder (UMMapiFolder* pFolder)
+		{
+			this.m_pFolder = pFolder;
+		}
+
+		public virtual void Dispose()
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+		public  DateTime Restrict {
+			set {
+				unsafe {
+					Module.eu(m_pFolder, value);
+				}
+			}
+		}
+
+		unsafe public void GoToFirst()
+		{
+			Module.et(m_pFolder);
+		}
+
+		unsafe public object GetRows(int numRows)
+		{
+			return Module.ev(m_pFolder, numRows);
+		}
+	}
+
+
+	/// <Component>
+	///   <Name>MapiItem</Name>
+	/// </Component>
+	public partial class MapiItem: IDisposable
+	{
+		private bool m_disposed;
+		private unsafe UMMapiItem* m_pItem;
+
+		unsafe public MapiItem(UMMapiItem* pItem)
+		{
+			this.m_pItem = pItem;
+			m_disposed = false;
+		}
+		public virtual void Dispose()
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+		public  string To {
+			get {
+				unsafe {
+					// These are MAPI property tags: the upper 16 bits are the property id and the
+					// lower 16 bits are the type. All six getters here use a low word of 0x001E,
+					// the ANSI string type.
+					return GetStringProperty(235143198u);
+				}
+			}
+		}
+
+		public  string Cc {
+			get {
+				unsafe {
+					return GetStringProperty(235077662u);
+				}
+			}
+		}
+
+		public  string Bcc {
+			get {
+				unsafe {
+					return GetStringProperty(235012126u);
+				}
+			}
+		}
+
+		public  string SenderName {
+			get {
+				unsafe {
+					return GetStringProperty(203030558u);
+				}
+			}
+		}
+
+		public  string SenderSmtpAddress {
+			get {
+				unsafe {
+					return GetStringProperty(203358238u);
+				}
+			}
+		}
+
+		public  string Subject {
+			get {
+				unsafe {
+					return GetStringProperty(3604510u);
+				}
+			}
+		}
+
+		[IndexerName("Attachments")]
+		public unsafe MapiAttachment[] this[int maxAttachments] {
+			get {
+				return Module.ff(m_pItem, maxAttachments);
+			}
+		}
+
+		unsafe public void Delete()
+		{
+			Module.fk(m_pItem);
+		}
+
+		unsafe private string GetStringProperty(uint uPropId)
+		{
+			string p = null;
+			p = Module.fd(m_pItem, uPropId);
+			// Missing properties come back as null and are mapped to an empty string, so callers
+			// never see null.
+			if (p == null) {
+				p = string.Empty;
+			}
+			return p;
+		}
+	}
+	/// <Component>
+	///   <Name>MapiMail</Name>
+	/// </Component>
+
+	public partial class MapiMail: IDisposable
+	{
+		private bool m_disposed;
+		private unsafe UMMapiMail* m_pMail;
+
+		unsafe public MapiMail (UMMapiMail* pMail)
+		{
+			this.m_pMail = pMail;
+			m_disposed = false;
+		}
+
+		public virtual void Dispose ()
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+		unsafe public void Send ()
+		{
+			Module.fu(m_pMail);
+		}
+	}
+
+	/// <Component>
+	///   <Name>MapiStore</Name>
+	/// </Component>
+
+	public partial class MapiStore: IDisposable
+	{
+		private bool m_disposed;
+		private unsafe UMMapiStore* m_pStore;
+		unsafe public MapiStore(UMMapiStore* pItem)
+		{
+			this.m_pStore = pItem;
+			m_disposed = false;
+		}
+		public virtual void Dispose()
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+		unsafe public void Detach()
+		{
+			// Clears the native pointer after the session has taken the store back, so this
+			// wrapper no longer refers to it.
+			m_pStore = (UMMapiStore*) 0;
+		}
+
+		unsafe public UMMapiStore* get_UMStore()
+		{
+			UMMapiStore* temp = m_pStore;
+			return temp;
+		}
+	}
+
+public partial class MapiSession 
+{
+	private static Outlook.Application m_ApplicationObject = null;
+	private unsafe UMMapiSession* m_UMMapiSession;
+	private static MapiSession m_CurrentGlobalMapiSession = null;
+
+	public static MapiSession CurrentSession {
+		get {
+			MapiSession currentSession = null;
+			// The first access creates the session and logs it on. If Logon throws, nothing is
+			// cached, and the next access tries again.
+			if (m_CurrentGlobalMapiSession == null) {
+				currentSession = new MapiSession();
+				currentSession.Logon();
+				m_CurrentGlobalMapiSession = currentSession;
+			}
+			MapiSession result = m_CurrentGlobalMapiSession;
+			return result;
+		}
+	}
+	public static Outlook.Application ApplicationObject {
+			set {
+				m_ApplicationObject = value;
+			}
+		}
+
+	/// <summary>
+	/// Cleans up lingering MAPI resources prevents memory leaks.
+	/// </summary>
+	public static void Cleanup()
+	{
+		// The next CurrentSession access after this logs on again with a new session.
+		if (m_CurrentGlobalMapiSession != null) {
+			m_CurrentGlobalMapiSession.Logoff();
+			m_CurrentGlobalMapiSession = null;
+		}
+	}
+
+	unsafe public MapiMail CreateMessage()
+	{
+		// A null native mail becomes a null result, not an exception.
+		UMMapiMail * pMail = Module.gi(m_UMMapiSession);
+		MapiMail result;
+		if (pMail != null) {
+			result = new MapiMail(pMail);
+		} else {
+			result = null;
+		}
+		return result;
+	}
+
+	public unsafe string CurrentProfileName {
+			get {
+				string temp = Module.gh(m_UMMapiSession);
+				return temp;
+			}
+		}
+
+		public unsafe string CurrentUserName {
+			get {
+				string temp = Module.gf(m_UMMapiSession);
+				return temp;
+			}
+		}
+
+		public unsafe string CurrentUserEmail {
+			get {
+				string temp = Module.gg(m_UMMapiSession);
+				return temp;
+			}
+		}
+
+		unsafe public void ReleaseStore (MapiStore pStore)
+		{
+			// The native store goes back to the session cache before the wrapper is detached.
+			// Using the wrapper afterwards finds a null pointer.
+			Module.gb(m_UMMapiSession, pStore.get_UMStore());
+			pStore.Detach();
+		}
+		unsafe public MapiError GetMapiError (int hr)
+		{
+			MapiError result = Module.gp(m_UMMapiSession, hr);
+			return result;
+	}
+
+	unsafe private void Logoff()
+	{
+		Module.ga(m_UMMapiSession);
+	}
+}
+
+}

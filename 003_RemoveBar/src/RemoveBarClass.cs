@@ -1,0 +1,200 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Runtime.InteropServices;
+
+namespace RemoveBar
+{
+    class RemoveBarClass
+    {
+        /// <summary>
+        /// Office COM objects and DoEvents need a single-threaded apartment.
+        /// </summary>
+        [STAThread]
+        static int Main(string[] args)
+        {
+            if (args.Length < 1) return -1;
+            bool cleanConfig = false;
+            bool removeBar = false;
+            int i = 0;
+            // Leading arguments that start with '/' are switches; the first argument after them is
+            // taken as the toolbar name.
+            for (; i < args.Length && args[i][0] == '/'; i++)
+            {
+                if (args[i] == "/W") cleanConfig = true;
+                if (args[i] == "/R") removeBar = true;
+            }
+            if (removeBar) RemoveBar(args[i]);
+            if (cleanConfig) CleanupConfig();
+            return 0;
+        }
+
+        static void DeleteChromeDirectory(string dir)
+        {
+            try
+            {
+                string index = Path.Combine(dir, "Index");
+                string logs = Path.Combine(dir, "Log Files");
+                Console.WriteLine("wiping dir: " + dir);
+                // If Index or Log Files is missing, the IOException ends the method and later
+                // deletes are skipped.
+                Directory.Delete(index, true);
+                Directory.Delete(logs, true);
+                // Not recursive, so the folder is removed only when nothing else is left in it.
+                Directory.Delete(dir, false);
+            }
+            catch (IOException)
+            {
+                // this is fine (the dir is already gone)
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failure erasing data directory: {0} {1}",dir,e.ToString());
+            }
+        }
+
+
+        static void CleanupConfig()
+        {
+            try
+            {
+                Chrome.AddInInfo info = new Chrome.AddInInfo();
+                string[] files = Directory.GetFiles(info.LocalAppDataDirectory, "options.*");
+                foreach (string file in files)
+                {
+                    Chrome.Configuration.Options opt = Chrome.Configuration.Options.Load(file, info);
+                    DeleteChromeDirectory(opt.DataDirectory);
+                    File.Delete(file);
+                }
+            }
+            catch
+            {
+                // Any failure stops the loop, so later option files are left in place.
+                Console.WriteLine("Could not find data directory to wipe");
+            }
+        }
+
+        static void RemoveBar(string name)
+        {
+            Microsoft.Office.Interop.Outlook.Application app = null;
+            Microsoft.Office.Interop.Outlook.NameSpace ns = null;
+            Microsoft.Office.Interop.Outlook.Explorers es = null;
+            Microsoft.Office.Interop.Outlook.MAPIFolder mi = null;
+            Microsoft.Office.Interop.Outlook.Explorer e = null;
+            Microsoft.Office.Core.CommandBars cbs = null;
+            try
+            {
+                app = new Microsoft.Office.Interop.Outlook.ApplicationClass();
+                ns = app.GetNamespace("MAPI");
+                ns.Logon("", "", true, true);
+                es = app.Explorers;
+                ArrayList foo = new ArrayList();
+                int x = es.Count;
+                // With no explorer window open there are no command bars to search, so showing the
+                // Inbox creates one.
+                if (x == 0)
+                {
+                    mi = ns.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
+                    mi.Display(); 
+                }
+                // DoEvents pumps messages until the new explorer window registers.
+                while (es.Count == 0)
+                {
+                    Console.WriteLine("waiting...");
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                // Office collections are 1-based.
+                for (int i = 1; i <= es.Count; i++)
+                {
+                    e = es[i];
+                    cbs = e.CommandBars;
+                    foreach (Microsoft.Office.Core.CommandBar cb in cbs)
+                    {
+                       // Matching is case-insensitive. Matches are kept and deleted after the loop
+                       // so the collection is not changed while it is enumerated; other bars are
+                       // released at once.
+                       if (String.Compare(cb.Name,name,true) == 0)
+                            foo.Add(cb);
+                        else
+                            CleanObject(cb);
+                    }
+                    CleanObject(e);
+                    // Nulled after release so the finally block does not release it a second time.
+                    e = null;
+                    CleanObject(cbs);
+                    cbs = null;
+                }
+                foreach (Microsoft.Office.Core.CommandBar cb in foo)
+                {
+                    cb.Delete();
+                    CleanObject(cb);
+                }
+                foo.Clear();
+                foo = null;
+                // Closing the active explorer shuts the window this tool may have opened.
+                e = app.ActiveExplorer();
+                e.Close();
+                CleanObject(e);
+                e = null;
+            }
+            catch (Exception ex)
+            {
+                
+                Console.WriteLine("RemoveBar Exception " + ex.ToString());
+            }
+            finally
+            {
+                if (mi != null)
+                {
+                    CleanObject(mi);
+                    mi = null;
+                }
+                if (e != null)
+                {
+                    CleanObject(e);
+                    e = null;
+                }
+
+                if (cbs != null)
+                {
+                    CleanObject(cbs);
+                    cbs = null;
+                }
+                if (es != null)
+                {
+                    CleanObject(es);
+                    es = null;
+                }
+
+                // Log off before releasing the namespace, and quit the application only after
+                // every child object is released.
+                if (ns != null)
+                {
+                    ns.Logoff();
+                    CleanObject(ns);
+                    ns = null;
+                }
+                if (app != null)
+                {
+                    app.Quit();
+                    CleanObject(app);
+                    app = null;
+                }
+                // Collects any wrappers still unreleased, such as those from enumerators.
+                System.GC.Collect(); 
+            }
+        }
+
+        private static void CleanObject(object foo)
+        {
+            // The return value is the wrapper's remaining reference count; above zero means
+            // something still holds it.
+            int x = Marshal.ReleaseComObject(foo);
+            if (x > 0)
+                Console.WriteLine("warning - non zero ref count to obj!");
+        }  
+
+    }
+
+
+}

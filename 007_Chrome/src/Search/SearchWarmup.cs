@@ -1,0 +1,44 @@
+using Rennonor.Diagnostics;
+using Chrome.Indexing;
+using Chrome.Configuration;
+using System.Threading;
+using System;
+
+namespace Chrome.Search {
+    /// <summary>
+    /// Runs one throw-away search on a background thread so the first search the user makes is
+    /// faster.
+    /// </summary>
+    public class SearchWarmup {
+        private Options options;
+        public int waitTime = 10;
+
+        public SearchWarmup(Options options) {
+            this.options = options;
+            ThreadStart ts = new ThreadStart(SearchWarmupThread);
+            Thread st = new Thread(ts);
+            st.Name = this.GetType().Name;
+            // As a background thread it does not keep the process alive at exit, and its lowest
+            // priority keeps it from slowing the mail client.
+            st.IsBackground = true;
+            st.Priority = ThreadPriority.Lowest;
+            st.Start();
+        }
+
+        private void SearchWarmupThread() {
+            try {
+                // waitTime is in seconds; the default of 10 waits 10000 ms. It must be set before
+                // the thread wakes for a change to count.
+                Thread.Sleep(waitTime * 1000);
+                ChromeIndex index = new ChromeIndex(options);
+                index.Search("mail");
+                index.CloseSearch();
+                index = null;
+                options = null;
+                Log.Debug("Search warmup completed");
+            } catch (Exception e) {
+                Log.Debug("SearchWarmup Thread: Exception: {0}", e.Message);
+            }
+        }
+    }
+}
