@@ -29,7 +29,7 @@ namespace Rennonor.Diagnostics
         {
             var type = e.GetType().Name;
             var msg = String.Format("I'm sorry, but a serious program error ({0} in {1}) has occurred.", 
-                type, e.TargetSite.Name);
+                type, e.TargetSite == null ? "?" : e.TargetSite.Name);
             Show("Serious Error", msg, MakeReport( e, msg ));
         }
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO.IsolatedStorage;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 
 namespace Rennonor.Forms
@@ -90,8 +91,9 @@ namespace Rennonor.Forms
 				// FileMode.Open throws when no settings file exists yet, and the exception leaves
 				// Form_Load.
 				stream = GetStream( FileMode.Open );
+				m_Settings = (Hashtable) new BinaryFormatter().Deserialize( stream );
 				foreach( FormSettingAttribute setting in GetAttributes() )
-					Console.WriteLine("Loading {0} = {1}", setting.Property, GetValue(setting.Property));
+					if ( m_Settings.Contains( setting.Property ) ) SetValue( setting.Property, m_Settings[setting.Property] );
 			}
 			finally
 			{
@@ -107,7 +109,8 @@ namespace Rennonor.Forms
 				// FileMode.Create truncates any existing settings file.
 				stream = GetStream( FileMode.Create );
 				foreach( FormSettingAttribute setting in GetAttributes() )
-					Console.WriteLine("Saving {0} as {1}", setting.Property, GetValue(setting.Property));
+					m_Settings[setting.Property] = GetValue(setting.Property);
+				new BinaryFormatter().Serialize( stream, m_Settings );
 			}
 			finally
 			{
@@ -132,6 +135,15 @@ namespace Rennonor.Forms
 				result = result.GetType().GetProperty(property1).GetValue(result, null);
 			}
 			return result;
+		}
+		/// <summary>
+		/// Sets the property the path names, read the way GetValue reads it.
+		/// </summary>
+		private void SetValue(string property, object value)
+		{
+			int dot = property.LastIndexOf('.');
+			object owner = dot < 0 ? this : GetValue(property.Substring(0, dot));
+			owner.GetType().GetProperty(property.Substring(dot + 1)).SetValue(owner, value, null);
 		}
 		/// <summary>
 		/// A form named "mainForm" of class MainForm gives "mainForm.MainForm.Settings".

@@ -263,7 +263,7 @@ namespace Rennonor.Forms {
 				return;
 
 			// get a handle to the header
-			IntPtr hdr = User32.SendMessage(Handle, LVM.GETHEADER, 0, 0);
+			IntPtr hdr = (IntPtr) User32.SendMessage(Handle, LVM.GETHEADER, 0, 0);
 			ColumnHeader col = this.Columns[columnIndex];
 
 			HDITEM hdrItem = new HDITEM();

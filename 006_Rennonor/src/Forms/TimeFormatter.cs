@@ -71,7 +71,7 @@ namespace Rennonor.Forms
 
 		private static string Plural(int n, string text)
 		{
-			return n == 1 ? text : text + "s";
+			return n + (n == 1 ? text : text + "s");
 		}
 	}
 }

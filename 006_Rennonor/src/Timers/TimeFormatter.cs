@@ -51,7 +51,7 @@ namespace Rennonor.Timers
 		}
 		private static string Plural(int n, string text)
 		{
-			return n == 1 ? text : text + "s";
+			return n + (n == 1 ? text : text + "s");
 		}
 		private TimeFormatter()
 		{

@@ -11,6 +11,7 @@ namespace Rennonor.Wizard
 	public class BaseExteriorStep : BaseStep 
 	{
 		private IContainer components = null;
+		private Label labelDescription = new Label();
 
 		#region Constructor
 		
@@ -21,6 +22,7 @@ namespace Rennonor.Wizard
 		public BaseExteriorStep()
 		{
 			InitializeComponent();
+			DescriptionChanged += delegate { labelDescription.Text = Description; };
 		}
 
 		#endregion
@@ -50,11 +52,11 @@ namespace Rennonor.Wizard
 		private void InitializeComponent()
 		{
 			this.SuspendLayout();
-			this.Description.BackColor = Color.White;
-			this.Description.Size = new Size(308, 48);
+			this.labelDescription.BackColor = Color.White;
+			this.labelDescription.Size = new Size(308, 48);
 			this.BackColor = Color.White;
 			this.Controls.AddRange(new Control[] {
-				this.Description});
+				this.labelDescription});
 			this.Name = "BaseExteriorStep";
 			this.PageLayout = PageLayout.ExteriorPage;
 			this.Size = new Size(324, 313);

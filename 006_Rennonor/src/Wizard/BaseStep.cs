@@ -147,6 +147,18 @@ namespace Rennonor.Wizard
 			}
 		}
 
+		private PageLayout pageLayout = PageLayout.InteriorPage;
+
+		/// <summary>
+		/// Gets/Sets how the wizard lays out the page around the step
+		/// </summary>
+		[Browsable(true), Category("Wizard Step"), DefaultValue(PageLayout.InteriorPage)]
+		public PageLayout PageLayout
+		{
+			get { return pageLayout; }
+			set { pageLayout = value; }
+		}
+
 		/// <summary>
 		/// Gets/Sets the previous step in the wizard process
 		/// </summary>
