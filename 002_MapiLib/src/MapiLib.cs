@@ -10,137 +10,6 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 unsafe internal partial class Module
 {
 
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void * memcpy(void * _Dst, void * _Src, uint _Size);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void * @new(uint byteCount);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void @delete(void * ptr);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern uint MAPIFreeBuffer(void * lpBuffer);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int MAPIAllocateBuffer(uint cbSize, void ** lppBuffer);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void FreeProws(_SRowSet * prows);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int HrQueryAllRows(IMAPITable * ptable, _SPropTagArray * lpPropTags, _SRestriction * lpRestriction, _SSortOrderSet * lpSortOrderSet, int crowsMax, _SRowSet ** pprows);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void CloseIMsgSession(_MSGSESS * psess);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int WriteClassStg(IStorage * pStg, _GUID * rclsid);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int OpenIMsgSession(IMalloc * pmalloc, uint cbSize, _MSGSESS ** ppsess);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int StgCreateDocfile(ushort * pwcsName, uint grfMode, uint reserved, IStorage ** ppstgOpen);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern IMalloc * MAPIGetDefaultMalloc();
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void __CxxUnregisterExceptionObject(void * v1, int v2);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int __CxxRegisterExceptionObject(void * v1, void * v2);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int __CxxQueryExceptionSize();
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int __CxxDetectRethrow(void * v1);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int __CxxExceptionFilter(void * v1, void * v2, int v3, void * v4);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern uint UlRelease(void * pvFrom);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void * memset(void * _Dst, int _Val, uint _Size);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int MAPILogonEx(uint ulUIParam, sbyte * lpszProfileName, sbyte * lpszPassword, uint flFlags, IMAPISession ** ppSession);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int MAPIInitialize(void * lpMapiInit);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void MAPIUninitialize();
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern sbyte * strcpy(sbyte * _Dest, sbyte * _Source);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern uint strlen(sbyte * _Str);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void * GetCurrentProcess();
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int SetProcessWorkingSetSize(void * hProcess, uint dwMinimumWorkingSetSize, uint dwMaximumWorkingSetSize);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int InterlockedIncrement(System.Int32 * addend);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int InterlockedDecrement(System.Int32 * addend);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int HrGetOneProp(IMAPIProp * pmp, uint ulPropTag, _SPropValue ** ppprop);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void InitializeCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION * lpCriticalSection);
-
-	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern int memcmp(void * _Buf1, void * _Buf2, uint _Size);
 	[SpecialName]
 	public static UMMapiEntryId * en(UMMapiEntryId * c, UMMapiEntryId * orig) {
 		// Any buffer c already holds is freed first, so c must be fully initialized, never raw
@@ -324,14 +193,13 @@ unsafe internal partial class Module
 	public static void gr() {
 		// Passing (SIZE_T)-1 for both minimum and maximum asks Windows to trim the process working
 		// set. It frees no memory itself.
-		Module.SetProcessWorkingSetSize(Module.GetCurrentProcess(), 4294967295u, 4294967295u);
+		Module.SetProcessWorkingSetSize(Module.GetCurrentProcess(), unchecked((nuint)(-1)), unchecked((nuint)(-1)));
 	}
 
 	public static void gu(UMMapiStore * c) {
-		// Increments the 32-bit word at byte offset 8 of the store (8 / 4 = index 2 in int units).
-		// This depends on the UMMapiStore layout and uses an interlocked call so that concurrent
+		// Increments the store's reference count, with an interlocked call so that concurrent
 		// callers do not lose counts.
-		Module.InterlockedIncrement((int *)c + 8 / 4);
+		Module.InterlockedIncrement(&c->m_refCount);
 	}
 
 	public static int gz(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
@@ -383,12 +251,11 @@ unsafe internal partial class Module
 		// field of UMMapiStoreCache.
 		Module.InitializeCriticalSection((_RTL_CRITICAL_SECTION *)c);
 		c->m_pSession = pSession;
-		// The table starts with room for 16 store pointers, at 4 bytes each (16 << 2 = 64 bytes),
-		// which assumes 32-bit pointers.
+		// The table starts with room for 16 store pointers.
 		c->m_maxSize = 16;
 		// m_item counts the used slots. It starts at zero, so the new slots are never read before
 		// they are filled.
-		c->m_pTable = (UMMapiStore **)@new((uint)(c->m_maxSize << 2));
+		c->m_pTable = (UMMapiStore **)@new((uint)(c->m_maxSize * sizeof(UMMapiStore *)));
 		c->m_item = 0;
 		return c;
 	}
@@ -416,14 +283,14 @@ namespace MapiLib
 {
 public enum MapiNamedProperty 
 {
-	emailAddress1,
-	emailAddress2,
-	emailAddress3,
-	homeAddress,
-	workAddress,
-	otherAddress,
-	categories,
-	startDate
+	Email1EmailAddress,
+	Email2EmailAddress,
+	Email3EmailAddress,
+	HomeAddress,
+	WorkAddress,
+	OtherAddress,
+	Keywords,
+	AppointmentStartWhole
 }
 
 public class MapiError 
@@ -553,10 +420,16 @@ public class MapiException : System.ApplicationException
 
 		public enum LoggerLevel
 		{
-			LOG_ERROR = 3,
-			LOG_INFO = 2,
-			LOG_WARNING = 1,
-			LOG_DEBUG = 0
+			LOGLEV_FATAL = 4,
+			LOGLEV_ERROR = 3,
+			LOGLEV_INFO = 2,
+			LOGLEV_WARN = 1,
+			LOGLEV_DEBUG = 0
+		}
+
+		public static void SetLogFunc(Logger.LoggerFunc func)
+		{
+			m_pLogFunc = func;
 		}
 
 		/// <summary>
