@@ -208,7 +208,7 @@ namespace JalveTix.AddIns
             if ( msoBar != null )
             {
                // This releases the wrapper's reference only; the Office bar itself is not deleted.
-               Marshal.ReleaseComObject(msoBar);
+               if (Marshal.IsComObject(msoBar)) Marshal.ReleaseComObject(msoBar);
                msoBar = null;
             }
 
@@ -462,7 +462,7 @@ namespace JalveTix.AddIns
             if ( msoControl != null )
             {
                // This releases only the runtime wrapper; the control stays on its bar.
-               Marshal.ReleaseComObject(msoControl);
+               if (Marshal.IsComObject(msoControl)) Marshal.ReleaseComObject(msoControl);
                msoControl = null;
             }
          }
@@ -779,6 +779,24 @@ namespace JalveTix.AddIns
 		}
 		//--
 
+		protected override void OnCreated()
+		{
+			// The style and face chosen before Attach go to the native button now.
+			base.OnCreated();
+			Button.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(Button_Click);
+			Button.Style = m_Style;
+			SetFace();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!disposed && IsAttached)
+				Button.Click -= new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(Button_Click);
+			disposed = true;
+			base.Dispose(disposing);
+		}
+		//--
+
 		private class MyAxHost : AxHost
 		{
 			public MyAxHost()
@@ -960,6 +978,25 @@ namespace JalveTix.AddIns
 		OnChange();
 	}
 
+	protected override void OnCreated()
+	{
+		// The text, width and items kept before Attach go to the native combo now.
+		base.OnCreated();
+		Combo.Change += new Microsoft.Office.Core._CommandBarComboBoxEvents_ChangeEventHandler(Combo_Change);
+		Combo.Text = m_Text;
+		Combo.Width = m_Width;
+		for (int i = 0; i < m_Items.Count; i++)
+			Combo.AddItem((string) m_Items[i], i + 1);
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (!disposed && IsAttached)
+			Combo.Change -= new Microsoft.Office.Core._CommandBarComboBoxEvents_ChangeEventHandler(Combo_Change);
+		disposed = true;
+		base.Dispose(disposing);
+	}
+
 		private string  m_Text = "";
 		/// <summary>
 		/// The default width of 200 is reported until the control is attached.
@@ -1125,6 +1162,29 @@ namespace JalveTix.AddIns
 
 		public delegate void ExplorerEventHandler(object sender, EventArgs e);
 
+		public Explorer(Microsoft.Office.Interop.Outlook.Explorer explorer) : base(explorer)
+		{
+			this.explorer = explorer;
+			explorerEvents = (Microsoft.Office.Interop.Outlook.ExplorerEvents_Event) explorer;
+			explorerEvents.Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
+			explorerEvents.ViewSwitch += new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!disposed && explorerEvents != null)
+			{
+				explorerEvents.Close -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
+				explorerEvents.ViewSwitch -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+				if (commandbars != null && Marshal.IsComObject(commandbars)) Marshal.ReleaseComObject(commandbars);
+				commandbars = null;
+				explorerEvents = null;
+				explorer = null;
+			}
+			disposed = true;
+			base.Dispose(disposing);
+		}
+
 		public bool              IsCreated   { get { return(isCreated);}}
 		public object            CommandBars
 		{
@@ -1205,6 +1265,25 @@ namespace JalveTix.AddIns
 	{
 		public delegate void InspectorEventHandler(object sender, EventArgs e);
 
+		public Inspector(Microsoft.Office.Interop.Outlook.Inspector inspector) : base(inspector)
+		{
+			this.inspector = inspector;
+			inspectorEvents = (Microsoft.Office.Interop.Outlook.InspectorEvents_Event) inspector;
+			inspectorEvents.Close += new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!disposed && inspectorEvents != null)
+			{
+				inspectorEvents.Close -= new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+				inspectorEvents = null;
+				inspector = null;
+			}
+			disposed = true;
+			base.Dispose(disposing);
+		}
+
 		public event InspectorEventHandler Closed;
 		//---------------------
 
@@ -1277,16 +1356,16 @@ namespace JalveTix.AddIns
 						if (string.Compare(comandBar.Name, name, true) == 0)
 							commandBars.Add(comandBar);
 						else
-							Marshal.ReleaseComObject(comandBar);
+							if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
 
-					Marshal.ReleaseComObject(exp);
+					if (Marshal.IsComObject(exp)) Marshal.ReleaseComObject(exp);
 					exp = null;
 				}
 
 				foreach (Microsoft.Office.Core.CommandBar comandBar in commandBars)
 				{
 					comandBar.Delete();
-					Marshal.ReleaseComObject(comandBar);
+					if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
 				}
 			}
 			catch (Exception ex)
@@ -1299,13 +1378,13 @@ namespace JalveTix.AddIns
 			{
 				if (explorers != null)
 				{
-					Marshal.ReleaseComObject(explorers);
+					if (Marshal.IsComObject(explorers)) Marshal.ReleaseComObject(explorers);
 					explorers = null;
 				}
 
 				if (ns != null)
 				{
-					Marshal.ReleaseComObject(ns);
+					if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
 					ns = null;
 				}
 			}

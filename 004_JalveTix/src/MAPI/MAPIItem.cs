@@ -365,7 +365,7 @@ namespace JalveTix.MAPI
 			{
 				if (mapiItem != null)
 				{
-					MapiLib.MapiAttachment[] attachments = mapiItem.get_Attachments(32);
+					MapiLib.MapiAttachment[] attachments = mapiItem[32];
 					if (attachments == null)
 						return 0;
 
@@ -417,7 +417,7 @@ namespace JalveTix.MAPI
 					// like an item with no attachments.
 					using (MapiLib.MapiItem mapiItem = MapiLib.MapiSession.CurrentSession.GetItemFromId(this.StoreID, this.EntryID))
 					{
-						MapiLib.MapiAttachment[] attachments = mapiItem.get_Attachments(32);
+						MapiLib.MapiAttachment[] attachments = mapiItem[32];
 						if(attachments.Length > 0)
 						{
 							MAPIAttachment[] atts = new MAPIAttachment[attachments.Length];

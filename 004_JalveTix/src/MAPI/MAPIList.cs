@@ -29,7 +29,7 @@ namespace JalveTix.MAPI
 		{
             // nsObj is not checked here; it is only needed once the folder is set up.
             if (entryid == null || storeid == null)
-                throw new ArgumentException("storeid and entryid cannot be null");
+                throw new System.ArgumentException("storeid and entryid cannot be null");
 			entryId = entryid;
 			storeId = storeid;
 			this.nsObj = nsObj;
@@ -164,7 +164,7 @@ namespace JalveTix.MAPI
                 props.Add("messageClass");
                 // Columns depend on the folder's default type, so items of another type in the
                 // folder get empty values for the columns they would need.
-                switch (folder.DefaultItemType)
+                switch ((OlItemType) folder.DefaultItemType)
 				{
 					case OlItemType.olContactItem:
 						props.Add("displayName");

@@ -15,7 +15,7 @@ namespace JalveTix.Objects
         /// <summary>
         /// Notes return null, not an empty list, so callers must check before iterating.
         /// </summary>
-        public override AttachmentList Attachments {get {return null;}}
+        public override IAttachment[] Attachments {get {return null;}}
         public override string ConversationTopic { get { return string.Empty; } }
         /// <summary>
         /// Fixed values stand in for importance, topic and read state on notes.

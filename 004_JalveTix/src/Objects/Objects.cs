@@ -39,6 +39,37 @@ namespace JalveTix.Objects
 
 		private static int currentOutlookVersion = 0;
 
+		public ApplicationObject(OlkObjects.Application olApp) : base(olApp)
+		{
+			this.olApp = olApp;
+			explorers = olApp.Explorers;
+			inspectors = olApp.Inspectors;
+			OutlookVersion(olApp);
+			((OlkObjects.ExplorersEvents_Event) explorers).NewExplorer += new OlkObjects.ExplorersEvents_NewExplorerEventHandler(Explorers_NewExplorer);
+			((OlkObjects.InspectorsEvents_Event) inspectors).NewInspector += new OlkObjects.InspectorsEvents_NewInspectorEventHandler(Inspectors_NewInspector);
+			EnableShutdownHooks();
+			MapiLib.Logger.SetLogFunc(new MapiLib.Logger.LoggerFunc(MapiLogger));
+			MapiLib.MapiSession.ApplicationObject = olApp;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!disposed)
+			{
+				disposed = true;
+				((OlkObjects.ExplorersEvents_Event) explorers).NewExplorer -= new OlkObjects.ExplorersEvents_NewExplorerEventHandler(Explorers_NewExplorer);
+				((OlkObjects.InspectorsEvents_Event) inspectors).NewInspector -= new OlkObjects.InspectorsEvents_NewInspectorEventHandler(Inspectors_NewInspector);
+				Microsoft.Win32.SystemEvents.SessionEnding -= new Microsoft.Win32.SessionEndingEventHandler(this.SystemEvents_SessionEnding);
+				MapiLib.Logger.SetLogFunc(null);
+				if (Marshal.IsComObject(explorers)) Marshal.ReleaseComObject(explorers);
+				if (Marshal.IsComObject(inspectors)) Marshal.ReleaseComObject(inspectors);
+				explorers = null;
+				inspectors = null;
+				olApp = null;
+			}
+			base.Dispose(disposing);
+		}
+
 		/// <summary>
 		/// If there is an explorer open when we get 'installed', we need to manually create a wrapper object
 		/// for the explorer and then call this to find it. The Outlook object model *should* get all explorers
@@ -126,7 +157,7 @@ namespace JalveTix.Objects
 					foreach (Microsoft.Office.Core.COMAddIn cAddIn in allAddIns)
 					{
 						list.Add(cAddIn.Description);
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(cAddIn);
+						if (Marshal.IsComObject(cAddIn)) Marshal.ReleaseComObject(cAddIn);
 					}
 				}
 				catch (Exception e)
@@ -137,7 +168,7 @@ namespace JalveTix.Objects
 				{
 					if (null != allAddIns)
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(allAddIns);
+						if (Marshal.IsComObject(allAddIns)) Marshal.ReleaseComObject(allAddIns);
 						allAddIns = null;
 					}
 				}
@@ -158,7 +189,7 @@ namespace JalveTix.Objects
 				if (null != active)
 				{
 					hasActive = true;
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(active);
+					if (Marshal.IsComObject(active)) Marshal.ReleaseComObject(active);
 					active = null;
 				}
 				return hasActive;
@@ -244,21 +275,21 @@ namespace JalveTix.Objects
 							finally
 							{
 								if (null != controls)
-									System.Runtime.InteropServices.Marshal.ReleaseComObject(controls);
+									if (Marshal.IsComObject(controls)) Marshal.ReleaseComObject(controls);
 							}
 						}
 					}
 					finally
 					{
 						if (null != bars)
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(bars);
+							if (Marshal.IsComObject(bars)) Marshal.ReleaseComObject(bars);
 					}
 				}
 			}
 			finally
 			{
 				if (null != inspectors)
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(inspectors);
+				if (Marshal.IsComObject(inspectors)) Marshal.ReleaseComObject(inspectors);
 			}
 		}
 
@@ -364,12 +395,12 @@ namespace JalveTix.Objects
 			{
 				if (null != active)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(active);
+					if (Marshal.IsComObject(active)) Marshal.ReleaseComObject(active);
 					active = null;
 				}
 				if (null != inspectors)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(inspectors);
+					if (Marshal.IsComObject(inspectors)) Marshal.ReleaseComObject(inspectors);
 					inspectors = null;
 				}
 			}
@@ -412,7 +443,7 @@ namespace JalveTix.Objects
 				foreach (OlkObjects.Explorer exp in explorers)
 				{
 					exp.Close();
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(exp);
+					if (Marshal.IsComObject(exp)) Marshal.ReleaseComObject(exp);
 				}
 		}
 		
@@ -427,7 +458,6 @@ namespace JalveTix.Objects
 	using System.Runtime.InteropServices;
 	using Rennonor.Interop;
 	using Rennonor.Exceptions;
-	using Rennonor.Diagnostics.COMExceptions;
 	using Rennonor.Diagnostics;
 	using Rennonor.IO;
 	using System.IO;
@@ -513,7 +543,7 @@ namespace JalveTix.Objects
 						return false;
 					return true;
 				}
-				catch(ArgumentException)
+				catch(System.ArgumentException)
 				{
 					return false; 
 				}
