@@ -7,12 +7,10 @@ namespace Chrome.Indexing
 	using System.Windows.Forms;
 
 	using Lucene.Net.Analysis;
-	using Lucene.Net.Analysis.Standard;
 	using Lucene.Net.Documents;
 	using Lucene.Net.Index;
 	using Lucene.Net.QueryParsers;
 	using Lucene.Net.Search;
-	using Lucene.Net.Util;
 
 	using Rennonor.Diagnostics;
 	using Rennonor.Exceptions;
@@ -23,7 +21,6 @@ namespace Chrome.Indexing
 	using Rennonor.IO;
 
 	using Chrome.Configuration;
-	using Chrome.UI;
 
 	/// <summary>
 	/// Analyzer for email text.
@@ -208,8 +205,8 @@ namespace Chrome.Indexing
 		}
 
 		/// <summary>
-		/// Returns the document count after optimizing, or 0 after an IO failure, when every handle
-		/// is closed.
+		/// Returns the document count, after optimizing if asked to, or 0 after an IO failure, when
+		/// every handle is closed.
 		/// </summary>
 		public int CloseIndex(bool doOptimize) {
 			int rc = 0;
@@ -218,6 +215,9 @@ namespace Chrome.Indexing
 				// write lock.
 				CloseWriter();
 				if(pendingDeletes.Count > 0) {
+					// The reader open since OpenIndex predates what the writer added: a fresh one
+					// takes the deletes.
+					CloseReader();
 					OpenReader();
 					// Deletions were recorded as document numbers and are applied before Optimize,
 					// which can renumber documents.
@@ -225,7 +225,8 @@ namespace Chrome.Indexing
 				}
 				CloseReader();
 				OpenWriter();
-				indexWriter.Optimize();
+				if(doOptimize)
+					indexWriter.Optimize();
 				rc = indexWriter.DocCount();
 				CloseWriter();
 			} catch (IOException ex) {
@@ -413,6 +414,7 @@ namespace Chrome.Indexing
 		public void DoDeletes(IndexReader reader) {
 			foreach(int i in pendingItems)
 				reader.Delete(i);
+			pendingItems.Clear();
 		}
 	}
 

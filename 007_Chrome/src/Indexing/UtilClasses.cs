@@ -3,7 +3,6 @@ namespace Chrome.Indexing {
 	using System.Windows.Forms;
 	using Rennonor.Diagnostics;
 	using Rennonor.Exceptions;
-	using Rennonor.Reflection;
 	using Rennonor.Xml;
 	using Rennonor.Collections ;
 
