@@ -157,7 +157,7 @@ namespace Tests.Chrome
 			first.UseStemming = false;
 			first.IdleInterval = TimeSpan.FromMinutes(7);
 			first.UpdaterUrl = "http://127.0.0.1:8080/manifest.xml";
-			first.Collections.Add("Inbox");
+			first.Collections.Add(new FileSystemCollection(dir));
 			first.Save();
 			Assert.Equal(1, changed);
 

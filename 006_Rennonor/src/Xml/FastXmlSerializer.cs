@@ -46,16 +46,28 @@ namespace Rennonor.Xml
 		/// <summary>
 		/// Read-only properties of a dictionary or interface type (XmlSerializableHashtable's
 		/// InnerHashtable, Keys and Values) can't be written back, and XmlSerializer refuses them:
-		/// they are left out.
+		/// they are left out, in the type and in the types of its members.
 		/// </summary>
 		private static XmlAttributeOverrides ReadOnlyMembers(Type type)
 		{
 			XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+			LeaveOutReadOnly(type, overrides, new Hashtable());
+			return overrides;
+		}
+
+		private static void LeaveOutReadOnly(Type type, XmlAttributeOverrides overrides, Hashtable seen)
+		{
+			if (seen.Contains(type) || type.IsPrimitive || type.Namespace == null || type.Namespace.StartsWith("System"))
+				return;
+			seen[type] = type;
 			foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
 				if (!property.CanWrite && property.GetIndexParameters().Length == 0
 					&& (property.PropertyType.IsInterface || typeof(IDictionary).IsAssignableFrom(property.PropertyType)))
 					overrides.Add(type, property.Name, new XmlAttributes { XmlIgnore = true });
-			return overrides;
+				else
+					LeaveOutReadOnly(property.PropertyType, overrides, seen);
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+				LeaveOutReadOnly(field.FieldType, overrides, seen);
 		}
 
 		public static object Load(string file, Type type, DeserializeErrorStrategy strategy)

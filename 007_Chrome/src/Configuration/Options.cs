@@ -35,6 +35,7 @@ namespace Chrome.Configuration
 		/// <summary>The folder of the index, the log and the other data of this profile.</summary>
 		public string DataDirectory = "";
 		/// <summary>What the indexer indexes: DocCollections.</summary>
+		[XmlArrayItem(typeof(Chrome.Indexing.MailFolderCollection)), XmlArrayItem(typeof(Chrome.Indexing.FileSystemCollection))]
 		public ArrayList Collections = new ArrayList();
 		/// <summary>The add-in version that last upgraded the file, as major.minor.</summary>
 		public int UpgradedMajor = 0;

@@ -17,8 +17,8 @@ using JalveTix.MAPI ;
 using Rennonor.Forms ;
 using Rennonor.Timers;
 using Rennonor.Xml;
-using Rennonor.Store ;
 using Rennonor.Collections;
+using TimeFormatter = Rennonor.Timers.TimeFormatter;
 
 namespace Chrome.Indexing
 {
@@ -40,14 +40,14 @@ namespace Chrome.Indexing
 		Thread	thread = null ;		// Thread to do background work, or null to not use a thread
 		bool	stoprequest = false ;
 		
-		IndexerForm	form;
+		Indexer	form;
 		bool		async;
 
 		/// <summary>
 		/// Options are copied so settings changed while indexing runs do not affect this run. The
 		/// idle timer starts here so idle time is already measured by the first PauseUntilIdle.
 		/// </summary>
-		public IndexWorker(IndexerForm form, Options options, bool rebuild)
+		public IndexWorker(Indexer form, Options options, bool rebuild)
 		{
 			indexDirectory = options.DataPath("Index");
 			this.options = options.Copy();
@@ -249,7 +249,9 @@ namespace Chrome.Indexing
 					}
 					Index(dc);
 				}
-				index.IndexCompleted(this.rebuild);
+				// A stopped run has not indexed everything.
+				if (!stoprequest)
+					index.IndexCompleted(this.rebuild);
 			}
 			catch(NetworkException ne) {
 				message = "The network is currently down.  Try indexing when the network is back up.";
@@ -277,7 +279,7 @@ namespace Chrome.Indexing
 				form.safe_labelPerformance_Text = "";
 				form.safe_StartSubProgressBar(Int32.MaxValue, true);
 				Log.Debug("Closing index");
-				int docs = index.CloseIndex(!stoprequest);
+				int docs = index == null ? 0 : index.CloseIndex(!stoprequest);
 				Log.Debug("Index closed");
 				// Close it all up..
 				form.safe_labelProgress_Text = "Finished";
@@ -510,6 +512,7 @@ namespace Chrome.Indexing
                                 // is retried from the old mark next run.
                                 return;
                             }
+                            continue;
                         }
 
                         // Display something while we are busy (this will be updated about once a second with MAPI)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Collections;
 using Rennonor;
-using VarInfo = Rennonor.VariableInfo;
 
 using JalveTix;
 using Chrome.Indexing;
