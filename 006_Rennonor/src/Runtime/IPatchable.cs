@@ -1,4 +1,4 @@
-namespace LookoutAddIn
+namespace Rennonor.Runtime
 {
 	public abstract class IPatchable
 	{
