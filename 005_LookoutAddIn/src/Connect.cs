@@ -99,9 +99,12 @@ namespace LookoutAddIn
             {
                 myLog.Error(string.Format("Caught error getting assemblyname name {0} - using default", exception.Message));
                 
-                name = @"C:\Program Files\Lookout Software\Lookout\Lookout.DLL";
+                name = null;
 			}
-            
+
+            // Without the registry value, the default installation path is used.
+            if (name == null || name.Length == 0)
+                name = @"C:\Program Files\Lookout Software\Lookout\Lookout.DLL";
             return name;
         }
     }

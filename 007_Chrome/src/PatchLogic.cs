@@ -20,7 +20,9 @@ namespace Chrome
 			// Clean up redemption.dll
 			try
 			{
-				Assembly calling = Assembly.GetCallingAssembly();
+				// The add-in's own folder: invoked through reflection, the calling assembly is not
+				// the add-in's.
+				Assembly calling = Assembly.GetExecutingAssembly();
 				string dir = Path.GetDirectoryName(calling.Location);
                 string redemptionFullPath = Path.Combine(dir, "redemption.dll");
 

@@ -110,8 +110,15 @@ namespace MailHost
 		public IEnumerator GetEnumerator() => list.ToArray().GetEnumerator();
 	}
 
-	internal static class Program
+	/// <summary>
+	/// The host's start and end, for Main and for tests of an add-in: Start opens the store, shows
+	/// the explorer and connects the add-in; Stop closes the windows and disconnects it.
+	/// </summary>
+	public static class Program
 	{
+		static IDTExtensibility2 addIn;
+		static Array custom = new object[0];
+
 		[STAThread]
 		static int Main(string[] args)
 		{
@@ -122,19 +129,29 @@ namespace MailHost
 			}
 			System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
 			System.Windows.Forms.Application.ThreadException += (s, e) => Console.Error.WriteLine("MailHost: unhandled {0}", e.Exception);
-			Host.Open(args[0]);
+			Form explorer = Start(args[0], args.Length < 2 ? null : args[1]);
+			System.Windows.Forms.Application.Run(explorer);
+			Stop();
+			// The host's process ends here, whatever threads the add-in left running.
+			Environment.Exit(0);
+			return 0;
+		}
+
+		/// <summary>Opens the store, shows its explorer and connects the add-in with progId (none if null); gives the explorer's window.</summary>
+		public static Form Start(string store, string progId)
+		{
+			Host.Open(store);
 			Host.Running = true;
 			ExplorerWindow explorer = Host.Explorers.Add(Host.Store.Default(OlDefaultFolders.olFolderInbox), false);
 
-			IDTExtensibility2 addIn = null;
-			if (args.Length < 2)
+			addIn = null;
+			if (progId == null)
 				Console.Error.WriteLine("MailHost: no ProgId given; running without an add-in");
 			else
-				addIn = Load(args[1]);
-			Array custom = new object[0];
+				addIn = Load(progId);
 			if (addIn != null)
 			{
-				AddIn inst = new AddIn(args[1]);
+				AddIn inst = new AddIn(progId);
 				Host.AddIns.list.Add(inst);
 				if (Host.Safe("OnConnection", () => addIn.OnConnection(new ApplicationClass(), ext_ConnectMode.ext_cm_Startup, inst, ref custom)))
 				{
@@ -148,18 +165,25 @@ namespace MailHost
 					addIn = null;
 				}
 			}
+			explorer.Form.Show();
+			return explorer.Form;
+		}
 
-			System.Windows.Forms.Application.Run(explorer.Form);
+		/// <summary>Closes the windows left, then shuts the add-in down as the host does when its last explorer closes.</summary>
+		public static void Stop()
+		{
 			foreach (InspectorWindow i in Host.Inspectors.list.ToArray())
 				i.Form.Close();
+			foreach (ExplorerWindow e in Host.Explorers.Cast<ExplorerWindow>().ToArray())
+				e.Form.Close();
 			if (addIn != null)
 			{
 				Host.Safe("OnBeginShutdown", () => addIn.OnBeginShutdown(ref custom));
 				Host.Safe("OnDisconnection", () => addIn.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom));
 			}
-			// The host's process ends here, whatever threads the add-in left running.
-			Environment.Exit(0);
-			return 0;
+			addIn = null;
+			Host.AddIns.list.Clear();
+			Host.Running = false;
 		}
 
 		/// <summary>

@@ -88,6 +88,11 @@ namespace Lucene.Net.Documents
 		{
 			return LD.DateTools.DateToString(date, LD.DateResolution.MILLISECOND);
 		}
+
+		public static DateTime StringToDate(string s)
+		{
+			return LD.DateTools.StringToDate(s);
+		}
 	}
 }
 

@@ -180,5 +180,18 @@ namespace Rennonor.Diagnostics
         }
 
         public BugReport(string title) : this() { Title = title; }
+
+        /// <summary>
+        /// Sends a bug report about subject, with the hash that identifies the place it comes
+        /// from in its title and each attachment added to it.
+        /// </summary>
+        public static void Send(int hash, string subject, IList attachments)
+        {
+            var report = new BugReport(String.Format("{0} [H:{1:X}]", subject, hash));
+            report.Body = subject;
+            for (int i = 0; i < attachments.Count; i++)
+                report.AddObject("Attachment" + (i + 1), attachments[i]);
+            report.Send();
+        }
     }
 }

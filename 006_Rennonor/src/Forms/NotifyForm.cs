@@ -11,7 +11,7 @@ namespace Rennonor.Forms {
 	/// </summary>
 	public class NotifyForm : System.Windows.Forms.Form {
 		protected System.Windows.Forms.Panel panelHeader;
-		private System.Windows.Forms.PictureBox pictureBoxClose;
+		protected System.Windows.Forms.PictureBox pictureBoxClose;
 		private System.Windows.Forms.Timer timerDisplay;
 		private System.ComponentModel.IContainer components;
 
@@ -30,8 +30,13 @@ namespace Rennonor.Forms {
 		}
 		#endregion
 
+		/// <summary>
+		/// Milliseconds Reveal() shows the form for; 0 shows it until Conceal or close.
+		/// </summary>
+		public int ShowTime = 0;
+
 		public void Reveal() {
-			Reveal(TimeSpan.MaxValue);
+			Reveal(ShowTime > 0 ? TimeSpan.FromMilliseconds(ShowTime) : TimeSpan.MaxValue);
 		}
 
 		#region public void Reveal(TimeSpan displayDuration) ...
@@ -109,6 +114,11 @@ namespace Rennonor.Forms {
 		#region protected override void OnVisibleChanged(...)
 		protected override void OnVisibleChanged(EventArgs e) {
 			AdjustPosition();
+			// Shown without Reveal, the form still goes after ShowTime.
+			if (Visible && ShowTime > 0 && !timerDisplay.Enabled) {
+				timerDisplay.Interval = ShowTime;
+				timerDisplay.Start();
+			}
 			base.OnVisibleChanged (e);
 		}
 		#endregion

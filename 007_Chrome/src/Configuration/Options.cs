@@ -28,8 +28,8 @@ namespace Chrome.Configuration
 		/// <summary>Milliseconds to wait after each item indexed; 0 for none.</summary>
 		public int SlowIndexer = 0;
 		public int IndexerMergeFactor = 10;
-		/// <summary>Where the update manifest is read from; empty for the updater's own.</summary>
-		public string UpdaterUrl = "";
+		/// <summary>Where the update manifest is read from: by default the update server on this machine (README).</summary>
+		public string UpdaterUrl = "http://127.0.0.1:8642/download/Version.xml";
 		public string NoticeLastMessage = "";
 		public DateTime NoticeLastDisplay = DateTime.MinValue;
 		/// <summary>The folder of the index, the log and the other data of this profile.</summary>

@@ -103,7 +103,7 @@ namespace Chrome.Support
 					// exception handler on our stack, to try to minimize the risk of
 					// requesting that a bug be sent while we ourselves crash
 					Log.Debug("User elected to submit a bug");
-					Chrome.Support.BugReport.Send(hash, subject, attachments);
+					Rennonor.Diagnostics.BugReport.Send(hash, subject, attachments);
 				} else {
 					Log.Debug("User declined to submit a bug");
 				}

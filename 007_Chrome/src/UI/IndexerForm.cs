@@ -9,6 +9,7 @@ using Chrome.Support;
 using Chrome.UI;
 using Rennonor.Diagnostics;
 using Rennonor.Text;
+using BugBox = Chrome.Support.BugBox;
 
 namespace Chrome.UI
 {

@@ -69,7 +69,9 @@ public class SysTray : System.Windows.Forms.Form
             appNetworkUpdate.AssemblyToUpdate = System.Reflection.Assembly.GetExecutingAssembly();
             string manifestUrl = AddIn.Me.Info.HttpProductUrl + "/download/Version.xml" ;
             manifestUrl += "?userid="+UserGuid+"&ver="+AddIn.Me.Info.Version;
-            appNetworkUpdate.UpdateUrl = manifestUrl;
+            // The options' UpdaterUrl, where there is one, wins over the product's own.
+            if (appNetworkUpdate.UpdateUrl.Length == 0)
+                appNetworkUpdate.UpdateUrl = manifestUrl;
             appNetworkUpdate.Poller.Start();
         }
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Rennonor;
 using Rennonor.Diagnostics;
 using Rennonor.Win32;
-using Rennonor.Win32.Messaging;
 
 namespace Chrome.UI
 {
