@@ -55,7 +55,7 @@ namespace Tests.JalveTix
 			Assert.Equal("Sent Items", ns.SentItems.Name);
 			Assert.Equal("Pat Doe", ns.CurrentUserName);
 			Assert.Equal("pat@example.com", ns.CurrentUserAddress);
-			Assert.Equal("Test Profile", ns.CurrentProfileName);
+			Assert.Equal(store.Profile, ns.CurrentProfileName);
 			Assert.Equal(11, ApplicationObject.CurrentOutlookVersion);
 			Assert.ThrowsAny<global::Rennonor.Exceptions.COMException>(() => ns.GetFolderFromID("00FF", ns.SentItems.StoreID));
 		}

@@ -14,10 +14,12 @@ namespace Tests.MapiLib
 	public class TestStore : IDisposable
 	{
 		public readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+		/// <summary>A profile of its own, so that each store has its own options and data.</summary>
+		public readonly string Profile = "Test " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
 		public TestStore()
 		{
-			File.WriteAllText(Path.Combine(Root, "store.ini"), "UserName=Pat Doe\nUserAddress=pat@example.com\nProfileName=Test Profile\n");
+			File.WriteAllText(Path.Combine(Root, "store.ini"), "UserName=Pat Doe\nUserAddress=pat@example.com\nProfileName=" + Profile + "\n");
 			Mail("Inbox", "lunch.eml", "Lunch on Friday", "Sam Lee <sam@example.com>", "Pat Doe <pat@example.com>", "Shall we try the new place?", new DateTime(2024, 3, 1));
 			Mail("Inbox", "budget.eml", "Budget review", "Kim Ray <kim@example.com>", "Pat Doe <pat@example.com>", "Numbers attached.", new DateTime(2024, 5, 10),
 				"Cc: Sam Lee <sam@example.com>\r\n", "notes.txt", "first quarter figures");
@@ -65,7 +67,7 @@ namespace Tests.MapiLib
 		public void CurrentSessionGivesProfileUserNameAndAddress()
 		{
 			MapiSession session = MapiSession.CurrentSession;
-			Assert.Equal("Test Profile", session.CurrentProfileName);
+			Assert.Equal(store.Profile, session.CurrentProfileName);
 			Assert.Equal("Pat Doe", session.CurrentUserName);
 			Assert.Equal("pat@example.com", session.CurrentUserEmail);
 			Assert.Same(session, MapiSession.CurrentSession);
