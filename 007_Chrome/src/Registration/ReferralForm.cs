@@ -32,6 +32,7 @@ namespace Chrome.Registration
 			labelIntro.SetBounds(12, 12, 376, 48);
 			labelIntro.Text = string.Format("Pick {0} people you have sent mail to. Each will get a short mail recommending {1}, and your evaluation starts over.",
 				RegistrationInfo.referralsForFreeEval, AddIn.Me.Info.Name);
+			listPeople.Name = "listPeople";
 			listPeople.SetBounds(12, 64, 376, 160);
 			listPeople.CheckOnClick = true;
 			labelNote.SetBounds(12, 232, 376, 18);
@@ -39,6 +40,7 @@ namespace Chrome.Registration
 			textNote.SetBounds(12, 252, 376, 48);
 			textNote.Multiline = true;
 			labelStatus.SetBounds(12, 306, 200, 26);
+			buttonSend.Name = "buttonSend";
 			buttonSend.SetBounds(220, 306, 80, 26);
 			buttonSend.Text = "&Send";
 			buttonSend.Click += new EventHandler(buttonSend_Click);

@@ -24,11 +24,9 @@ namespace Chrome.Registration {
             this.BackgroundImage = new Bitmap(typeof(UpdateNotifyForm), "reminder.jpg");
             labelTitle.Text = "Evaluation Ending";
             RegistrationInfo info = AddIn.Me.Registration;
-            // Only argument {1}, the days left, is placed in the text; the product name passed as
-            // {0} is not shown.
-            labelMessage.Text = string.Format("Hi.  This is Lookout.  Really sorry" +
-                " to bug you, but your evaluation period is ending in {1} days.  Would"  +
-                " you like to fix this now?", AddIn.Me.Info.Name, info.EvalDaysLeft);
+            labelMessage.Text = string.Format("Hi.  This is {0}.  Really sorry" +
+                " to bug you, but your evaluation period is ending in {1} day{2}.  Would"  +
+                " you like to fix this now?", AddIn.Me.Info.Name, info.EvalDaysLeft, info.EvalDaysLeft == 1 ? "" : "s");
             button.Text = "Register";
             button.Click += new EventHandler(button_Click);
         }
@@ -103,7 +101,7 @@ namespace Chrome.Registration {
             this.Font = new System.Drawing.Font("Tahoma", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
             this.Name = "RegistrationReminder";
             this.Text = "Update Available";
-            this.Controls.SetChildIndex(this.pictureBoxClose, 0);
+            this.Controls.SetChildIndex(this.panelHeader, 0);
             this.Controls.SetChildIndex(this.labelMessage, 0);
             this.Controls.SetChildIndex(this.button, 0);
             this.Controls.SetChildIndex(this.labelTitle, 0);
