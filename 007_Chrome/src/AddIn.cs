@@ -27,6 +27,7 @@ namespace Chrome
 		private readonly AddInInfo info = new AddInInfo();
 		private readonly Hashtable bars = new Hashtable();
 		private SysTray sysTray;
+		private FileListener log;
 		private IndexerNotifyForm indexerNotifyForm;
 
 		public static AddIn Me
@@ -57,7 +58,10 @@ namespace Chrome
 			Application = new ApplicationObject((Outlook.Application) application);
 			NameSpace = Application.OpenNameSpace();
 			Options = Options.Load(info.OptionsFile, info);
-			Log.Listeners.Add(new FileListener(Options.DataPath(Path.Combine("Logs", info.ShortName + ".log"))));
+			log = new FileListener(Options.DataPath(Path.Combine("Logs", info.ShortName + ".log")));
+			Log.Listeners.Add(log);
+			Report.Transmit += new EventHandler(Report_Transmit);
+			BugReport.Collect += new EventHandler(BugReport_Collect);
 			Log.Info("Connecting {0}: {1}", info, connectMode);
 
 			Registration = RegistrationInfo.Load();
@@ -114,10 +118,34 @@ namespace Chrome
 				indexerNotifyForm.Close();
 			SearchForm.Close();
 			sysTray.Close();
+			Report.Transmit -= new EventHandler(Report_Transmit);
+			BugReport.Collect -= new EventHandler(BugReport_Collect);
 			NameSpace.Cleanup();
 			Application.Dispose();
 			Log.Close();
 			me = null;
+		}
+
+		/// <summary>A report goes to the product's address as a mail the user reviews and sends.</summary>
+		private void Report_Transmit(object sender, EventArgs e)
+		{
+			Report report = (Report) sender;
+			JalveTix.Objects.MailItem.SendInteractive(Application, info.ProductEmail, report.Title, report.Body, info.Name, report.Files);
+		}
+
+		/// <summary>Every bug report carries the log.</summary>
+		private void BugReport_Collect(object sender, EventArgs e)
+		{
+			try
+			{
+				using (FileStream file = new FileStream(log.CurrentFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				using (StreamReader reader = new StreamReader(file))
+					((Report) sender).AddObject("Log", reader.ReadToEnd());
+			}
+			catch (Exception x)
+			{
+				Log.Debug("No log for the report: {0}", x.Message);
+			}
 		}
 
 		private void Application_NewExplorer(JalveTix.AddIns.Explorer explorer)

@@ -217,6 +217,22 @@ namespace Chrome.Indexing
 			worker = null;
 			idleTimer.Dispose();
 			Overall(false);
+			if ((e.TotalErrors > 0 || e.TotalWarnings > 0) && AddIn.Me != null)
+				Post(delegate { Feedback(e); });
+		}
+
+		/// <summary>After a run with errors, offers to send them as a feedback report.</summary>
+		private void Feedback(IndexWorker.FinishedEventArgs e)
+		{
+			string[] lines = new string[messages.Count];
+			for (int i = 0; i < lines.Length; i++)
+				lines[i] = messages[i].ToString();
+			Chrome.Support.FeedbackReport report = new Chrome.Support.FeedbackReport(e.Exception,
+				e.Exception != null ? "Fatal indexing error" : string.Format("Indexing Feedback ({0} errors/{1} warnings)", e.TotalErrors, e.TotalWarnings),
+				"indexing errors");
+			report.AddObject("IndexingErrorCounts", e.ToString());
+			report.AddObject("IndexingErrors", string.Join(System.Environment.NewLine, lines));
+			report.Send();
 		}
 
 		// The worker's reports
