@@ -51,8 +51,10 @@ namespace RemoveBar
 
 			// Steps run in a fixed order: toolbar removal, then settings cleanup, then library
 			// cache work. The switch order does not change this.
-			if ( remove_bar )
+			if ( remove_bar && i < args.Length )
 				RemoveBar(args[i]);
+			else if ( remove_bar )
+				Console.WriteLine( "/R needs the name of the toolbar to remove" );
 
 			if ( cleanupconfig )
 				CleanupConfig();
@@ -72,11 +74,12 @@ namespace RemoveBar
 
                 Console.WriteLine("wiping dir: " + dir);
 
-                // Index and Log Files are removed with their contents. The data folder itself goes
-                // only if nothing else is left in it. DirectoryNotFoundException is also an
-                // IOException, so a missing folder is skipped silently.
-                Directory.Delete(indexdir, true);
-                Directory.Delete(logdir, true);
+                // Index and Log Files are removed with their contents, each where it exists. The
+                // data folder itself goes only if nothing else is left in it.
+                if (Directory.Exists(indexdir))
+                    Directory.Delete(indexdir, true);
+                if (Directory.Exists(logdir))
+                    Directory.Delete(logdir, true);
                 Directory.Delete(dir, false);
             }
             catch (System.IO.IOException e)
@@ -98,7 +101,7 @@ namespace RemoveBar
             {
                 Chrome.AddInInfo info = new Chrome.AddInInfo();
                 string configPath = info.LocalAppDataDirectory;
-                string[] configFiles = Directory.GetFiles(configPath, "options.*");
+                string[] configFiles = Directory.GetFiles(configPath, "Options.*");
                 foreach(string configFile in configFiles)
                 {
                     Chrome.Configuration.Options options = Chrome.Configuration.Options.Load(configFile, info);
@@ -144,9 +147,12 @@ namespace RemoveBar
 					folder.Display();
 				}
 
-				// wait for the window to open so we can get the commandbars collection
+				// wait for the window to open so we can get the commandbars collection, a minute at most
+				DateTime giveUp = DateTime.Now.AddMinutes( 1 );
 				while ( explorers.Count == 0 )
 				{
+					if ( DateTime.Now > giveUp )
+						throw new TimeoutException( "no explorer window opened" );
 					Console.WriteLine( "waiting..." );
 					// Pumping messages lets the new window arrive while the loop spins.
 					Application.DoEvents();	// constant tight loops like this cause problems
@@ -300,6 +306,8 @@ namespace RemoveBar
                     {
                         try
                         {
+                            System.Reflection.Assembly gacFoundAssembly = System.Reflection.Assembly.LoadWithPartialName(assembly);
+                            publish.UnRegisterAssembly(gacFoundAssembly.Location);
                         }
                         catch (Exception e)
                         {
@@ -325,7 +333,7 @@ namespace RemoveBar
 		{
 			// ReleaseComObject returns the remaining count for this wrapper. Above zero means
 			// other references still keep the COM object alive.
-			int count = Marshal.ReleaseComObject( foo );	
+			int count = Marshal.IsComObject( foo ) ? Marshal.ReleaseComObject( foo ) : 0;
 
 			if ( count > 0 ) 
 				Console.WriteLine( "warning - non zero ref count to obj!" );

@@ -58,7 +58,7 @@ namespace Chrome
 			Application = new ApplicationObject((Outlook.Application) application);
 			NameSpace = Application.OpenNameSpace();
 			Options = Options.Load(info.OptionsFile, info);
-			log = new FileListener(Options.DataPath(Path.Combine("Logs", info.ShortName + ".log")));
+			log = new FileListener(Options.DataPath(Path.Combine("Log Files", info.ShortName + ".log")));
 			Log.Listeners.Add(log);
 			Report.Transmit += new EventHandler(Report_Transmit);
 			BugReport.Collect += new EventHandler(BugReport_Collect);

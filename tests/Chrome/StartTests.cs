@@ -148,7 +148,7 @@ namespace Tests.Chrome
 			Process.Start(new ProcessStartInfo("mcs", "-target:library -out:Microsoft.Office.Interop.Outlook.dll Interop.cs") { WorkingDirectory = host, UseShellExecute = false }).WaitForExit();
 			// Another add-in's file, which the host loads before this one.
 			File.Move(Path.Combine(host, "Microsoft.Office.Interop.Outlook.dll"), Path.Combine(host, "AnotherAddIn.dll"));
-			string log = Path.Combine(new AddInInfo().LocalAppDataDirectory, store.Profile, "Logs", "Lookout.log");
+			string log = Path.Combine(new AddInInfo().LocalAppDataDirectory, store.Profile, "Log Files", "Lookout.log");
 			if (File.Exists(log))
 				File.Delete(log);
 
