@@ -14,21 +14,8 @@ namespace Tests.Chrome
 {
 	/// <summary>The options dialog, opened as the tray and the toolbar open it.</summary>
 	[Collection("store")]
-	public class OptionsTests : IDisposable
+	public class OptionsTests : HostTest
 	{
-		readonly TestStore store = new TestStore();
-
-		public OptionsTests()
-		{
-			MailHost.Program.Start(store.Root, StartTests.ProgId);
-			StartTests.Pump();
-		}
-
-		public void Dispose()
-		{
-			MailHost.Program.Stop();
-			store.Dispose();
-		}
 
 		static OptionsForm Open()
 		{

@@ -14,25 +14,21 @@ namespace Tests.Chrome
 {
 	/// <summary>The trial, registration and referral, in an unregistered copy started by the host.</summary>
 	[Collection("store")]
-	public class RegistrationTests : IDisposable
+	public class RegistrationTests : HostTest
 	{
-		readonly TestStore store = new TestStore();
 		readonly RegistrationKey saved;
 
 		public RegistrationTests()
 		{
-			MailHost.Program.Start(store.Root, StartTests.ProgId);
-			StartTests.Pump();
 			saved = RegistrationKey.Load();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Namespace == "Chrome.Registration").ToArray())
 				form.Close();
 			new KeyStorage("KEY_STORAGE_PASSWORD").Write("k", saved);
-			MailHost.Program.Stop();
-			store.Dispose();
+			base.Dispose();
 		}
 
 		static void MoveTrialStart(int daysBack)

@@ -13,22 +13,8 @@ namespace Tests.Chrome
 {
 	/// <summary>Bug reports, suggestions and feedback, with the add-in loaded by the host.</summary>
 	[Collection("store")]
-	public class ReportTests : IDisposable
+	public class ReportTests : HostTest
 	{
-		readonly TestStore store = new TestStore();
-		readonly Form explorer;
-
-		public ReportTests()
-		{
-			explorer = MailHost.Program.Start(store.Root, StartTests.ProgId);
-			StartTests.Pump();
-		}
-
-		public void Dispose()
-		{
-			MailHost.Program.Stop();
-			store.Dispose();
-		}
 
 		/// <summary>While the action runs, answers the first modal window that shows a button named so.</summary>
 		static int Answer(string button, Action action, Action<Form> before = null)

@@ -16,23 +16,14 @@ namespace Tests.Chrome
 {
 	/// <summary>Searching from the toolbar of the mail client stand-in, with the add-in loaded.</summary>
 	[Collection("store")]
-	public class SearchTests : IDisposable
+	public class SearchTests : HostTest
 	{
-		readonly TestStore store = new TestStore();
-		readonly Form explorer;
 
-		public SearchTests()
-		{
-			explorer = MailHost.Program.Start(store.Root, StartTests.ProgId);
-			StartTests.Pump();
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			foreach (Form form in Application.OpenForms.OfType<RegistrationAsk>().ToArray())
 				form.Close();
-			MailHost.Program.Stop();
-			store.Dispose();
+			base.Dispose();
 		}
 
 		void Index()
