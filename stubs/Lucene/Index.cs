@@ -35,11 +35,6 @@ namespace Lucene.Net.Documents
 		{
 			return inner.Get(name);
 		}
-
-		public override string ToString()
-		{
-			return inner.ToString();
-		}
 	}
 
 	public sealed class Field
@@ -74,9 +69,6 @@ namespace Lucene.Net.Documents
 		{
 			return new Field(new LD.TextField(name, value, LD.Field.Store.NO));
 		}
-
-		public string Name() { return inner.Name; }
-		public string StringValue() { return inner.GetStringValue(); }
 	}
 
 	/// <summary>Dates as index terms whose order is the dates' order (the form range queries use).</summary>
@@ -118,7 +110,6 @@ namespace Lucene.Net.Index
 
 		public string Field() { return field; }
 		public string Text() { return text; }
-		public override string ToString() { return field + ":" + text; }
 	}
 
 	public sealed class TermDocs
@@ -289,9 +280,6 @@ namespace Lucene.Net.Search
 		/// <summary>1 unless set.</summary>
 		public float GetBoost() { return inner.Boost; }
 		public void SetBoost(float boost) { inner.Boost = boost; }
-
-		public string ToString(string field) { return inner.ToString(field); }
-		public override string ToString() { return inner.ToString(); }
 	}
 
 	public class BooleanQuery : Query
@@ -321,8 +309,6 @@ namespace Lucene.Net.Search
 
 		public int Length() { return top.ScoreDocs.Length; }
 		public Document Doc(int n) { return new Document(searcher.Doc(top.ScoreDocs[n].Doc)); }
-		public float Score(int n) { return top.ScoreDocs[n].Score; }
-		public int Id(int n) { return top.ScoreDocs[n].Doc; }
 	}
 
 	public class IndexSearcher

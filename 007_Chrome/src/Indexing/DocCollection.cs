@@ -83,11 +83,6 @@ namespace Chrome.Indexing
 					collections.Add(new MailFolderCollection(folder));
 			return collections;
 		}
-
-		public override string ToString()
-		{
-			return Name;
-		}
 	}
 
 	/// <summary>A mail folder of the store, read through MAPI tables.</summary>
