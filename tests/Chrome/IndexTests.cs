@@ -120,6 +120,18 @@ namespace Tests.Chrome
 		}
 
 		[Fact]
+		public void ThousandsOfDistinctWordsIndexAndSearch()
+		{
+			ChromeIndex index = new ChromeIndex(options);
+			index.OpenIndex();
+			for (int i = 1; i <= 3000; i++)
+				index.AddDocument(Mail(i.ToString(), "b" + i, "b" + i, DateTime.Now));
+			Assert.Equal(3000, index.CloseIndex(false));
+			Assert.Equal(new[] { "1234" }, Ids(index.Search("b1234")));
+			index.CloseSearch();
+		}
+
+		[Fact]
 		public void MissingIndexHasSizeZeroAndLockedIndexIsUnlocked()
 		{
 			Assert.Equal(0, ChromeIndex.IndexSize(options));
