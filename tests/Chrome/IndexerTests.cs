@@ -24,6 +24,7 @@ namespace Tests.Chrome
 		readonly Options options;
 		readonly Indexer indexer;
 		readonly ArrayList messages = new ArrayList();
+		readonly Hashtable completeWhenLastShown = new Hashtable();
 		int overalls, clears;
 
 		public IndexerTests()
@@ -50,7 +51,7 @@ namespace Tests.Chrome
 		}
 
 		public void OnOverall(Indexer sender, bool clearall) { overalls++; if (clearall) clears++; }
-		public void OnUpdateTask(Indexer sender, int index) { Assert.NotNull(sender.Tasks[index]); }
+		public void OnUpdateTask(Indexer sender, int index) { completeWhenLastShown[index] = ((IndexerTask) sender.Tasks[index]).Progress.IsComplete; }
 		public void OnMessage(Indexer sender, MessageString message) { messages.Add(message); }
 
 		void Run(bool rebuild)
@@ -85,6 +86,7 @@ namespace Tests.Chrome
 			// The first run listed the store's folders.
 			Assert.Contains(options.Collections.Cast<DocCollection>(), c => c.Name == "Inbox");
 			Assert.Equal(4, indexer.Tasks.Count);
+			Assert.Equal(new object[] { true, true, true, true }, Enumerable.Range(0, 4).Select(i => completeWhenLastShown[i]));
 			Assert.Equal(new[] { "Lunch on Friday" }, Find("place"));
 			Assert.Equal(new[] { "Budget review" }, Find("budget"));
 			Assert.Equal(new[] { "Budget review" }, Find("from:kim"));

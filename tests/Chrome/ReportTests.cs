@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Chrome;
+using Chrome.Indexing;
 using Chrome.Support;
 using Chrome.UI;
 using JalveTix.AddIns;
@@ -84,6 +87,42 @@ namespace Tests.Chrome
 			int hash = "Chrome.UI".GetHashCode() ^ "OnClick".GetHashCode() ^ "InvalidOperationException".GetHashCode();
 			Form draft = Draft();
 			Assert.Contains(Controls(draft), c => c.Text.Contains(string.Format("[H:{0:X}]", hash)));
+		}
+
+		[Fact]
+		public void AHaltedIndexingRunIsOneErrorWithOneReportOffer()
+		{
+			Indexer indexer = AddIn.Me.Indexer;
+			indexer.Start(false);
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!indexer.IsIdle && watch.Elapsed < TimeSpan.FromSeconds(60))
+				Application.DoEvents();
+			foreach (string file in Directory.GetFiles(AddIn.Me.Options.DataPath("Index/Lucene"), "segments_*"))
+				File.WriteAllText(file, "abc");
+			IndexerForm window = IndexerForm.CurrentForm;
+			window.ShowFront();
+
+			ArrayList offers = new ArrayList();
+			Timer timer = new Timer { Interval = 200 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+				{
+					offers.Add(form.Text);
+					form.Close();
+				}
+			};
+			timer.Start();
+			indexer.Start(false);
+			watch.Restart();
+			while (watch.Elapsed < TimeSpan.FromSeconds(3) || !indexer.IsIdle && watch.Elapsed < TimeSpan.FromSeconds(60))
+				Application.DoEvents();
+			timer.Stop();
+			Assert.NotNull(indexer.Exception);
+			Assert.Equal(new[] { "Program Error" }, offers.Cast<string>());
+			Assert.Contains(Controls(window), c => c.Text.StartsWith("Finished: 1 Error"));
+			Assert.Contains(Controls(Application.OpenForms.OfType<IndexerNotifyForm>().Single()), c => c.Text.StartsWith("Fatal error while indexing.  Indexing stopped."));
+			window.Close();
 		}
 
 		[Fact]

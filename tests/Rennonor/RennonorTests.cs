@@ -202,21 +202,25 @@ namespace Tests.Rennonor
 		[Fact]
 		public void ListViewExSortsThroughItsColumnComparers()
 		{
-			using (ListViewEx list = new ListViewEx())
+			using (Form form = new Form())
 			{
+				ListViewEx list = new ListViewEx();
 				list.View = View.Details;
+				form.Controls.Add(list);
+				form.Show();
 				list.Columns.Add(new ColumnHeaderEx("Text", 80, HorizontalAlignment.Left, SortOrder.Ascending, null));
 				list.Columns.Add(new ColumnHeaderEx("Number", 80, HorizontalAlignment.Right, SortOrder.Ascending, new NumberComparer()));
 				list.Columns.Add(new ColumnHeaderEx("Date", 80, HorizontalAlignment.Center, SortOrder.Descending, new DateComparer()));
-				foreach (string[] row in new string[][] { new[] { "b", "10", "2020-01-02" }, new[] { "a", "9", "" }, new[] { "c", "100", "2021-05-01" } })
+				foreach (string[] row in new string[][] { new[] { "b", "10", "2020-01-02" }, new[] { "a", "9", "" }, new[] { "c", "100", "2021-05-01" }, new[] { "d", "1", "2019-07-07" } })
 					list.Items.Add(new ListViewItem(row));
 
+				Assert.Equal(new[] { "b", "a", "c", "d" }, Column(list, 0));
 				list.SelectedColumn = 1;
-				Assert.Equal(new[] { "9", "10", "100" }, Column(list, 1));
+				Assert.Equal(new[] { "1", "9", "10", "100" }, Column(list, 1));
 				list.SelectedColumn = 0;
-				Assert.Equal(new[] { "a", "b", "c" }, Column(list, 0));
+				Assert.Equal(new[] { "a", "b", "c", "d" }, Column(list, 0));
 				list.SelectedColumn = 2;
-				Assert.Equal(new[] { "c", "b", "a" }, Column(list, 0));
+				Assert.Equal(new[] { "c", "b", "d", "a" }, Column(list, 0));
 			}
 		}
 

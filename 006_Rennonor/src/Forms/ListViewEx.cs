@@ -136,7 +136,7 @@ namespace Rennonor.Forms {
 			}
 			public int Compare(object x, object y) {
 				if ((listView.SelectedColumn < 0) || (listView.SelectedColumn >= listView.Columns.Count))
-					return -1;
+					return 0;
 
 				ColumnHeaderEx columnHeader = listView.Columns[listView.SelectedColumn] as ColumnHeaderEx;
 				// The column's own comparer is used if it has one, otherwise the shared

@@ -64,7 +64,7 @@ namespace Chrome.Indexing
 	/// Runs the IndexWorker over the options' collections and tells the registered viewers, on the
 	/// UI thread, how it goes: the worker reports through the safe_* members, as it did to the
 	/// indexer window, and they become tasks, progress and messages here. Each folder is a task;
-	/// "Error:", "Warning:" and "Info:" lines are messages, errors and warnings count as errors.
+	/// "Error:", "Halted:", "Warning:" and "Info:" lines are messages, all but Info count as errors.
 	/// </summary>
 	public class Indexer
 	{
@@ -208,6 +208,7 @@ namespace Chrome.Indexing
 			exception = e.Exception;
 			if (task != null)
 				task.Progress.IsComplete = true;
+			UpdateTask();
 			if (!stopping && exception == null)
 			{
 				overall.Progress.Done = overall.Progress.Total = folder;
@@ -217,19 +218,21 @@ namespace Chrome.Indexing
 			worker = null;
 			idleTimer.Dispose();
 			Overall(false);
-			if ((e.TotalErrors > 0 || e.TotalWarnings > 0) && AddIn.Me != null)
+			if ((e.TotalErrors > 0 || e.TotalWarnings > 0) && e.Exception == null && AddIn.Me != null)
 				Post(delegate { Feedback(e); });
 		}
 
-		/// <summary>After a run with errors, offers to send them as a feedback report.</summary>
+		/// <summary>
+		/// After a run with errors, offers to send them as a feedback report; a halted run's
+		/// exception is offered by the viewers instead.
+		/// </summary>
 		private void Feedback(IndexWorker.FinishedEventArgs e)
 		{
 			string[] lines = new string[messages.Count];
 			for (int i = 0; i < lines.Length; i++)
 				lines[i] = messages[i].ToString();
-			Chrome.Support.FeedbackReport report = new Chrome.Support.FeedbackReport(e.Exception,
-				e.Exception != null ? "Fatal indexing error" : string.Format("Indexing Feedback ({0} errors/{1} warnings)", e.TotalErrors, e.TotalWarnings),
-				"indexing errors");
+			Chrome.Support.FeedbackReport report = new Chrome.Support.FeedbackReport(null,
+				string.Format("Indexing Feedback ({0} errors/{1} warnings)", e.TotalErrors, e.TotalWarnings), "indexing errors");
 			report.AddObject("IndexingErrorCounts", e.ToString());
 			report.AddObject("IndexingErrors", string.Join(System.Environment.NewLine, lines));
 			report.Send();
@@ -248,6 +251,7 @@ namespace Chrome.Indexing
 				{
 					if (task != null)
 						task.Progress.IsComplete = true;
+					UpdateTask();
 					folder = int.Parse(m.Groups[2].Value);
 					overall.Progress.Done = folder - 1;
 					overall.Progress.Total = int.Parse(m.Groups[3].Value);
@@ -339,7 +343,7 @@ namespace Chrome.Indexing
 			if (task != null)
 				task.Details += line + System.Environment.NewLine;
 			MessageLevel level;
-			if (line.StartsWith("Error: "))
+			if (line.StartsWith("Error: ") || line.StartsWith("Halted: "))
 				level = MessageLevel.Error;
 			else if (line.StartsWith("Warning: "))
 				level = MessageLevel.Warning;

@@ -200,7 +200,7 @@ namespace Chrome.UI
 				switch (sender.State)
 				{
 					case Chrome.Indexing.Indexer.IndexerState.Idle:
-						labelMessage.Text = "Indexing complete";
+						labelMessage.Text = sender.Exception == null ? "Indexing complete" : "Fatal error while indexing.  Indexing stopped.";
 						if (sender.OverallTask.Errors == 0)
 							buttonAction.Text = "&Search!";
 						else
