@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Chrome;
 using Chrome.Registration;
@@ -120,6 +121,19 @@ namespace Tests.Chrome
 			Find<Button>(form, "buttonSend").PerformClick();
 			Assert.Equal(16, Directory.GetFiles(Path.Combine(store.Root, "Sent Items")).Length);
 			Assert.True(DateTime.Now - RegistrationKey.Load().EvalStart > TimeSpan.FromDays(19));
+		}
+
+		[Fact]
+		public void TheReferralWindowClosesOnCancelAndOnEscape()
+		{
+			ReferralForm form = new ReferralForm(false);
+			form.Show();
+			form.CancelButton.PerformClick();
+			Assert.True(form.IsDisposed);
+			form = new ReferralForm(false);
+			form.Show();
+			typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { Keys.Escape });
+			Assert.True(form.IsDisposed);
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Tests.Chrome
 	{
 
 		/// <summary>While the action runs, answers the first modal window that shows a button named so.</summary>
-		static int Answer(string button, Action action, Action<Form> before = null)
+		internal static int Answer(string button, Action action, Action<Form> before = null)
 		{
 			int answered = 0;
 			Timer timer = new Timer { Interval = 200 };

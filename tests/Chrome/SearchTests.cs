@@ -72,6 +72,25 @@ namespace Tests.Chrome
 		}
 
 		[Fact]
+		public void TheResultsWindowsSearchButtonSitsInsideItAndSearches()
+		{
+			Index();
+			SearchForm form = TypeInToolbar("lunch");
+			Control top = form.Controls.Cast<Control>().Single(c => c.Dock == DockStyle.Top);
+			ComboBox box = top.Controls.OfType<ComboBox>().Single();
+			Button button = top.Controls.OfType<Button>().Single();
+			foreach (int width in new[] { form.Width, 900, 400 })
+			{
+				form.Width = width;
+				StartTests.Pump();
+				Assert.True(box.Right < button.Left && button.Right <= form.ClientSize.Width, box.Bounds + " " + button.Bounds + " " + form.ClientSize);
+			}
+			box.Text = "budget";
+			button.PerformClick();
+			Assert.Equal(new[] { "Budget review" }, Titles(form));
+		}
+
+		[Fact]
 		public void ASearchIsRefusedOnceTheTrialIsOverAndTheFreeSearchesUsed()
 		{
 			Index();

@@ -106,13 +106,19 @@ namespace Tests.Chrome
 			Assert.Contains("<UpgradedMajor>1</UpgradedMajor>", File.ReadAllText(OptionsFile));
 		}
 
-		[Fact]
-		public void CheckForUpdatesOffersTheNewerVersion()
+		static int FreePort()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint) probe.LocalEndpoint).Port;
 			probe.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void CheckForUpdatesOffersTheNewerVersion()
+		{
+			int port = FreePort();
 			string file = Path.Combine(store.Root, "Setup.exe");
 			File.WriteAllText(file, "version 99");
 			UpdateServer server = new UpdateServer(port, "99.0.0.0", file, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerKey.xml")));
@@ -133,6 +139,23 @@ namespace Tests.Chrome
 			{
 				server.Stop();
 			}
+		}
+
+		[Fact]
+		public void CheckForUpdatesSaysSoWhenNoNewerVersionIsFound()
+		{
+			int port = FreePort();
+			UpdateServer server = new UpdateServer(port, "1.0.0.0", typeof(StartTests).Assembly.Location, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerKey.xml")));
+			Options options = Options.Load(OptionsFile, new AddInInfo());
+			options.UpdaterUrl = server.ManifestUrl;
+			options.Save();
+			Start();
+			string said = null;
+			server.Start();
+			Assert.Equal(1, ReportTests.Answer("OK", ChromeBar.CheckForUpdatesAction, box => said = box.Text));
+			Assert.Equal("Lookout", said);
+			server.Stop();
+			Assert.Equal(1, ReportTests.Answer("OK", ChromeBar.CheckForUpdatesAction));
 		}
 
 		[Fact]

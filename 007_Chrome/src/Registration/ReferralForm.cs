@@ -47,6 +47,7 @@ namespace Chrome.Registration
 			buttonCancel.SetBounds(308, 306, 80, 26);
 			buttonCancel.Text = "Cancel";
 			buttonCancel.DialogResult = DialogResult.Cancel;
+			buttonCancel.Click += delegate { Close(); };
 			Controls.AddRange(new Control[] { labelIntro, listPeople, labelNote, textNote, labelStatus, buttonSend, buttonCancel });
 			CancelButton = buttonCancel;
 			ClientSize = new Size(400, 344);

@@ -33,7 +33,7 @@ namespace Chrome.Search
 			Text = "{0} Search";
 			Panel top = new Panel();
 			top.Dock = DockStyle.Top;
-			top.Height = 32;
+			top.Size = new Size(584, 32);
 			query.SetBounds(8, 5, 480, 21);
 			query.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
 			query.KeyDown += new KeyEventHandler(query_KeyDown);

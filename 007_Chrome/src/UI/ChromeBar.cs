@@ -59,7 +59,8 @@ namespace Chrome.UI
 
 		public static void CheckForUpdatesAction()
 		{
-			AddIn.Me.SysTray.CheckForUpdates();
+			if (!AddIn.Me.SysTray.CheckForUpdates())
+				MessageBox.Show("No newer version of " + AddIn.Me.Info.Name + " was found.", AddIn.Me.Info.Name);
 		}
 
 		public static void ReportABugAction()
