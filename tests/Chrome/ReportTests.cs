@@ -5,12 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Chrome;
-using Chrome.Indexing;
 using Chrome.Support;
 using Chrome.UI;
 using JalveTix.AddIns;
 using Tests.MapiLib;
 using Xunit;
+using Indexer = Chrome.Indexing.Indexer;
 
 namespace Tests.Chrome
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Rennonor.Diagnostics;
 using Rennonor.Forms;
 
-using Chrome.FileEx;
 using Chrome.UI;
 
 namespace Chrome.Indexing

@@ -40,14 +40,14 @@ namespace Chrome.Indexing
 		Thread	thread = null ;		// Thread to do background work, or null to not use a thread
 		bool	stoprequest = false ;
 		
-		Indexer	form;
+		IIndexerWindow	form;
 		bool		async;
 
 		/// <summary>
 		/// Options are copied so settings changed while indexing runs do not affect this run. The
 		/// idle timer starts here so idle time is already measured by the first PauseUntilIdle.
 		/// </summary>
-		public IndexWorker(Indexer form, Options options, bool rebuild)
+		public IndexWorker(IIndexerWindow form, Options options, bool rebuild)
 		{
 			indexDirectory = options.DataPath("Index");
 			this.options = options.Copy();

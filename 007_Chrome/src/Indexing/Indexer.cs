@@ -27,6 +27,24 @@ namespace Chrome.Indexing
 		void OnMessage(Indexer sender, MessageString message);
 	}
 
+	/// <summary>What IndexWorker reports to: the Indexer, or the older indexer window.</summary>
+	public interface IIndexerWindow
+	{
+		string safe_labelProgress_Text { get; set; }
+		void safe_StartProgressBars(int max, bool hide);
+		void safe_StartSubProgressBar(int max, bool update);
+		void safe_IncrementProgress(int subProgress, int totalProgress);
+		string safe_labelDocument_Text { set; }
+		string safe_labelPerformance_Text { set; }
+		string safe_form_Text { set; }
+		string safe_labelError_Text { set; }
+		Color safe_labelError_ForeColor { get; set; }
+		bool safe_checkBoxDetails_Checked { set; }
+		string safe_textBoxInfo_Text { get; set; }
+		void safe_Show();
+		IndexerWindowState safe_indexerWindowState { get; }
+	}
+
 	/// <summary>How far a task is: Done of Total, either -1 while unknown.</summary>
 	public class TaskProgress
 	{
@@ -66,7 +84,7 @@ namespace Chrome.Indexing
 	/// indexer window, and they become tasks, progress and messages here. Each folder is a task;
 	/// "Error:", "Halted:", "Warning:" and "Info:" lines are messages, all but Info count as errors.
 	/// </summary>
-	public class Indexer
+	public class Indexer : IIndexerWindow
 	{
 		public enum IndexerState
 		{
@@ -240,7 +258,7 @@ namespace Chrome.Indexing
 
 		// The worker's reports
 
-		internal string safe_labelProgress_Text
+		public string safe_labelProgress_Text
 		{
 			get { return labelProgress; }
 			set
@@ -263,11 +281,11 @@ namespace Chrome.Indexing
 			}
 		}
 
-		internal void safe_StartProgressBars(int max, bool hide)
+		public void safe_StartProgressBars(int max, bool hide)
 		{
 		}
 
-		internal void safe_StartSubProgressBar(int max, bool update)
+		public void safe_StartSubProgressBar(int max, bool update)
 		{
 			if (task == null)
 				return;
@@ -276,7 +294,7 @@ namespace Chrome.Indexing
 			UpdateTask();
 		}
 
-		internal void safe_IncrementProgress(int subProgress, int totalProgress)
+		public void safe_IncrementProgress(int subProgress, int totalProgress)
 		{
 			if (task != null && subProgress >= 0)
 			{
@@ -286,7 +304,7 @@ namespace Chrome.Indexing
 		}
 
 		/// <summary>The item being indexed: each one set counts toward the rate.</summary>
-		internal string safe_labelDocument_Text
+		public string safe_labelDocument_Text
 		{
 			get { return labelDocument; }
 			set
@@ -297,24 +315,24 @@ namespace Chrome.Indexing
 			}
 		}
 
-		internal string safe_labelPerformance_Text { get; set; }
-		internal string safe_form_Text { get; set; }
-		internal bool safe_checkBoxDetails_Checked { get; set; }
+		public string safe_labelPerformance_Text { get; set; }
+		public string safe_form_Text { get; set; }
+		public bool safe_checkBoxDetails_Checked { get; set; }
 
-		internal string safe_labelError_Text
+		public string safe_labelError_Text
 		{
 			get { return labelError; }
 			set { labelError = value; }
 		}
 
-		internal Color safe_labelError_ForeColor
+		public Color safe_labelError_ForeColor
 		{
 			get { return labelErrorColor; }
 			set { labelErrorColor = value; }
 		}
 
 		/// <summary>The log: what is appended is one line per message.</summary>
-		internal string safe_textBoxInfo_Text
+		public string safe_textBoxInfo_Text
 		{
 			get { return textInfo; }
 			set
@@ -327,12 +345,12 @@ namespace Chrome.Indexing
 		}
 
 		/// <summary>The worker wants the indexer shown: an error or a warning came.</summary>
-		internal void safe_Show()
+		public void safe_Show()
 		{
 			Overall(false);
 		}
 
-		internal IndexerWindowState safe_indexerWindowState
+		public IndexerWindowState safe_indexerWindowState
 		{
 			get { return suspend ? IndexerWindowState.Hidden : IndexerWindowState.Normal; }
 		}

@@ -15,10 +15,11 @@ using Rennonor.Diagnostics;
 using Rennonor.Forms;
 
 using Lucene.Net.Index;
+using BugBox = Chrome.Support.BugBox;
 
 namespace Chrome.Indexing
 {
-	public class IndexerForm : Chrome.UI.ChromeForm
+	public class IndexerForm : Chrome.UI.ChromeForm, IIndexerWindow
 	{
 		#region Member Data
 		private IndexerWindowState state = IndexerWindowState.Hidden;
@@ -130,7 +131,7 @@ namespace Chrome.Indexing
 			this.options_Changed(options, null);
 
 			// Ensure we shut down any running indexers when the application exits
-			UI.UICleanup.Cleanup += new UI.UICleanup.UICleanupHandler(this.UICleanup_Cleanup);
+			UI.UICleanup.UICleanupObj.Cleanup += new UI.UICleanup.UICleanupHandler(this.UICleanup_Cleanup);
 
 			// Save certain designer property values.
 			// ResetStopped() will restore these,
@@ -650,12 +651,12 @@ namespace Chrome.Indexing
 		#endregion
 	
 		#region SafeThreadCalls
-		internal string safe_form_Text 
+		public string safe_form_Text 
 		{
 			get { return SafeGet(this); }
 			set { SafeSet(this, value); }
 		}
-		internal string safe_labelProgress_Text 
+		public string safe_labelProgress_Text 
 		{
 			get { return SafeGet(this.labelProgress); }
 			set { SafeSet(this.labelProgress, value); }
@@ -667,55 +668,55 @@ namespace Chrome.Indexing
 				new object[] {});
 		}
 
-		internal void safe_IncrementProgress(int subProgress, int totalProgress)
+		public void safe_IncrementProgress(int subProgress, int totalProgress)
 		{
 			SafeInvoke(new MethodInvokerIntInt(this.IncrementProgress), 
 				new object[] {subProgress, totalProgress});
 		}
 
-		internal void safe_StartProgressBars(int max, bool hide)
+		public void safe_StartProgressBars(int max, bool hide)
 		{
 			SafeInvoke(new MethodInvokerIntBool(this.StartProgressBars), 
 				new object[] {max, hide});
 		}
 
-		internal void safe_StartSubProgressBar(int max, bool update)
+		public void safe_StartSubProgressBar(int max, bool update)
 		{
 			SafeInvoke(new MethodInvokerIntBool(this.StartSubProgressBar), 
 				new object[] {max, update});
 		}
 
-		internal string safe_textBoxInfo_Text
+		public string safe_textBoxInfo_Text
 		{
 			get { return SafeGet(this.textBoxInfo); }
 			set { SafeSet(this.textBoxInfo, value); }
 		}
-		internal string safe_labelDocument_Text
+		public string safe_labelDocument_Text
 		{
 			get { return SafeGet(this.labelDocument); }
 			set { SafeSet(this.labelDocument, value); }
 		}
-		internal string safe_labelPerformance_Text
+		public string safe_labelPerformance_Text
 		{
 			get { return SafeGet(this.labelPerformance); }
 			set { SafeSet(this.labelPerformance, value); }
 		}
-		internal string safe_labelError_Text
+		public string safe_labelError_Text
 		{
 			get { return SafeGet(this.labelErrors); }
 			set { SafeSet(this.labelErrors, value); }
 		}
-		internal Color safe_labelError_ForeColor
+		public Color safe_labelError_ForeColor
 		{
 			get { return (Color)SafeGet(this.labelErrors, "ForeColor"); }
 			set { SafeSet(this.labelErrors, "ForeColor", value); }
 		}
-		internal bool safe_checkBoxDetails_Checked
+		public bool safe_checkBoxDetails_Checked
 		{
 			get { return (bool)this.SafeGet(this.checkBoxDetails, "Checked"); }
 			set { this.SafeSet(this.checkBoxDetails, "Checked", value); }
 		}
-		internal IndexerWindowState safe_indexerWindowState
+		public IndexerWindowState safe_indexerWindowState
 		{
 			get { return (IndexerWindowState)this.SafeGet(this, "State"); }
 			set { this.SafeSet(this, "State", value); }
@@ -725,7 +726,7 @@ namespace Chrome.Indexing
 			SafeInvoke(new BoolInvoker(this.Start), 
 				new object[] {rebuild});
 		}
-		internal void safe_Show()
+		public void safe_Show()
 		{
 			SafeInvoke(new MethodInvoker(base.Show), 
 				new object[] {});
