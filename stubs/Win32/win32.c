@@ -54,6 +54,28 @@ int UnregisterHotKey(int hwnd, int id)
 	return 0;
 }
 
+/*
+ * user32: with no window manager, no window is ever minimized, and there is nobody to ask for the
+ * foreground: a window handle is answered as Windows answers for a shown, unminimized window,
+ * and a zero handle, which is no window, fails.
+ */
+int IsIconic(void *hwnd)
+{
+	(void) hwnd;
+	return 0;
+}
+
+int ShowWindowAsync(void *hwnd, int cmd)
+{
+	(void) cmd;
+	return hwnd != NULL;
+}
+
+int SetForegroundWindow(void *hwnd)
+{
+	return hwnd != NULL;
+}
+
 /* user32: no native control answers messages here. */
 intptr_t SendMessage(void *hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam)
 {
@@ -79,10 +101,19 @@ unsigned short GlobalAddAtom(const char *name)
 
 /*
  * shell32 and user32 icons. Under Mono an icon handle is a libgdiplus image, so the icon handed
- * out is a blank image of the asked size, and DestroyIcon disposes of it.
+ * out is a blank image of the asked size, and DestroyIcon disposes of it. GDI+ is started here
+ * when the process has not started it yet.
  */
 typedef int (*create_bitmap_fn)(int, int, int, int, void *, void **);
 typedef int (*dispose_image_fn)(void *);
+
+struct startup_input {
+	uint32_t version;
+	void *debug_callback;
+	int suppress_background_thread;
+	int suppress_external_codecs;
+};
+typedef int (*startup_fn)(uintptr_t *, const struct startup_input *, void *);
 
 static void *gdiplus(const char *name)
 {
@@ -105,6 +136,7 @@ struct shfileinfo {
 #define SHGFI_ICON 0x100
 #define SHGFI_SMALLICON 0x1
 #define PixelFormat32bppARGB 0x26200A
+#define GdiplusNotInitialized 18
 
 intptr_t SHGetFileInfoW(const uint16_t *path, unsigned int attributes, struct shfileinfo *info,
 	unsigned int size, unsigned int flags)
@@ -113,8 +145,16 @@ intptr_t SHGetFileInfoW(const uint16_t *path, unsigned int attributes, struct sh
 	memset(info, 0, sizeof *info);
 	if (flags & SHGFI_ICON) {
 		create_bitmap_fn create = (create_bitmap_fn) gdiplus("GdipCreateBitmapFromScan0");
+		startup_fn startup = (startup_fn) gdiplus("GdiplusStartup");
+		struct startup_input input = { 1, NULL, 0, 0 };
+		uintptr_t token;
 		int side = (flags & SHGFI_SMALLICON) ? 16 : 32;
-		if (!create || create(side, side, 0, PixelFormat32bppARGB, NULL, &info->hIcon) != 0)
+		if (!create)
+			return 0;
+		int status = create(side, side, 0, PixelFormat32bppARGB, NULL, &info->hIcon);
+		if (status == GdiplusNotInitialized && startup && startup(&token, &input, NULL) == 0)
+			status = create(side, side, 0, PixelFormat32bppARGB, NULL, &info->hIcon);
+		if (status != 0)
 			return 0;
 	}
 	return 1;

@@ -292,5 +292,17 @@ namespace Tests.Rennonor
 				Assert.False(form.Visible);
 			}
 		}
+
+		[Fact]
+		public void ShowAppBringsAShownFormForward()
+		{
+			using (Form form = new Form())
+			{
+				form.Show();
+				FormUtil.ShowApp(form);
+				Assert.True(form.Visible);
+				Assert.Equal(FormWindowState.Normal, form.WindowState);
+			}
+		}
 	}
 }
