@@ -59,11 +59,6 @@ namespace Rennonor.Forms {
 			Invalidate();
 		}
 
-		protected override void OnForeColorChanged(EventArgs e) {
-			base.OnForeColorChanged(e);
-			Invalidate();
-		}
-
 		protected override void OnPaint(PaintEventArgs e) {
 			Graphics g = e.Graphics;
 			Rectangle inside = new Rectangle(1, 1, Width - 2, Height - 2);
