@@ -31,12 +31,10 @@ namespace LookoutAddIn
                 if (Directory.Exists(Path.GetDirectoryName(fileName)) == false)
                     Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 
-                    StreamWriter writer = File.AppendText(fileName);
-                
                 s = DateTime.Now.ToString() + " " + s;
 
-                writer.WriteLine(s);
-                writer.Close();
+                using (StreamWriter writer = File.AppendText(fileName))
+                    writer.WriteLine(s);
             }
             catch (Exception)
             {

@@ -2,7 +2,10 @@ using System;
 using System.Reflection;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Threading;
+using System.Xml;
 
 namespace LookoutAddIn
 {
@@ -27,12 +30,15 @@ namespace LookoutAddIn
                 DirectoryInfo dirInfo = new DirectoryInfo(patchLocation);
                 FileInfo[] files = dirInfo.GetFiles();
 
-                // First, we try to run any executables there.
+                // First, we try to run any executables there that the update server's signed manifest vouches for.
                 foreach (FileInfo file in files)
                 {
                     if (file.Extension.ToLower() == ".exe")
                     {
-                        RunPatch(Path.Combine(patchLocation, file.FullName), patchSource);
+                        if (IsSigned(file.FullName))
+                            RunPatch(Path.Combine(patchLocation, file.FullName), patchSource);
+                        else
+                            log.Error("Not running patch file that no signed manifest vouches for: " + file.FullName);
                     }
                 }
 
@@ -120,16 +126,50 @@ namespace LookoutAddIn
                         Thread.Sleep(500);
 
                     log.Debug("Patch is installed!");
+
+                    patched = true;
+
+                    log.Debug("Removing Patchfile: " + patchFile);
+                    File.Delete(patchFile);
+                    File.Delete(patchFile + ManifestSuffix);
 				}
-
-                patched = true;
-
-                log.Debug("Removing Patchfile: " + patchFile);
-                File.Delete(patchFile);
+                p.Dispose();
 			}
             catch (Exception e)
             {
                 log.Error("Caught exception trying to execute patch: " + e.Message);
+            }
+        }
+
+        // The update manifest the downloader keeps beside a patch: signed by the update server, it gives the patch's MD5.
+        private const string ManifestSuffix = ".xml";
+
+        private static bool IsSigned(string patchFile)
+        {
+            if (!File.Exists(patchFile + ManifestSuffix))
+                return false;
+            try
+            {
+                XmlDocument manifest = new XmlDocument();
+                manifest.PreserveWhitespace = true;
+                manifest.XmlResolver = null;
+                manifest.Load(patchFile + ManifestSuffix);
+                XmlNodeList signatures = manifest.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+                XmlElement md5 = manifest.DocumentElement["MD5"];
+                if (signatures.Count != 1 || md5 == null)
+                    return false;
+                SignedXml signed = new SignedXml(manifest);
+                signed.LoadXml((XmlElement) signatures[0]);
+                RSACryptoServiceProvider key = new RSACryptoServiceProvider();
+                using (StreamReader reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("LookoutAddIn.LookoutDownloadPubKey.xml")))
+                    key.FromXmlString(reader.ReadToEnd());
+                using (MD5 hash = MD5.Create())
+                using (FileStream file = File.OpenRead(patchFile))
+                    return signed.CheckSignature(key) && md5.InnerText.Trim() == BitConverter.ToString(hash.ComputeHash(file)).Replace("-", "");
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 

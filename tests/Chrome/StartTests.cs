@@ -93,17 +93,43 @@ namespace Tests.Chrome
 		}
 
 		[Fact]
-		public void APatchIsRunBeforeTheLoadAndUpgradesTheOptions()
+		public void ASignedPatchIsRunBeforeTheLoadAndUpgradesTheOptionsAndAnUnsignedOneIsNot()
 		{
 			string patches = AppUpdater.PatchDirectory;
 			Directory.CreateDirectory(patches);
-			string patch = Path.Combine(patches, "patch.exe");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer.exe"), patch, true);
+			string serverExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer.exe");
+			string foreign = Path.Combine(patches, "foreign.exe");
+			File.Copy(serverExe, foreign, true);
+			string offered = Path.Combine(store.Root, "patch.exe");
+			File.Copy(serverExe, offered, true);
+			UpdateServer server = new UpdateServer(FreePort(), "99.0.0.0", offered, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerKey.xml")));
+			server.Start();
+			UpdateCompleteEventArgs done = null;
+			try
+			{
+				AppUpdater updater = new AppUpdater(null);
+				updater.UpdateUrl = server.ManifestUrl;
+				updater.OnUpdateComplete += (s, e) => done = e;
+				updater.Downloader.Start();
+				for (int i = 0; i < 300 && done == null; i++)
+				{
+					Pump(1);
+					System.Threading.Thread.Sleep(100);
+				}
+			}
+			finally
+			{
+				server.Stop();
+			}
+			Assert.True(done.UpdateSucceeded, done.ErrorMessage);
 			if (File.Exists(OptionsFile))
 				File.Delete(OptionsFile);
 			Start();
-			Assert.False(File.Exists(patch));
+			Assert.False(File.Exists(done.NewFile));
+			Assert.False(File.Exists(done.NewFile + ".xml"));
+			Assert.True(File.Exists(foreign));
 			Assert.Contains("<UpgradedMajor>1</UpgradedMajor>", File.ReadAllText(OptionsFile));
+			File.Delete(foreign);
 		}
 
 		static int FreePort()

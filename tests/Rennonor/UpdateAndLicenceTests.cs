@@ -76,6 +76,7 @@ namespace Tests.Rennonor
 			Assert.Equal(AppUpdater.PatchDirectory, Path.GetDirectoryName(done.NewFile));
 			Assert.Equal(seen.MD5, SignedXmlHelper.ComputeMD5(done.NewFile));
 			File.Delete(done.NewFile);
+			File.Delete(done.NewFile + ".xml");
 		}
 
 		[Fact]

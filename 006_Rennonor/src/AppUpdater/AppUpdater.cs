@@ -63,7 +63,8 @@ namespace Rennonor.AppUpdater
 	/// <summary>
 	/// Checks an update server for a newer version of AssemblyToUpdate and downloads it. The
 	/// download goes into the folder the add-in's loader installs patches from at the next start
-	/// (Patch in the local application data). Its events are raised on the thread that made the
+	/// (Patch in the local application data), with the signed manifest beside it (its name and
+	/// ".xml"), by which the loader checks it. Its events are raised on the thread that made the
 	/// updater where that thread has a message loop.
 	/// </summary>
 	public class AppUpdater : Component, ISupportInitialize
@@ -168,6 +169,7 @@ namespace Rennonor.AppUpdater
 				if (File.Exists(e.NewFile))
 					File.Delete(e.NewFile);
 				File.Move(partial, e.NewFile);
+				manifest.XML.Save(e.NewFile + ".xml");
 				e.UpdateSucceeded = true;
 			}
 			catch (Exception x)
