@@ -104,11 +104,18 @@ namespace RemoveBar
                 string[] configFiles = Directory.GetFiles(configPath, "Options.*");
                 foreach(string configFile in configFiles)
                 {
-                    Chrome.Configuration.Options options = Chrome.Configuration.Options.Load(configFile, info);
-                    DeleteChromeDirectory(options.DataDirectory);
-                    // The settings file is deleted only after its data folder was tried. If Load
-                    // throws, the outer catch ends the loop and the remaining files stay.
-                    File.Delete(configFile);
+                    // The settings file is deleted only after its data folder was tried. A failure
+                    // with one file leaves the remaining files to be wiped.
+                    try
+                    {
+                        Chrome.Configuration.Options options = Chrome.Configuration.Options.Load(configFile, info);
+                        DeleteChromeDirectory(options.DataDirectory);
+                        File.Delete(configFile);
+                    }
+                    catch
+                    {
+                        Console.WriteLine("Could not wipe the data directory of " + configFile);
+                    }
                 }
                 
             }

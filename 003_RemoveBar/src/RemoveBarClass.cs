@@ -24,7 +24,8 @@ namespace RemoveBar
                 if (args[i] == "/W") cleanConfig = true;
                 if (args[i] == "/R") removeBar = true;
             }
-            if (removeBar) RemoveBar(args[i]);
+            if (removeBar && i < args.Length) RemoveBar(args[i]);
+            else if (removeBar) Console.WriteLine("/R needs the name of the toolbar to remove");
             if (cleanConfig) CleanupConfig();
             return 0;
         }
@@ -36,16 +37,15 @@ namespace RemoveBar
                 string index = Path.Combine(dir, "Index");
                 string logs = Path.Combine(dir, "Log Files");
                 Console.WriteLine("wiping dir: " + dir);
-                // If Index or Log Files is missing, the IOException ends the method and later
-                // deletes are skipped.
-                Directory.Delete(index, true);
-                Directory.Delete(logs, true);
+                // Index and Log Files are each removed where they exist.
+                if (Directory.Exists(index)) Directory.Delete(index, true);
+                if (Directory.Exists(logs)) Directory.Delete(logs, true);
                 // Not recursive, so the folder is removed only when nothing else is left in it.
                 Directory.Delete(dir, false);
             }
             catch (IOException)
             {
-                // this is fine (the dir is already gone)
+                // this is fine (the dir is not empty, or already gone)
             }
             catch (Exception e)
             {
@@ -62,14 +62,21 @@ namespace RemoveBar
                 string[] files = Directory.GetFiles(info.LocalAppDataDirectory, "options.*");
                 foreach (string file in files)
                 {
-                    Chrome.Configuration.Options opt = Chrome.Configuration.Options.Load(file, info);
-                    DeleteChromeDirectory(opt.DataDirectory);
-                    File.Delete(file);
+                    // A failure with one option file leaves the others to be wiped.
+                    try
+                    {
+                        Chrome.Configuration.Options opt = Chrome.Configuration.Options.Load(file, info);
+                        DeleteChromeDirectory(opt.DataDirectory);
+                        File.Delete(file);
+                    }
+                    catch
+                    {
+                        Console.WriteLine("Could not wipe the data directory of " + file);
+                    }
                 }
             }
             catch
             {
-                // Any failure stops the loop, so later option files are left in place.
                 Console.WriteLine("Could not find data directory to wipe");
             }
         }
