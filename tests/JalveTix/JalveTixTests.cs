@@ -108,6 +108,9 @@ namespace Tests.JalveTix
 			using (Folder inbox = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox))
 			{
 				MAPIList list = new MAPIList(ns, inbox.StoreID, inbox.EntryID);
+				object[] copied = new object[2];
+				list.CopyTo(copied, 0);
+				Assert.All(copied, o => Assert.IsType<MAPIItem>(o));
 				MAPIItem[] all = list.Cast<MAPIItem>().ToArray();
 				Assert.Equal(2, all.Length);
 				MAPIItem budget = all.Single(i => i.Subject == "Budget review");

@@ -159,9 +159,10 @@ namespace JalveTix.AddIns
 
       protected void InitializeBar()
       {
-         // Passing false deletes each control permanently rather than for the session only.
-         foreach ( Microsoft.Office.Core.CommandBarControl control in msoBar.Controls )
-            control.Delete(false);
+         // Passing false deletes each control permanently rather than for the session only. The
+         // last goes first, so the live collection's positions stay put while it shrinks.
+         for ( int i = msoBar.Controls.Count; i >= 1; i-- )
+            msoBar.Controls[i].Delete(false);
       }
       //-------------------------
 
@@ -754,11 +755,16 @@ namespace JalveTix.AddIns
 					}
 				}
 
-				var ah = new MyAxHost();
 				// A fresh bitmap is made for Picture because the first one has been overwritten
-				// with the mask.
-				Button.Picture	= ah.IPictureDisp(m_Icon.ToBitmap());
-				Button.Mask    = ah.IPictureDisp(bitmap);
+				// with the mask. Each picture holds its own copy, so the bitmaps and the host go
+				// once the pictures are made.
+				using (var ah = new MyAxHost())
+				using (Bitmap picture = m_Icon.ToBitmap())
+				{
+					Button.Picture	= ah.IPictureDisp(picture);
+					Button.Mask    = ah.IPictureDisp(bitmap);
+				}
+				bitmap.Dispose();
 
 			}
 			catch (Exception e)

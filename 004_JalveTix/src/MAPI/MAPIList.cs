@@ -119,9 +119,8 @@ namespace JalveTix.MAPI
 
 		public void CopyTo(Array array, int index)
 		{
-			// CopyTo uses Items without SetupFolder, so Count or enumeration must have run first;
-			// otherwise Items is null.
-			foreach (Item item in Items)
+			// The same MAPIItems the enumeration yields.
+			foreach (MAPIItem item in this)
 				array.SetValue(item, index++);
 		}
 
@@ -272,8 +271,10 @@ namespace JalveTix.MAPI
             public void Reset()
             {
 				outer.SetupFolder();
-				// Each Reset builds a new table enumerator from the current filter; the previous
-				// one is not disposed here.
+				// Each Reset builds a new table enumerator from the current filter, and disposes
+				// the previous one.
+				if (mapiTableEnumerator != null)
+					mapiTableEnumerator.Dispose();
 				mapiTableEnumerator = new MAPITableEnumerator(outer.folder.Name,
 					outer.folder.StoreID, outer.folder.EntryID, outer.Props, outer.filterUtc);
 				mapiTableEnumerator.Reset();

@@ -194,6 +194,8 @@ namespace JalveTix.MAPI
 			_curRow = 0;
 			try
 			{
+				if (_mapiFolder != null)
+					_mapiFolder.Dispose();
 				_mapiFolder = _mapiSession.GetFolderFromId(_folderStoreId, _folderEntryId);
 
 				_mapiFolder.Fields = _props.GetProps();

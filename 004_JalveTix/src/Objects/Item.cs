@@ -692,8 +692,10 @@ namespace JalveTix.Objects
                         if (folderobj != null)
                         {
                             string storeid = folderobj.StoreID;
-                            MapiLib.MapiItem mapiitem = mapisession.GetItemFromId(storeid, itemid);
-                            mapiitem.Delete();
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(folderobj))
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(folderobj);
+                            using (MapiLib.MapiItem mapiitem = mapisession.GetItemFromId(storeid, itemid))
+                                mapiitem.Delete();
                         }
                         else
                             Method("Delete");

@@ -316,10 +316,12 @@ namespace JalveTix.Objects
                         Outlook.MailItem mailitem = sentitems.Items[sentitems.Items.Count] as Outlook.MailItem;
                         if (mailitem != null)
                         {
-                            Item itm = new Item(mailitem);
-                            currentuseraddr = itm.SenderEmail;
+                            using (Item itm = new Item(mailitem))
+                                currentuseraddr = itm.SenderEmail;
                         }
                     }
+                    if (sentitems != null && System.Runtime.InteropServices.Marshal.IsComObject(sentitems))
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(sentitems);
                 }
             }
             catch
@@ -334,7 +336,8 @@ namespace JalveTix.Objects
 
 		public override string ToString()
 		{
-			return string.Format("NameSpace({0})", Mailbox.ToString());
+			using (Folder mailbox = Mailbox)
+				return string.Format("NameSpace({0})", mailbox.ToString());
         }
 
         #region ISubFolders Members

@@ -439,9 +439,11 @@ namespace JalveTix.Objects
 		private void SystemEvents_SessionEnding(object sender, Microsoft.Win32.SessionEndingEventArgs e)
 		{
 				Log.Debug("Received system shutdown event. {0} {1}", e.Cancel, e.Reason);
-				// Closes and releases every explorer when the Windows session ends.
-				foreach (OlkObjects.Explorer exp in explorers)
+				// Closes and releases every explorer when the Windows session ends, the last first,
+				// as each close takes one from the live collection.
+				for (int i = explorers.Count; i >= 1; i--)
 				{
+					OlkObjects.Explorer exp = explorers[i];
 					exp.Close();
 					if (Marshal.IsComObject(exp)) Marshal.ReleaseComObject(exp);
 				}
