@@ -1,7 +1,12 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Rennonor.Collections;
@@ -10,6 +15,7 @@ using Rennonor.Exceptions;
 using Rennonor.Forms;
 using Rennonor.Security;
 using Rennonor.Timers;
+using Rennonor.Web;
 using TimeFormatter = Rennonor.Timers.TimeFormatter;
 using Rennonor.Wizard;
 using Rennonor.Xml;
@@ -113,6 +119,10 @@ namespace Tests.Rennonor
 				doc.SelectSingleNode("/manifest/version").InnerText = "9.9";
 				Assert.False(SignedXmlHelper.Verify(doc, publicKey));
 				Assert.False(SignedXmlHelper.Verify(file, new RSACryptoServiceProvider(1024).ToXmlString(false)));
+				File.WriteAllText(file, "<manifest><note>Новая версия</note></manifest>");
+				SignedXmlHelper.Sign(file, container);
+				Assert.True(SignedXmlHelper.Verify(file, publicKey));
+				Assert.Contains("Новая версия", File.ReadAllText(file));
 			}
 			finally
 			{
@@ -122,6 +132,68 @@ namespace Tests.Rennonor
 			File.WriteAllText(file, "abc");
 			Assert.Equal("900150983CD24FB0D6963F7D28E17F72", SignedXmlHelper.ComputeMD5(file));
 			Assert.Throws<RennonorException>(() => SignedXmlHelper.ComputeMD5(Path.Combine(dir, "none")));
+		}
+
+		[Fact]
+		public void FileListenerTakesAPlainFileNameInTheCurrentFolder()
+		{
+			string old = Path.Combine(dir, "to-2000-01-01-00.00.00-plain.log");
+			File.WriteAllText(old, "old");
+			File.SetLastWriteTime(old, DateTime.Now.AddDays(-30));
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try
+			{
+				FileListener listener = new FileListener("plain.log");
+				listener.Write("line");
+				listener.Close();
+			}
+			finally
+			{
+				Environment.CurrentDirectory = cwd;
+			}
+			Assert.Equal("line", File.ReadAllText(Path.Combine(dir, "plain.log")));
+			Assert.False(File.Exists(old));
+		}
+
+		[Fact]
+		public void BackgroundRequestRetriedFromItsFailureHandlerRunsAgain()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			new Thread(() =>
+			{
+				byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n3\r\nabc\r\n");
+				try
+				{
+					for (;;)
+						using (TcpClient client = server.AcceptTcpClient())
+						{
+							client.GetStream().Read(new byte[4096], 0, 4096);
+							client.GetStream().Write(head, 0, head.Length);
+							Thread.Sleep(100);
+						}
+				}
+				catch (SocketException) {}
+			}) { IsBackground = true }.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint) server.LocalEndpoint).Port + "/";
+			ManualResetEvent retried = new ManualResetEvent(false);
+			BackgroundRequest first = new BackgroundRequest();
+			first.RequestComplete += (ok, stream) =>
+			{
+				BackgroundRequest again = new BackgroundRequest();
+				again.RequestComplete += (ok2, stream2) => retried.Set();
+				again.BeginRequest(url);
+			};
+			first.BeginRequest(url);
+			try
+			{
+				Assert.True(retried.WaitOne(10000));
+			}
+			finally
+			{
+				server.Stop();
+			}
 		}
 
 		[Fact]
@@ -241,6 +313,33 @@ namespace Tests.Rennonor
 				PreviousStep = previous;
 				NextStep = next;
 				ShowStep += delegate { Shown++; };
+			}
+		}
+
+		[FormSetting("Text")]
+		class RememberedForm : Form
+		{
+			public RememberedForm(string name, IContainer components)
+			{
+				Name = name;
+				new FormSettings(components).Form = this;
+			}
+		}
+
+		[Fact]
+		public void FormSettingsBringBackTheFormsPropertiesFromTheLastClose()
+		{
+			string name = "f" + Guid.NewGuid().ToString("N");
+			using (Container components = new Container())
+			{
+				RememberedForm form = new RememberedForm(name, components);
+				form.Show();
+				form.Text = "kept";
+				form.Close();
+				RememberedForm again = new RememberedForm(name, components);
+				again.Show();
+				Assert.Equal("kept", again.Text);
+				again.Close();
 			}
 		}
 

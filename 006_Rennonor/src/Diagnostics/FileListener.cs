@@ -118,6 +118,6 @@ namespace Rennonor.Diagnostics
 		}
 
 		private string filename { get { return Path.GetFileName( file ); } }
-		private string directory { get { return Path.GetDirectoryName( file ); } }
+		private string directory { get { return Path.GetDirectoryName( Path.GetFullPath( file ) ); } }
 	}
 }

@@ -56,6 +56,16 @@ namespace Rennonor.Forms
 		}
 
 		/// <summary>
+		/// The form whose settings are kept. The designer writes it into the form's code, which
+		/// sets it again at run time.
+		/// </summary>
+		public Form Form
+		{
+			get { return m_Form; }
+			set { DesignerSetForm(value); }
+		}
+
+		/// <summary>
 		/// The old form's handlers are removed before the new ones are added, so switching forms
 		/// never doubles them. In design mode no events are hooked at all.
 		/// </summary>
@@ -88,9 +98,10 @@ namespace Rennonor.Forms
 			Stream stream = null;
 			try
 			{
-				// FileMode.Open throws when no settings file exists yet, and the exception leaves
-				// Form_Load.
-				stream = GetStream( FileMode.Open );
+				// Before the first save there is no settings file yet; an empty one is made, and the
+				// form keeps its own values.
+				stream = GetStream( FileMode.OpenOrCreate );
+				if ( stream.Length == 0 ) return;
 				m_Settings = (Hashtable) new BinaryFormatter().Deserialize( stream );
 				foreach( FormSettingAttribute setting in GetAttributes() )
 					if ( m_Settings.Contains( setting.Property ) ) SetValue( setting.Property, m_Settings[setting.Property] );
@@ -123,13 +134,13 @@ namespace Rennonor.Forms
 			return m_Form.GetType().GetCustomAttributes(typeof(FormSettingAttribute), true);
 		}
 		/// <summary>
-		/// Each dotted segment is read as a public property, starting from this component: "A.B"
-		/// reads this.A, then B on that. An unknown name makes GetProperty return null, and the
+		/// Each dotted segment is read as a public property, starting from the form: "A.B" reads
+		/// the form's A, then B on that. An unknown name makes GetProperty return null, and the
 		/// next call throws.
 		/// </summary>
 		private object GetValue(string property)
 		{
-			object result = this;
+			object result = m_Form;
 			foreach(string property1 in property.Split(new char[] { '.' }))
 			{
 				result = result.GetType().GetProperty(property1).GetValue(result, null);
@@ -142,7 +153,7 @@ namespace Rennonor.Forms
 		private void SetValue(string property, object value)
 		{
 			int dot = property.LastIndexOf('.');
-			object owner = dot < 0 ? this : GetValue(property.Substring(0, dot));
+			object owner = dot < 0 ? m_Form : GetValue(property.Substring(0, dot));
 			owner.GetType().GetProperty(property.Substring(dot + 1)).SetValue(owner, value, null);
 		}
 		/// <summary>

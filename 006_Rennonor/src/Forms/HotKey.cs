@@ -14,6 +14,7 @@ namespace Rennonor.Forms
 		private ushort m_msgId;
 		private char m_hotkey;
 		private HotKeyFlags m_modifiers;
+		private IntPtr m_hWnd;
 
 		[System.Runtime.InteropServices.DllImport("user32.dll")]
 		private static extern bool RegisterHotKey(
@@ -57,11 +58,11 @@ namespace Rennonor.Forms
 			System.Diagnostics.Process proc = System.Diagnostics.Process.GetCurrentProcess();
 			// MainWindowHandle is zero when the process has no main window, and the key is then
 			// tied to the calling thread.
-			IntPtr hWnd = proc.MainWindowHandle;
+			m_hWnd = proc.MainWindowHandle;
 
 			uint modifiers = (uint)m_modifiers;
 			// Key is passed as a virtual-key code, so letters must be upper case ('A' is 0x41).
-			if(!RegisterHotKey((int)hWnd, m_msgId, modifiers, m_hotkey))
+			if(!RegisterHotKey((int)m_hWnd, m_msgId, modifiers, m_hotkey))
 			{
 				Log.Error("Could not register hot key {0}", m_name);
 				return false;
@@ -71,7 +72,7 @@ namespace Rennonor.Forms
 
 		public void Unregister()
 		{
-			if(!UnregisterHotKey(0, m_msgId))
+			if(!UnregisterHotKey((int)m_hWnd, m_msgId))
 			{
 				Log.Error("Could not unregister hot key: {0}", m_name);
 			}

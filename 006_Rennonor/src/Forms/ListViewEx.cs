@@ -328,9 +328,9 @@ namespace Rennonor.Forms {
 			m_VScrollBarWidth = 0;
 			this.ListViewItemSorter = new ListViewItemComparer(this);
 
-			SmallImageList = new ImageList();
+			SmallImageList = new ImageList(components);
 			SmallImageList.ImageSize = new Size(16, 16);
-			LargeImageList = new ImageList();
+			LargeImageList = new ImageList(components);
 			LargeImageList.ImageSize = new Size(32, 32);
 			Bitmap image = this.GetArrowBitmap(ArrowType.Ascending);
 			Bitmap image1 = this.GetArrowBitmap(ArrowType.Descending);

@@ -75,7 +75,7 @@ namespace Rennonor.Security
 			
 			// Save the signed XML document to a file specified
 			// using the passed string.
-			XmlTextWriter xmltw = new XmlTextWriter(xmlFilePath, Encoding.ASCII);
+			XmlTextWriter xmltw = new XmlTextWriter(xmlFilePath, Encoding.UTF8);
 			// The original file is overwritten in place; indenting changes whitespace after
 			// signing, so verification depends on canonicalization tolerating it.
 			xmltw.Formatting =Formatting.Indented;

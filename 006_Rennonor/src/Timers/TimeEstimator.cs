@@ -34,6 +34,9 @@ namespace Rennonor.Timers {
 			this.max = max;
 			last_time = start_time = DateTime.Now;
 			rate = 0;
+			last_sample = 0;
+			wait_interval = 5;
+			last_secondsRemaining = 0;
 		}
 
 		/// <summary>

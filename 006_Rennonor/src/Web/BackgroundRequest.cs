@@ -93,6 +93,7 @@ namespace Rennonor.Web
 				string msg = "Async IO read failure for {0}, {1}";
 			    Object[] args = {this.m_url, ex.Message};
 				Log.Error(msg, args);
+				if(myRequestState.response != null) myRequestState.response.Close();
 				lock(m_outstandingRequests)
 				{
 					m_outstandingRequests[m_url] = null;
@@ -134,11 +135,12 @@ namespace Rennonor.Web
 			}
 			catch (Exception) 
 			{
-				myRequestState.OnComplete(false);
+				myRequestState.responseStream.Close();
 		    lock(m_outstandingRequests)
 		    {
 			m_outstandingRequests[m_url] = null;
 		    }
+				myRequestState.OnComplete(false);
 			} 
 		}
 		

@@ -91,6 +91,7 @@ namespace Rennonor.Wizard.Controls
 					System.Diagnostics.Trace.WriteLine(textPos.ToString());
 					g.DrawString(itemLine, this.Font, brush, textPos, strFormat);
 				}
+				strFormat.Dispose();
 			}
 		}
 	}
