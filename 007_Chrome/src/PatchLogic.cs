@@ -32,7 +32,7 @@ namespace Chrome
                     startInf.FileName = "regsvr32.exe";
                     startInf.Arguments = string.Format("{0} \"{1}\"", "/s /u", redemptionFullPath);
 
-                    Process.Start(startInf);
+                    Process.Start(startInf).WaitForExit();
                     File.Delete(redemptionFullPath);
                 }
 			}

@@ -117,6 +117,9 @@ namespace Tests.Chrome
 
 			index.OpenIndex();
 			Assert.Equal(3, index.CloseIndex(true));
+			// Once optimizing has renumbered the documents, the old delete is not made again.
+			index.OpenIndex();
+			Assert.Equal(3, index.CloseIndex(true));
 		}
 
 		[Fact]

@@ -176,8 +176,9 @@ namespace Chrome.Indexing
 		/// themselves.
 		/// </summary>
 		protected void OnFinished(FinishedEventArgs e) {
-			if (m != null)
-				m(this, e);
+			FinishedEventHandler handler = m;
+			if (handler != null)
+				handler(this, e);
 		}
 
 
@@ -231,7 +232,7 @@ namespace Chrome.Indexing
 				form.safe_StartProgressBars(total_collectionItems, false);
 				form.safe_StartSubProgressBar(Int32.MaxValue, true);
 				// Update the label
-				form.safe_labelProgress_Text = form.safe_labelProgress_Text + total_collections.ToString("###,##0") + " found";
+				form.safe_labelProgress_Text = "counting folders... " + total_collections.ToString("###,##0") + " found";
 				
 				timeEst.Start(total_collectionItems);
 

@@ -203,10 +203,12 @@ namespace Chrome.Indexing
 		/// <summary>Asks the run to stop; it stops after the item at hand.</summary>
 		public void Stop()
 		{
-			if (worker != null)
+			// The worker's thread clears the field when the run ends.
+			IndexWorker running = worker;
+			if (running != null)
 			{
 				stopping = true;
-				worker.Stop();
+				running.Stop();
 			}
 		}
 

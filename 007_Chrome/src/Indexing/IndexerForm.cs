@@ -928,12 +928,21 @@ namespace Chrome.Indexing
 		// Indexing complete
 		private void worker_Finished(object sender, IndexWorker.FinishedEventArgs e)
 		{
+			// Raised on the worker's thread: the handler is queued onto the UI thread, where it
+			// reads the controls and clears worker, without waiting for a UI thread that may be
+			// waiting for the worker in Stop.
+			if (this.InvokeRequired)
+			{
+				SafeInvoke(new IndexWorker.FinishedEventHandler(this.worker_Finished), 
+					new object[] {sender, e});
+				return;
+			}
+
 			// This flag prevents a second feedback report from being sent for a failure that has
 			// already been reported as fatal.
 			bool exceptionThrown = false;
 
-			// ResetStopped is queued onto the UI thread, because this handler is raised by the
-			// worker. Each call also raises IndexStopped.
+			// ResetStopped, which also raises IndexStopped, is queued once per run.
 			safe_ResetStopped();
 			checkBoxRebuild.Checked = false;
 
@@ -968,8 +977,6 @@ namespace Chrome.Indexing
 					rep.AddObject("IndexingErrors", textBoxInfo.Text);
 					rep.Send();
 				}
-
-			safe_ResetStopped();
 
 			this.safe_ShowIndexCompleteForm();
 

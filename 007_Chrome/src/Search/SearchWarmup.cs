@@ -31,8 +31,11 @@ namespace Chrome.Search {
                 // the thread wakes for a change to count.
                 Thread.Sleep(waitTime * 1000);
                 ChromeIndex index = new ChromeIndex(options);
-                index.Search("mail");
-                index.CloseSearch();
+                try {
+                    index.Search("mail");
+                } finally {
+                    index.CloseSearch();
+                }
                 index = null;
                 options = null;
                 Log.Debug("Search warmup completed");

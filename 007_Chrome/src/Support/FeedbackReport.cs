@@ -52,6 +52,7 @@ namespace Chrome.Support
 			myReportBox.SendReport += new System.EventHandler( myReportBox_SendReport );
 			myReportBox.DontAskBugAgain += new System.EventHandler( myReportBox_DontAskBugAgain );
 			myReportBox.ShowDialog();
+			myReportBox.Dispose();
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace Chrome.UI
 			menu.CommandBar.Controls.Add(Button("Report a &Bug", delegate { ReportABugAction(); }));
 			menu.CommandBar.Controls.Add(Button("Make a Su&ggestion", delegate { MakeASuggestionAction(); }));
 			menu.CommandBar.Controls.Add(Button(string.Format("{0} &Help", AddIn.Me.Info.Name), delegate { HelpEx.ShowHelp(null, AddIn.Me.Info.HelpFile); }));
-			menu.CommandBar.Controls.Add(Button(string.Format("&About {0}", AddIn.Me.Info.Name), delegate { new AboutForm().ShowDialog(); }));
+			menu.CommandBar.Controls.Add(Button(string.Format("&About {0}", AddIn.Me.Info.Name), delegate { using (AboutForm about = new AboutForm()) about.ShowDialog(); }));
 			Controls.Add(menu);
 		}
 

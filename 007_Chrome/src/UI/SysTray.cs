@@ -64,16 +64,16 @@ public class SysTray : System.Windows.Forms.Form
             options.Changed += new EventHandler(this.options_Changed);
         }
 
+        // The assembly and the manifest address are set even with automatic checks off, for a
+        // poller started later from the options and for Check for Updates.
+        appNetworkUpdate.AssemblyToUpdate = System.Reflection.Assembly.GetExecutingAssembly();
+        string manifestUrl = AddIn.Me.Info.HttpProductUrl + "/download/Version.xml" ;
+        manifestUrl += "?userid="+UserGuid+"&ver="+AddIn.Me.Info.Version;
+        // The options' UpdaterUrl, where there is one, wins over the product's own.
+        if (appNetworkUpdate.UpdateUrl.Length == 0)
+            appNetworkUpdate.UpdateUrl = manifestUrl;
         if (autoCheckUpdates)
-        {
-            appNetworkUpdate.AssemblyToUpdate = System.Reflection.Assembly.GetExecutingAssembly();
-            string manifestUrl = AddIn.Me.Info.HttpProductUrl + "/download/Version.xml" ;
-            manifestUrl += "?userid="+UserGuid+"&ver="+AddIn.Me.Info.Version;
-            // The options' UpdaterUrl, where there is one, wins over the product's own.
-            if (appNetworkUpdate.UpdateUrl.Length == 0)
-                appNetworkUpdate.UpdateUrl = manifestUrl;
             appNetworkUpdate.Poller.Start();
-        }
 
         if (sysTrayIcon != null)
         {
@@ -268,6 +268,7 @@ public class SysTray : System.Windows.Forms.Form
         AboutForm   aboutForm = new AboutForm ();
         aboutForm.ShowDialog ();
         aboutForm.Activate ();
+        aboutForm.Dispose ();
     }
 
     private void click_Help(object sender, System.EventArgs e)
@@ -342,8 +343,8 @@ public class SysTray : System.Windows.Forms.Form
                 BeginNotify ();
                 this.Text = "Update Available";
                 notifyForm.labelMessage.Text = string.Format (
-                    "A new version {0} of {1} is available!  " + vm.NewVersionComment + 
-                    " Would you like to download it now?", vm.AvailableVersion, AddIn.Me.Info.Name);
+                    "A new version {0} of {1} is available!  {2}" + 
+                    " Would you like to download it now?", vm.AvailableVersion, AddIn.Me.Info.Name, vm.NewVersionComment);
                 notifyForm.linkLabelRelNotes.Text = "Release Notes";
                 notifyForm.linkLabelRelNotes.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelRelNotes_LinkClicked);
                 notifyForm.button1.Text = "&Yes";
@@ -352,21 +353,28 @@ public class SysTray : System.Windows.Forms.Form
                 notifyForm.button.Click += new System.EventHandler(this.Cancel_Click);
                 notifyForm.Reveal ();
             }
-            else if (vm.NoticeMessage != null && vm.NoticeMessage.Length > 0 && vm.NoticeMessage != AddIn.Me.Options.NoticeLastMessage)
+            else if (vm.NoticeMessage != null && vm.NoticeMessage.Length > 0)
             {
-                AddIn.Me.Options.NoticeLastMessage = vm.NoticeMessage;
-                AddIn.Me.Options.NoticeLastDisplay = DateTime.MinValue;
-                AddIn.Me.Options.Save ();
+                // A new notice starts unshown; a notice seen before comes back after its reminder
+                // interval.
+                if (vm.NoticeMessage != AddIn.Me.Options.NoticeLastMessage)
+                {
+                    AddIn.Me.Options.NoticeLastMessage = vm.NoticeMessage;
+                    AddIn.Me.Options.NoticeLastDisplay = DateTime.MinValue;
+                    AddIn.Me.Options.Save ();
+                }
 
                 string  noticeRegistry = vm.NoticeRegistry;
                 if (noticeRegistry == null ||
                     noticeRegistry.Length == 0 ||
-                    Microsoft.Win32.Registry.CurrentUser.OpenSubKey (noticeRegistry) == null &&
-                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey (noticeRegistry) == null)
+                    !KeyExists (Microsoft.Win32.Registry.CurrentUser, noticeRegistry) &&
+                    !KeyExists (Microsoft.Win32.Registry.LocalMachine, noticeRegistry))
                 {
                     int           days = int.Parse (vm.NoticeReminderInterval);
                     System.TimeSpan reminderTimespan = new System.TimeSpan (days, 0, 0, 0, 0);
-                    if (days > 0 && (AddIn.Me.Options.NoticeLastDisplay + reminderTimespan) < DateTime.Now)
+                    // A notice with no reminder interval is shown once.
+                    if ((days > 0 || AddIn.Me.Options.NoticeLastDisplay == DateTime.MinValue) &&
+                        (AddIn.Me.Options.NoticeLastDisplay + reminderTimespan) < DateTime.Now)
                     {
                         AddIn.Me.Options.NoticeLastMessage = vm.NoticeMessage;
                         AddIn.Me.Options.NoticeLastDisplay = DateTime.Now;
@@ -393,6 +401,12 @@ public class SysTray : System.Windows.Forms.Form
             updateFlag = false;
         }
         return (updateFlag);
+    }
+
+    private static bool KeyExists (Microsoft.Win32.RegistryKey root, string name)
+    {
+        using (Microsoft.Win32.RegistryKey key = root.OpenSubKey (name))
+            return key != null;
     }
 
     // Callback when new version finished downloading
@@ -448,8 +462,10 @@ public class SysTray : System.Windows.Forms.Form
             }
             notifyForm.Reveal ();
         }
-        catch
-        {}
+        catch (Exception ee)
+        {
+            Log.Error (ee, "Systray: Caught exception showing the update download result");
+        }
     }
 
     #endregion // Check for Updates
@@ -529,7 +545,10 @@ public class SysTray : System.Windows.Forms.Form
             notifyForm.linkLabelRelNotes.Visible = false;
             notifyForm.Show ();
         }
-        catch {}
+        catch (Exception ee)
+        {
+            Log.Error (ee, "Systray: Caught exception starting the update download");
+        }
 
     }
 
