@@ -336,11 +336,11 @@ namespace RemoveBar
 			}
 		}
 
-		static private void CleanObject( object foo )
+		static private void CleanObject( object obj )
 		{
 			// ReleaseComObject returns the remaining count for this wrapper. Above zero means
 			// other references still keep the COM object alive.
-			int count = Marshal.IsComObject( foo ) ? Marshal.ReleaseComObject( foo ) : 0;
+			int count = Marshal.IsComObject( obj ) ? Marshal.ReleaseComObject( obj ) : 0;
 
 			if ( count > 0 ) 
 				Console.WriteLine( "warning - non zero ref count to obj!" );
