@@ -85,64 +85,63 @@ namespace RemoveBar
         {
             Microsoft.Office.Interop.Outlook.Application app = null;
             Microsoft.Office.Interop.Outlook.NameSpace ns = null;
-            Microsoft.Office.Interop.Outlook.Explorers es = null;
-            Microsoft.Office.Interop.Outlook.MAPIFolder mi = null;
-            Microsoft.Office.Interop.Outlook.Explorer e = null;
-            Microsoft.Office.Core.CommandBars cbs = null;
+            Microsoft.Office.Interop.Outlook.Explorers explorers = null;
+            Microsoft.Office.Interop.Outlook.MAPIFolder folder = null;
+            Microsoft.Office.Interop.Outlook.Explorer explorer = null;
+            Microsoft.Office.Core.CommandBars bars = null;
             try
             {
                 app = new Microsoft.Office.Interop.Outlook.ApplicationClass();
                 ns = app.GetNamespace("MAPI");
                 ns.Logon("", "", true, true);
-                es = app.Explorers;
-                ArrayList foo = new ArrayList();
-                int x = es.Count;
+                explorers = app.Explorers;
+                ArrayList barsToRemove = new ArrayList();
                 // With no explorer window open there are no command bars to search, so showing the
                 // Inbox creates one.
-                if (x == 0)
+                if (explorers.Count == 0)
                 {
-                    mi = ns.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
-                    mi.Display(); 
+                    folder = ns.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
+                    folder.Display(); 
                 }
                 // DoEvents pumps messages until the new explorer window registers.
-                while (es.Count == 0)
+                while (explorers.Count == 0)
                 {
                     Console.WriteLine("waiting...");
                     System.Windows.Forms.Application.DoEvents();
                 }
                 // Office collections are 1-based.
-                for (int i = 1; i <= es.Count; i++)
+                for (int i = 1; i <= explorers.Count; i++)
                 {
-                    e = es[i];
-                    cbs = e.CommandBars;
-                    foreach (Microsoft.Office.Core.CommandBar cb in cbs)
+                    explorer = explorers[i];
+                    bars = explorer.CommandBars;
+                    foreach (Microsoft.Office.Core.CommandBar bar in bars)
                     {
                        // Matching is case-insensitive. Matches are kept and deleted after the loop
                        // so the collection is not changed while it is enumerated; other bars are
                        // released at once.
-                       if (String.Compare(cb.Name,name,true) == 0)
-                            foo.Add(cb);
+                       if (String.Compare(bar.Name,name,true) == 0)
+                            barsToRemove.Add(bar);
                         else
-                            CleanObject(cb);
+                            CleanObject(bar);
                     }
-                    CleanObject(e);
+                    CleanObject(explorer);
                     // Nulled after release so the finally block does not release it a second time.
-                    e = null;
-                    CleanObject(cbs);
-                    cbs = null;
+                    explorer = null;
+                    CleanObject(bars);
+                    bars = null;
                 }
-                foreach (Microsoft.Office.Core.CommandBar cb in foo)
+                foreach (Microsoft.Office.Core.CommandBar bar in barsToRemove)
                 {
-                    cb.Delete();
-                    CleanObject(cb);
+                    bar.Delete();
+                    CleanObject(bar);
                 }
-                foo.Clear();
-                foo = null;
+                barsToRemove.Clear();
+                barsToRemove = null;
                 // Closing the active explorer shuts the window this tool may have opened.
-                e = app.ActiveExplorer();
-                e.Close();
-                CleanObject(e);
-                e = null;
+                explorer = app.ActiveExplorer();
+                explorer.Close();
+                CleanObject(explorer);
+                explorer = null;
             }
             catch (Exception ex)
             {
@@ -151,26 +150,26 @@ namespace RemoveBar
             }
             finally
             {
-                if (mi != null)
+                if (folder != null)
                 {
-                    CleanObject(mi);
-                    mi = null;
+                    CleanObject(folder);
+                    folder = null;
                 }
-                if (e != null)
+                if (explorer != null)
                 {
-                    CleanObject(e);
-                    e = null;
+                    CleanObject(explorer);
+                    explorer = null;
                 }
 
-                if (cbs != null)
+                if (bars != null)
                 {
-                    CleanObject(cbs);
-                    cbs = null;
+                    CleanObject(bars);
+                    bars = null;
                 }
-                if (es != null)
+                if (explorers != null)
                 {
-                    CleanObject(es);
-                    es = null;
+                    CleanObject(explorers);
+                    explorers = null;
                 }
 
                 // Log off before releasing the namespace, and quit the application only after
@@ -192,12 +191,12 @@ namespace RemoveBar
             }
         }
 
-        private static void CleanObject(object foo)
+        private static void CleanObject(object obj)
         {
             // The return value is the wrapper's remaining reference count; above zero means
             // something still holds it.
-            int x = Marshal.ReleaseComObject(foo);
-            if (x > 0)
+            int count = Marshal.ReleaseComObject(obj);
+            if (count > 0)
                 Console.WriteLine("warning - non zero ref count to obj!");
         }  
 
