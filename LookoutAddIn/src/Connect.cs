@@ -81,15 +81,15 @@ namespace LookoutAddIn
 
                 foreach (RegistryKey k in keys)
                 {
-                    RegistryKey key2 = k.OpenSubKey(key);
+                    RegistryKey subKey = k.OpenSubKey(key);
 
-                    if (key2 != null)
+                    if (subKey != null)
                     {
-                        name = (string) key2.GetValue("Assembly");
+                        name = (string) subKey.GetValue("Assembly");
 
                         if (name != null)
                         {
-                            myLog.Debug("Found assembly from " + key2.Name + ": " + name);
+                            myLog.Debug("Found assembly from " + subKey.Name + ": " + name);
                             return name;
                         }
                     }
