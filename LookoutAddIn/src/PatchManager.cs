@@ -112,8 +112,7 @@ namespace LookoutAddIn
             {
                 Process p = new Process();
                 p.StartInfo.FileName = patchFile;
-                string args = "/S";
-                p.StartInfo.Arguments = args;
+                p.StartInfo.Arguments = "/S";
 
                 if (!p.Start())
                 {
