@@ -22,7 +22,7 @@ namespace LookoutAddIn
 
         public void CheckForPatch()
         {
-            string patchSource = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string installDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string patchLocation = GetTempPatchLocation();
             if (Directory.Exists(patchLocation))
             {
@@ -36,7 +36,7 @@ namespace LookoutAddIn
                     if (file.Extension.ToLower() == ".exe")
                     {
                         if (IsSigned(file.FullName))
-                            RunPatch(Path.Combine(patchLocation, file.FullName), patchSource);
+                            RunPatch(Path.Combine(patchLocation, file.FullName), installDir);
                         else
                             log.Error("Not running patch file that no signed manifest vouches for: " + file.FullName);
                     }
