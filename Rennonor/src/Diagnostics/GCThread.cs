@@ -34,8 +34,7 @@ namespace Rennonor.Diagnostics
 			{
 				// Interval is re-read each cycle, so a change takes effect after the current
 				// sleep.
-				TimeSpan iSpan = TimeSpan.FromSeconds( m_iSeconds );
-				Thread.Sleep( iSpan );
+				Thread.Sleep( TimeSpan.FromSeconds( m_iSeconds ) );
 				Rennonor.Diagnostics.Log.Debug( "GC thread kicking in: {0}", GC.GetTotalMemory(false) );
 				GC.Collect();
 				// Waiting for finalizers and collecting again also reclaims objects released by

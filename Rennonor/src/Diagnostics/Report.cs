@@ -58,8 +58,7 @@ namespace Rennonor.Diagnostics
                             items += (string)entry.Value;
                     }
 
-                    MD5Hash h = new MD5Hash(items);
-                    hashid = h.HexString;
+                    hashid = new MD5Hash(items).HexString;
                 }
                 catch (Exception e)
                 {

@@ -69,7 +69,7 @@ namespace Rennonor.Web
 				
 				// From the WebRequest.Create call, keep chaining in the
 				// asynchronous calls.
-				IAsyncResult r = (IAsyncResult) request.BeginGetResponse(new AsyncCallback(RespCallback), state);
+				request.BeginGetResponse(new AsyncCallback(RespCallback), state);
 			}
 		}
 		
@@ -79,20 +79,17 @@ namespace Rennonor.Web
 			RequestState myRequestState = (RequestState) asynchronousResult.AsyncState;
 		    try 
 			{
-				WebRequest myHttpWebRequest = myRequestState.request;
-				myRequestState.response = myHttpWebRequest.EndGetResponse(asynchronousResult);
+				myRequestState.response = myRequestState.request.EndGetResponse(asynchronousResult);
 				// Read the response into a Stream object.
 				Stream responseStream = myRequestState.response.GetResponseStream();
 				myRequestState.responseStream = responseStream;		
 				// Begin reading the contents of the response.
-				IAsyncResult asynchronousInputRead = responseStream.BeginRead(myRequestState.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack),myRequestState);
+				responseStream.BeginRead(myRequestState.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack),myRequestState);
 				return;					
 			} 
 			catch(Exception ex)
 			{
-				string msg = "Async IO read failure for {0}, {1}";
-			    Object[] args = {this.m_url, ex.Message};
-				Log.Error(msg, args);
+				Log.Error("Async IO read failure for {0}, {1}", this.m_url, ex.Message);
 				if(myRequestState.response != null) myRequestState.response.Close();
 				lock(m_outstandingRequests)
 				{
@@ -115,7 +112,7 @@ namespace Rennonor.Web
 				if(read > 0)
 				{
 					myRequestState.requestData.Append(myRequestState.bufferRead, read);
-					IAsyncResult asynchronousResult = responseStream.BeginRead(myRequestState.bufferRead, 
+					responseStream.BeginRead(myRequestState.bufferRead, 
 						0, BUFFER_SIZE, 
 						new AsyncCallback(ReadCallBack), myRequestState);
 					return;

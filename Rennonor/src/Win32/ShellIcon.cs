@@ -118,7 +118,6 @@ namespace Rennonor.Win32
 			// of any real folder.
 			Shell32.SHGetFileInfo(null, Shell32.FILE_ATTRIBUTE_DIRECTORY, ref shfi, (uint)Marshal.SizeOf(shfi), flags);
 
-			Icon myIcon = Icon.FromHandle(shfi.hIcon);
 			// return a clone, because the underlying handle will be disposed later
 			Icon iconReturn = (Icon) Icon.FromHandle(shfi.hIcon).Clone();
 			User32.DestroyIcon(shfi.hIcon); // free the handle
