@@ -168,9 +168,9 @@ namespace Rennonor.Diagnostics
         {
             try
             {
-                var c = Collect;
-                if (c != null)
-                    c(this, new EventArgs());
+                var collect = Collect;
+                if (collect != null)
+                    collect(this, new EventArgs());
             }
             catch (Exception e)
             {

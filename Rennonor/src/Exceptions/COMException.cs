@@ -16,18 +16,18 @@ namespace Rennonor.Exceptions
 		{
 			// The int HRESULT is cast to uint so negative codes compare with the unsigned
 			// constants.
-			uint type = (uint)inner.ErrorCode;
+			uint hresult = (uint)inner.ErrorCode;
 			uint code;
 
 			// E_ABORT is matched on its full value. Every other code is sorted by its low 16 bits
 			// only, whatever the facility; for example, 0x80070005 gives 0x0005, a
 			// SecurityException.
-			switch(type)
+			switch(hresult)
 			{
 				case E_ABORT: return new OperationAbortedException(msg, inner);
 			}
 
-			code = type&0xFFFF;
+			code = hresult&0xFFFF;
 			switch(code)
 			{
 				case 0x0005: return new SecurityException(msg, inner);

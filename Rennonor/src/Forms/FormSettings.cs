@@ -141,9 +141,9 @@ namespace Rennonor.Forms
 		private object GetValue(string property)
 		{
 			object result = m_Form;
-			foreach(string property1 in property.Split(new char[] { '.' }))
+			foreach(string segment in property.Split(new char[] { '.' }))
 			{
-				result = result.GetType().GetProperty(property1).GetValue(result, null);
+				result = result.GetType().GetProperty(segment).GetValue(result, null);
 			}
 			return result;
 		}

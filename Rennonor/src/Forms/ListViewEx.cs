@@ -332,14 +332,14 @@ namespace Rennonor.Forms {
 			SmallImageList.ImageSize = new Size(16, 16);
 			LargeImageList = new ImageList(components);
 			LargeImageList.ImageSize = new Size(32, 32);
-			Bitmap image = this.GetArrowBitmap(ArrowType.Ascending);
-			Bitmap image1 = this.GetArrowBitmap(ArrowType.Descending);
+			Bitmap ascendingArrow = this.GetArrowBitmap(ArrowType.Ascending);
+			Bitmap descendingArrow = this.GetArrowBitmap(ArrowType.Descending);
 			// The arrows go into both lists in the same order, so the two lists hold them at
 			// matching indices. ShowHeaderIcon uses the indices from the small list.
-			m_AscendingIndex = SmallImageList.Images.Add(image, Color.Transparent);
-			LargeImageList.Images.Add(image, Color.Transparent);
-			m_DescendingIndex = SmallImageList.Images.Add(image1, Color.Transparent);
-			LargeImageList.Images.Add(image1, Color.Transparent);
+			m_AscendingIndex = SmallImageList.Images.Add(ascendingArrow, Color.Transparent);
+			LargeImageList.Images.Add(ascendingArrow, Color.Transparent);
+			m_DescendingIndex = SmallImageList.Images.Add(descendingArrow, Color.Transparent);
+			LargeImageList.Images.Add(descendingArrow, Color.Transparent);
 
 			ImageListManager = new ImageListManager(SmallImageList);
 		}

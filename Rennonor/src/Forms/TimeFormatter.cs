@@ -24,9 +24,9 @@ namespace Rennonor.Forms
 				{
 					// Spans above about 2.1 billion seconds overflow Convert.ToInt32 and throw an
 					// OverflowException.
-					int ni = Convert.ToInt32(Math.Ceiling(parts[i]));
-					s = ni.ToString("#,##0") + " " + names[i];
-					if (ni != 1)
+					int rounded = Convert.ToInt32(Math.Ceiling(parts[i]));
+					s = rounded.ToString("#,##0") + " " + names[i];
+					if (rounded != 1)
 						s += "s";
 					break;
 				}
@@ -36,11 +36,11 @@ namespace Rennonor.Forms
 
 		public static string FormatPast(DateTime dt)
 		{
-			DateTime n = DateTime.Now;
-			TimeSpan pastSpan = n - dt;
+			DateTime now = DateTime.Now;
+			TimeSpan pastSpan = now - dt;
 			// Calendar-day difference, so 23:50 yesterday counts as "yesterday" even though it was
 			// only minutes ago.
-			TimeSpan dateSpan = n.Date - dt.Date;
+			TimeSpan dateSpan = now.Date - dt.Date;
 
 			string simpleTime = dt.ToShortTimeString();
             string fullDate = dt.Date.ToString("d-MMM-yy ") + simpleTime;

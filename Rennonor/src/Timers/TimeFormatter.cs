@@ -29,10 +29,10 @@ namespace Rennonor.Timers
 
 		public static string FormatPast(DateTime dt)
 		{
-			DateTime today = DateTime.Now;
-			TimeSpan interval = today - dt;
+			DateTime now = DateTime.Now;
+			TimeSpan interval = now - dt;
 			// Counts calendar dates crossed, not 24-hour periods.
-			TimeSpan days = today.Date - dt.Date;
+			TimeSpan dateSpan = now.Date - dt.Date;
 			string time = dt.ToShortTimeString();
 			string fullDateTime = dt.Date.ToString("d-MMM-yy ") + time;
 			string dayName = dt.ToString("dddd");
@@ -40,13 +40,13 @@ namespace Rennonor.Timers
 			// minutes ago". A future dt gives negative minutes and "a few minutes ago".
 			int minutes = Convert.ToInt32(interval.TotalMinutes);
 			int hours = Convert.ToInt32(interval.TotalHours);
-			int days2 = Convert.ToInt32(days.TotalDays);
+			int days = Convert.ToInt32(dateSpan.TotalDays);
 			if (minutes < 10) return "a few minutes ago";
 			else if (minutes < 60) return Plural(minutes, " minute") + " ago";
 			else if (hours < 4) return Plural(hours, " hour") + " ago";
-			else if (days2 == 0) return "today at " + time;
-			else if (days2 == 1) return "yesterday at " + time;
-			else if (days2 < 7) return days2 + " days ago (" + dayName + " " + fullDateTime + ")";
+			else if (days == 0) return "today at " + time;
+			else if (days == 1) return "yesterday at " + time;
+			else if (days < 7) return days + " days ago (" + dayName + " " + fullDateTime + ")";
 			else return fullDateTime;
 		}
 		private static string Plural(int n, string text)

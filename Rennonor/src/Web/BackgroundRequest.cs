@@ -45,14 +45,14 @@ namespace Rennonor.Web
 			    // string. Keys compare exactly, so URLs differing only in case are fetched
 			    // separately. A finished entry is left holding null, which reads here as no
 			    // request.
-			    RequestState tempstate = (RequestState)m_outstandingRequests[m_url];
-			    if(tempstate != null)
+			    RequestState outstanding = (RequestState)m_outstandingRequests[m_url];
+			    if(outstanding != null)
 			    {
 						// there's an identical request in flight already, so don't start another.
 					duplicateRequest = true;
 					// This instance's handler joins the running request and gets its result. The
 					// state created above is then never used.
-					tempstate.Completed += new RequestState.CompletedHandler(RequestState_Completed);
+					outstanding.Completed += new RequestState.CompletedHandler(RequestState_Completed);
 			    }
 			    else m_outstandingRequests[m_url] = state;
 			}
