@@ -34,13 +34,13 @@ namespace Rennonor.Security
 			// Create a new CspParameters object to specify
 			// a key container.
 			CspParameters cspParams = new CspParameters();
-			// The provider type and key number pick an RSA full provider and the exchange key in a
+			// The provider type and key number pick an RSA full provider and the signature key in a
 			// machine-wide container, shared by all users of the machine.
 			cspParams.ProviderType = 1; // PROV_RSA_FULL 
 			cspParams.Flags = CspProviderFlags.UseMachineKeyStore;
 			cspParams.KeyContainerName = keyContainer;
 			// If the named container has no key yet, the provider creates one and keeps it there.
-			cspParams.KeyNumber = 2; // Exchange
+			cspParams.KeyNumber = (int)KeyNumber.Signature;
 			
 			// Create a new RSA signing key and save it in the container. 
 			RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(cspParams);
