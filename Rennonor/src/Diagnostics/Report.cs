@@ -58,8 +58,7 @@ namespace Rennonor.Diagnostics
                             items += (string)entry.Value;
                     }
 
-                    MD5Hash h = new MD5Hash(items);
-                    hashid = h.HexString;
+                    hashid = new MD5Hash(items).HexString;
                 }
                 catch (Exception e)
                 {
@@ -169,9 +168,9 @@ namespace Rennonor.Diagnostics
         {
             try
             {
-                var c = Collect;
-                if (c != null)
-                    c(this, new EventArgs());
+                var collect = Collect;
+                if (collect != null)
+                    collect(this, new EventArgs());
             }
             catch (Exception e)
             {
