@@ -1353,7 +1353,7 @@ namespace JalveTix.AddIns
 				// The Explorers collection is 1-based.
 				for (int i = 1; i <= explorers.Count; i++)
 				{
-					Microsoft.Office.Interop.Outlook.Explorer exp = (Microsoft.Office.Interop.Outlook.Explorer)explorers[i];
+					Microsoft.Office.Interop.Outlook.Explorer exp = explorers[i];
 					Microsoft.Office.Core.CommandBars cbars = exp.CommandBars;
 
 					// Bars that do not match are released at once. Matches are held and deleted

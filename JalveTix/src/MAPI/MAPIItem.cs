@@ -273,7 +273,7 @@ namespace JalveTix.MAPI
 
 		public string SenderName
 		{
-			get { return Item.CleanAddress((string)_sender) ; }
+			get { return Item.CleanAddress(_sender) ; }
 		}
 
 		public string SenderEmail
@@ -334,11 +334,11 @@ namespace JalveTix.MAPI
 				// truly out-of-range values), map to normal importance.
 				switch(_importance)
 				{
-					case (int)0:
+					case 0:
 						return OlImportance.olImportanceLow;
-					case (int)1:
+					case 1:
 						return OlImportance.olImportanceNormal;
-					case (int)2:
+					case 2:
 						return OlImportance.olImportanceHigh;
 					default:
 						return OlImportance.olImportanceNormal;

@@ -138,7 +138,7 @@ namespace JalveTix.Objects
 		{
 			// Falls back to 0 when the property can't be read, so the cast to int always has a
 			// value.
-			get { return (int) Prop("Size", (int) 0); }
+			get { return (int) Prop("Size", 0); }
 		}
 		
 		public string MessageClass
