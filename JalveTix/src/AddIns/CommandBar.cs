@@ -631,8 +631,7 @@ namespace JalveTix.AddIns
 
 			// Versions below 11 take the clipboard copy-and-paste path. All others set Picture and
 			// Mask directly.
-			var ol_version = ApplicationObject.CurrentOutlookVersion;
-			if (ol_version < 11)
+			if (ApplicationObject.CurrentOutlookVersion < 11)
 				return SetFaceIconPreOutlook2003();
 			else
 				return SetFaceIconPostOutlook2003();
@@ -1330,16 +1329,13 @@ namespace JalveTix.AddIns
 			{
 				app = appObj.OutlookApp;
 				ns = app.GetNamespace("MAPI");
-				explorers = null;
 				explorers = app.Explorers;
 
 				var commandBars = new System.Collections.ArrayList();
 
-				var el = explorers.Count;
-
 				// With no explorer open, showing the Inbox opens one so its command bars can be
 				// reached. The loop below then polls every 100 ms until one appears.
-				if (el == 0)
+				if (explorers.Count == 0)
 				{
 					Microsoft.Office.Interop.Outlook.MAPIFolder inbox = ns.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
 					inbox.Display();

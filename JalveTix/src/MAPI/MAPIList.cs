@@ -150,7 +150,6 @@ namespace JalveTix.MAPI
 				// set until CleanupFolder.
 				folder = nsObj.GetFolderFromID(entryId,storeId);
 				
-				nsObj = nsObj;
 				itemList = folder.Items;
 				parentFolderName = folder.FullName;
 				props = new Properties(folder.StoreID, folder.EntryID);

@@ -205,8 +205,7 @@ namespace JalveTix.MAPI
 				if(_filterDateUtc != DateTime.MinValue) {
 					try
 					{
-						DateTime bot = Util.BeginningOfMonth(_filterDateUtc);
-						_mapiFolder.Restrict = bot;
+						_mapiFolder.Restrict = Util.BeginningOfMonth(_filterDateUtc);
 					}
 					catch(Exception e)
 					{

@@ -98,8 +98,7 @@ namespace JalveTix.MAPI
 				return;
 
 			if(AllProperties[item] == null) {
-				ApplicationException e = new ApplicationException("MAPI.Properties Property Does Not Exist");
-				throw e;
+				throw new ApplicationException("MAPI.Properties Property Does Not Exist");
 			}
 
 			// A tag with no property id, from a failed named lookup, is not requested, so its

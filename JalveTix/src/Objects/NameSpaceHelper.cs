@@ -204,8 +204,7 @@ namespace JalveTix.Objects
             {
                 // COM errors are wrapped with a context message so callers get the library's
                 // exception type.
-                Rennonor.Exceptions.COMException ex = Rennonor.Exceptions.COMException.GetException("Could not access folder",cex);
-                throw ex;
+                throw Rennonor.Exceptions.COMException.GetException("Could not access folder",cex);
             }
 			if (folder != null)
 				return new Folder(folder);
@@ -283,8 +282,7 @@ namespace JalveTix.Objects
         {
             get
             {
-                MapiLib.MapiSession sess = MapiLib.MapiSession.CurrentSession;
-                return sess.CurrentProfileName;
+                return MapiLib.MapiSession.CurrentSession.CurrentProfileName;
             }
         }
 

@@ -917,11 +917,9 @@ namespace JalveTix.Objects
 						if (null != myParent)
 							myParent.Dispose();
 					}
-					Objects.NameSpace ns = Objects.NameSpace.Current;
 					// Example: Inbox under Mailbox gives "\Mailbox\Inbox", and this extra
 					// backslash makes "\\Mailbox\Inbox". Any failure above returns "Unknown".
-					string name = string.Format(@"\{0}", fullName);
-					return name;
+					return string.Format(@"\{0}", fullName);
 				}
 				catch
 				{
