@@ -323,7 +323,7 @@ namespace JalveTix.MAPI
 
         public string StreetAddresses
         {
-            get { return Combine(_streetAddresses); ; }
+            get { return Combine(_streetAddresses); }
         }
 
         public OlImportance Importance
@@ -401,7 +401,7 @@ namespace JalveTix.MAPI
 						}
 					}
 				}
-			};
+			}
 
 			return count;
 		}
