@@ -48,16 +48,16 @@ namespace JalveTix
             // check.
             try
             {
-                string override_version = "Microsoft.Office.Interop.Outlook";
-                string defined_version_string = "Microsoft.Office.Interop.Outlook, Version=10.0.4504.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35";
+                string interopName = "Microsoft.Office.Interop.Outlook";
+                string expectedFullName = "Microsoft.Office.Interop.Outlook, Version=10.0.4504.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35";
 
-                Assembly[] assembles = AppDomain.CurrentDomain.GetAssemblies();
-                foreach (Assembly assemble in assembles)
+                Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+                foreach (Assembly assembly in assemblies)
                 {
-                    string shortname = assemble.FullName.Split(',')[0];
-                    if (shortname == override_version)
+                    string shortname = assembly.FullName.Split(',')[0];
+                    if (shortname == interopName)
                     {
-                        if (assemble.FullName != defined_version_string)
+                        if (assembly.FullName != expectedFullName)
                         {
                             errorString = "Sorry!!  It looks like another Outlook Plugin has installed an unofficial version of the Outlook libraries which breaks Lookout.  Lookout will not be able to load. For more information, see this link:  http://forums.example/topic.asp?TOPIC_ID=10";
                             return false;

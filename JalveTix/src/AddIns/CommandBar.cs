@@ -1354,20 +1354,20 @@ namespace JalveTix.AddIns
 
 					// Bars that do not match are released at once. Matches are held and deleted
 					// only after every explorer has been scanned.
-					foreach (Microsoft.Office.Core.CommandBar comandBar in cbars)
-						if (string.Compare(comandBar.Name, name, true) == 0)
-							commandBars.Add(comandBar);
+					foreach (Microsoft.Office.Core.CommandBar commandBar in cbars)
+						if (string.Compare(commandBar.Name, name, true) == 0)
+							commandBars.Add(commandBar);
 						else
-							if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
+							if (Marshal.IsComObject(commandBar)) Marshal.ReleaseComObject(commandBar);
 
 					if (Marshal.IsComObject(exp)) Marshal.ReleaseComObject(exp);
 					exp = null;
 				}
 
-				foreach (Microsoft.Office.Core.CommandBar comandBar in commandBars)
+				foreach (Microsoft.Office.Core.CommandBar commandBar in commandBars)
 				{
-					comandBar.Delete();
-					if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
+					commandBar.Delete();
+					if (Marshal.IsComObject(commandBar)) Marshal.ReleaseComObject(commandBar);
 				}
 			}
 			catch (Exception ex)

@@ -26,7 +26,7 @@ namespace JalveTix.MAPI
                 {
                     // The read is kept only for its side effect of pulling the body once; the
                     // value itself is discarded.
-                    string xx = m_attachment.Body;
+                    string body = m_attachment.Body;
                 }
             }
             catch { }

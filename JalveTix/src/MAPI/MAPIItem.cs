@@ -360,8 +360,8 @@ namespace JalveTix.MAPI
 			if (!HasAttachments)
 				return 0;
 
-			MapiLib.MapiSession olksess = MapiLib.MapiSession.CurrentSession;
-			using (MapiLib.MapiItem mapiItem = olksess.GetItemFromId(this.StoreID, this.EntryID))
+			MapiLib.MapiSession session = MapiLib.MapiSession.CurrentSession;
+			using (MapiLib.MapiItem mapiItem = session.GetItemFromId(this.StoreID, this.EntryID))
 			{
 				if (mapiItem != null)
 				{

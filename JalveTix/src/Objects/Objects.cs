@@ -327,12 +327,12 @@ namespace JalveTix.Objects
 		{
 			if (null != sender)
 			{
-				AddIns.Explorer te = (AddIns.Explorer) sender;
+				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				// Unhooks itself first, so NewExplorer is raised only once per explorer, on its
 				// first Created.
-				te.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
 				if (null != m_newDelegates)
-					m_newDelegates(te);
+					m_newDelegates(explorer);
 			}
 		}
 
@@ -346,17 +346,17 @@ namespace JalveTix.Objects
 			// its handlers are unhooked.
 			if (sender is AddIns.Explorer)
 			{
-				AddIns.Explorer te = (AddIns.Explorer) sender;
+				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				if (null != m_closedSubDelegates)
 					m_closedSubDelegates((AddIns.Explorer) sender);
-				te.Closed -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				te.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Closed -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
 
 			}
 			else if (sender is AddIns.Inspector)
 			{
-				AddIns.Inspector it = (AddIns.Inspector) sender;
-				it.Closed -= new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				AddIns.Inspector inspector = (AddIns.Inspector) sender;
+				inspector.Closed -= new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
 
 			}
 			else 
@@ -413,9 +413,9 @@ namespace JalveTix.Objects
 			// Exceptions are logged so none leave the Outlook event handler.
 			try
 			{
-				AddIns.Explorer te = new AddIns.Explorer(explorer);
-				te.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				te.Created += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				AddIns.Explorer wrapper = new AddIns.Explorer(explorer);
+				wrapper.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
+				wrapper.Created += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
 			}
 			catch (Exception e)
 			{
@@ -427,8 +427,8 @@ namespace JalveTix.Objects
 		{
 			try
 			{
-				AddIns.Inspector it = new AddIns.Inspector(inspector);
-				it.Closed += new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				AddIns.Inspector wrapper = new AddIns.Inspector(inspector);
+				wrapper.Closed += new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
 			}
 			catch (Exception e)
 			{
