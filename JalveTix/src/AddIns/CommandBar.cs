@@ -1171,16 +1171,16 @@ namespace JalveTix.AddIns
 		{
 			this.explorer = explorer;
 			explorerEvents = (Microsoft.Office.Interop.Outlook.ExplorerEvents_Event) explorer;
-			explorerEvents.Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
-			explorerEvents.ViewSwitch += new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+			explorerEvents.Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+			explorerEvents.ViewSwitch += new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(ExplorerEvents_ViewSwitch);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
 			if (!disposed && explorerEvents != null)
 			{
-				explorerEvents.Close -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
-				explorerEvents.ViewSwitch -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+				explorerEvents.Close -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+				explorerEvents.ViewSwitch -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(ExplorerEvents_ViewSwitch);
 				if (commandbars != null && Marshal.IsComObject(commandbars)) Marshal.ReleaseComObject(commandbars);
 				commandbars = null;
 				explorerEvents = null;
@@ -1224,7 +1224,7 @@ namespace JalveTix.AddIns
 		}
 		//---------------------
 
-		private void tmpExplorer_ExplorerEvents_Event_Close()
+		private void ExplorerEvents_Close()
 		{
 			try
 			{
@@ -1238,7 +1238,7 @@ namespace JalveTix.AddIns
 		}
 		//---------------------
 
-		private void tmpExplorer_ExplorerEvents_Event_ViewSwitch()
+		private void ExplorerEvents_ViewSwitch()
 		{
 			try
 			{
@@ -1274,14 +1274,14 @@ namespace JalveTix.AddIns
 		{
 			this.inspector = inspector;
 			inspectorEvents = (Microsoft.Office.Interop.Outlook.InspectorEvents_Event) inspector;
-			inspectorEvents.Close += new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+			inspectorEvents.Close += new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(InspectorEvents_Close);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
 			if (!disposed && inspectorEvents != null)
 			{
-				inspectorEvents.Close -= new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+				inspectorEvents.Close -= new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(InspectorEvents_Close);
 				inspectorEvents = null;
 				inspector = null;
 			}
@@ -1292,7 +1292,7 @@ namespace JalveTix.AddIns
 		public event InspectorEventHandler Closed;
 		//---------------------
 
-		private void tmpInspector_InspectorEvents_Event_Close()
+		private void InspectorEvents_Close()
 		{
 			// Handlers run once and Closed is then cleared, so later close events raise nothing
 			// and subscribers are no longer held.

@@ -82,7 +82,7 @@ namespace JalveTix.Objects
 			for (int i=1; i <= explorers.Count; ++i)
 			{
 				AddIns.Explorer explorer = new AddIns.Explorer(explorers[i]);
-				explorer.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
+				explorer.Closed += new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
 				if (null != m_newDelegates)
 					m_newDelegates(explorer);
 			}
@@ -323,14 +323,14 @@ namespace JalveTix.Objects
 
 		}
 
-		private void myExplorer_Created(object sender, EventArgs e)
+		private void Explorer_Created(object sender, EventArgs e)
 		{
 			if (null != sender)
 			{
 				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				// Unhooks itself first, so NewExplorer is raised only once per explorer, on its
 				// first Created.
-				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 				if (null != m_newDelegates)
 					m_newDelegates(explorer);
 			}
@@ -340,7 +340,7 @@ namespace JalveTix.Objects
 		/// Email, inspector or explorer window closed. 
 		/// Check if that was the last thing and if so, kill ourselves.
 		/// </summary>
-		private void myExplorer_Closed(object sender, EventArgs e)
+		private void Window_Closed(object sender, EventArgs e)
 		{
 			// Shared by explorers and inspectors. For an explorer, ClosedExplorer is raised before
 			// its handlers are unhooked.
@@ -349,14 +349,14 @@ namespace JalveTix.Objects
 				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				if (null != m_closedSubDelegates)
 					m_closedSubDelegates((AddIns.Explorer) sender);
-				explorer.Closed -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Closed -= new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 
 			}
 			else if (sender is AddIns.Inspector)
 			{
 				AddIns.Inspector inspector = (AddIns.Inspector) sender;
-				inspector.Closed -= new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				inspector.Closed -= new AddIns.Inspector.InspectorEventHandler(Window_Closed);
 
 			}
 			else 
@@ -414,8 +414,8 @@ namespace JalveTix.Objects
 			try
 			{
 				AddIns.Explorer wrapper = new AddIns.Explorer(explorer);
-				wrapper.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				wrapper.Created += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				wrapper.Closed += new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
+				wrapper.Created += new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 			}
 			catch (Exception e)
 			{
@@ -428,7 +428,7 @@ namespace JalveTix.Objects
 			try
 			{
 				AddIns.Inspector wrapper = new AddIns.Inspector(inspector);
-				wrapper.Closed += new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				wrapper.Closed += new AddIns.Inspector.InspectorEventHandler(Window_Closed);
 			}
 			catch (Exception e)
 			{
