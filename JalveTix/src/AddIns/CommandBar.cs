@@ -631,8 +631,7 @@ namespace JalveTix.AddIns
 
 			// Versions below 11 take the clipboard copy-and-paste path. All others set Picture and
 			// Mask directly.
-			var ol_version = ApplicationObject.CurrentOutlookVersion;
-			if (ol_version < 11)
+			if (ApplicationObject.CurrentOutlookVersion < 11)
 				return SetFaceIconPreOutlook2003();
 			else
 				return SetFaceIconPostOutlook2003();
@@ -1172,16 +1171,16 @@ namespace JalveTix.AddIns
 		{
 			this.explorer = explorer;
 			explorerEvents = (Microsoft.Office.Interop.Outlook.ExplorerEvents_Event) explorer;
-			explorerEvents.Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
-			explorerEvents.ViewSwitch += new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+			explorerEvents.Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+			explorerEvents.ViewSwitch += new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(ExplorerEvents_ViewSwitch);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
 			if (!disposed && explorerEvents != null)
 			{
-				explorerEvents.Close -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(tmpExplorer_ExplorerEvents_Event_Close);
-				explorerEvents.ViewSwitch -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(tmpExplorer_ExplorerEvents_Event_ViewSwitch);
+				explorerEvents.Close -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+				explorerEvents.ViewSwitch -= new Microsoft.Office.Interop.Outlook.ExplorerEvents_ViewSwitchEventHandler(ExplorerEvents_ViewSwitch);
 				if (commandbars != null && Marshal.IsComObject(commandbars)) Marshal.ReleaseComObject(commandbars);
 				commandbars = null;
 				explorerEvents = null;
@@ -1225,7 +1224,7 @@ namespace JalveTix.AddIns
 		}
 		//---------------------
 
-		private void tmpExplorer_ExplorerEvents_Event_Close()
+		private void ExplorerEvents_Close()
 		{
 			try
 			{
@@ -1239,7 +1238,7 @@ namespace JalveTix.AddIns
 		}
 		//---------------------
 
-		private void tmpExplorer_ExplorerEvents_Event_ViewSwitch()
+		private void ExplorerEvents_ViewSwitch()
 		{
 			try
 			{
@@ -1275,14 +1274,14 @@ namespace JalveTix.AddIns
 		{
 			this.inspector = inspector;
 			inspectorEvents = (Microsoft.Office.Interop.Outlook.InspectorEvents_Event) inspector;
-			inspectorEvents.Close += new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+			inspectorEvents.Close += new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(InspectorEvents_Close);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
 			if (!disposed && inspectorEvents != null)
 			{
-				inspectorEvents.Close -= new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(tmpInspector_InspectorEvents_Event_Close);
+				inspectorEvents.Close -= new Microsoft.Office.Interop.Outlook.InspectorEvents_CloseEventHandler(InspectorEvents_Close);
 				inspectorEvents = null;
 				inspector = null;
 			}
@@ -1293,7 +1292,7 @@ namespace JalveTix.AddIns
 		public event InspectorEventHandler Closed;
 		//---------------------
 
-		private void tmpInspector_InspectorEvents_Event_Close()
+		private void InspectorEvents_Close()
 		{
 			// Handlers run once and Closed is then cleared, so later close events raise nothing
 			// and subscribers are no longer held.
@@ -1330,16 +1329,13 @@ namespace JalveTix.AddIns
 			{
 				app = appObj.OutlookApp;
 				ns = app.GetNamespace("MAPI");
-				explorers = null;
 				explorers = app.Explorers;
 
 				var commandBars = new System.Collections.ArrayList();
 
-				var el = explorers.Count;
-
 				// With no explorer open, showing the Inbox opens one so its command bars can be
 				// reached. The loop below then polls every 100 ms until one appears.
-				if (el == 0)
+				if (explorers.Count == 0)
 				{
 					Microsoft.Office.Interop.Outlook.MAPIFolder inbox = ns.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
 					inbox.Display();
@@ -1353,25 +1349,25 @@ namespace JalveTix.AddIns
 				// The Explorers collection is 1-based.
 				for (int i = 1; i <= explorers.Count; i++)
 				{
-					Microsoft.Office.Interop.Outlook.Explorer exp = (Microsoft.Office.Interop.Outlook.Explorer)explorers[i];
+					Microsoft.Office.Interop.Outlook.Explorer exp = explorers[i];
 					Microsoft.Office.Core.CommandBars cbars = exp.CommandBars;
 
 					// Bars that do not match are released at once. Matches are held and deleted
 					// only after every explorer has been scanned.
-					foreach (Microsoft.Office.Core.CommandBar comandBar in cbars)
-						if (string.Compare(comandBar.Name, name, true) == 0)
-							commandBars.Add(comandBar);
+					foreach (Microsoft.Office.Core.CommandBar commandBar in cbars)
+						if (string.Compare(commandBar.Name, name, true) == 0)
+							commandBars.Add(commandBar);
 						else
-							if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
+							if (Marshal.IsComObject(commandBar)) Marshal.ReleaseComObject(commandBar);
 
 					if (Marshal.IsComObject(exp)) Marshal.ReleaseComObject(exp);
 					exp = null;
 				}
 
-				foreach (Microsoft.Office.Core.CommandBar comandBar in commandBars)
+				foreach (Microsoft.Office.Core.CommandBar commandBar in commandBars)
 				{
-					comandBar.Delete();
-					if (Marshal.IsComObject(comandBar)) Marshal.ReleaseComObject(comandBar);
+					commandBar.Delete();
+					if (Marshal.IsComObject(commandBar)) Marshal.ReleaseComObject(commandBar);
 				}
 			}
 			catch (Exception ex)

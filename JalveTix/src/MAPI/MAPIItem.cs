@@ -273,7 +273,7 @@ namespace JalveTix.MAPI
 
 		public string SenderName
 		{
-			get { return Item.CleanAddress((string)_sender) ; }
+			get { return Item.CleanAddress(_sender) ; }
 		}
 
 		public string SenderEmail
@@ -323,7 +323,7 @@ namespace JalveTix.MAPI
 
         public string StreetAddresses
         {
-            get { return Combine(_streetAddresses); ; }
+            get { return Combine(_streetAddresses); }
         }
 
         public OlImportance Importance
@@ -334,11 +334,11 @@ namespace JalveTix.MAPI
 				// truly out-of-range values), map to normal importance.
 				switch(_importance)
 				{
-					case (int)0:
+					case 0:
 						return OlImportance.olImportanceLow;
-					case (int)1:
+					case 1:
 						return OlImportance.olImportanceNormal;
-					case (int)2:
+					case 2:
 						return OlImportance.olImportanceHigh;
 					default:
 						return OlImportance.olImportanceNormal;
@@ -360,8 +360,8 @@ namespace JalveTix.MAPI
 			if (!HasAttachments)
 				return 0;
 
-			MapiLib.MapiSession olksess = MapiLib.MapiSession.CurrentSession;
-			using (MapiLib.MapiItem mapiItem = olksess.GetItemFromId(this.StoreID, this.EntryID))
+			MapiLib.MapiSession session = MapiLib.MapiSession.CurrentSession;
+			using (MapiLib.MapiItem mapiItem = session.GetItemFromId(this.StoreID, this.EntryID))
 			{
 				if (mapiItem != null)
 				{
@@ -401,7 +401,7 @@ namespace JalveTix.MAPI
 						}
 					}
 				}
-			};
+			}
 
 			return count;
 		}

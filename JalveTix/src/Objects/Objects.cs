@@ -82,7 +82,7 @@ namespace JalveTix.Objects
 			for (int i=1; i <= explorers.Count; ++i)
 			{
 				AddIns.Explorer explorer = new AddIns.Explorer(explorers[i]);
-				explorer.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
+				explorer.Closed += new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
 				if (null != m_newDelegates)
 					m_newDelegates(explorer);
 			}
@@ -323,16 +323,16 @@ namespace JalveTix.Objects
 
 		}
 
-		private void myExplorer_Created(object sender, EventArgs e)
+		private void Explorer_Created(object sender, EventArgs e)
 		{
 			if (null != sender)
 			{
-				AddIns.Explorer te = (AddIns.Explorer) sender;
+				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				// Unhooks itself first, so NewExplorer is raised only once per explorer, on its
 				// first Created.
-				te.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 				if (null != m_newDelegates)
-					m_newDelegates(te);
+					m_newDelegates(explorer);
 			}
 		}
 
@@ -340,23 +340,23 @@ namespace JalveTix.Objects
 		/// Email, inspector or explorer window closed. 
 		/// Check if that was the last thing and if so, kill ourselves.
 		/// </summary>
-		private void myExplorer_Closed(object sender, EventArgs e)
+		private void Window_Closed(object sender, EventArgs e)
 		{
 			// Shared by explorers and inspectors. For an explorer, ClosedExplorer is raised before
 			// its handlers are unhooked.
 			if (sender is AddIns.Explorer)
 			{
-				AddIns.Explorer te = (AddIns.Explorer) sender;
+				AddIns.Explorer explorer = (AddIns.Explorer) sender;
 				if (null != m_closedSubDelegates)
 					m_closedSubDelegates((AddIns.Explorer) sender);
-				te.Closed -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				te.Created -= new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				explorer.Closed -= new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
+				explorer.Created -= new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 
 			}
 			else if (sender is AddIns.Inspector)
 			{
-				AddIns.Inspector it = (AddIns.Inspector) sender;
-				it.Closed -= new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				AddIns.Inspector inspector = (AddIns.Inspector) sender;
+				inspector.Closed -= new AddIns.Inspector.InspectorEventHandler(Window_Closed);
 
 			}
 			else 
@@ -413,9 +413,9 @@ namespace JalveTix.Objects
 			// Exceptions are logged so none leave the Outlook event handler.
 			try
 			{
-				AddIns.Explorer te = new AddIns.Explorer(explorer);
-				te.Closed += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Closed);
-				te.Created += new AddIns.Explorer.ExplorerEventHandler(myExplorer_Created);
+				AddIns.Explorer wrapper = new AddIns.Explorer(explorer);
+				wrapper.Closed += new AddIns.Explorer.ExplorerEventHandler(Window_Closed);
+				wrapper.Created += new AddIns.Explorer.ExplorerEventHandler(Explorer_Created);
 			}
 			catch (Exception e)
 			{
@@ -427,8 +427,8 @@ namespace JalveTix.Objects
 		{
 			try
 			{
-				AddIns.Inspector it = new AddIns.Inspector(inspector);
-				it.Closed += new AddIns.Inspector.InspectorEventHandler(myExplorer_Closed);
+				AddIns.Inspector wrapper = new AddIns.Inspector(inspector);
+				wrapper.Closed += new AddIns.Inspector.InspectorEventHandler(Window_Closed);
 			}
 			catch (Exception e)
 			{
@@ -917,11 +917,9 @@ namespace JalveTix.Objects
 						if (null != myParent)
 							myParent.Dispose();
 					}
-					Objects.NameSpace ns = Objects.NameSpace.Current;
 					// Example: Inbox under Mailbox gives "\Mailbox\Inbox", and this extra
 					// backslash makes "\\Mailbox\Inbox". Any failure above returns "Unknown".
-					string name = string.Format(@"\{0}", fullName);
-					return name;
+					return string.Format(@"\{0}", fullName);
 				}
 				catch
 				{
