@@ -6,14 +6,14 @@ unsafe internal partial class Module
 {
 	// Folders
 
-	public static void et(UMMapiFolder * c) {
+	public static void GoToFirst(UMMapiFolder * c) {
 		int hr = c->m_pContentsTable->SeekRow(BOOKMARK_BEGINNING, 0, null);
 		if (hr < 0)
 			throw new MapiException("Could not go to the first row", hr);
 	}
 
 	/// <summary>Shows only the rows modified at or after the given UTC time.</summary>
-	public static void eu(UMMapiFolder * c, DateTime modifiedSinceUtc) {
+	public static void Restrict(UMMapiFolder * c, DateTime modifiedSinceUtc) {
 		_SRestriction * res;
 		MAPIAllocateBuffer((uint)(sizeof(_SRestriction) + sizeof(_SPropValue)), (void **)&res);
 		res->rt = RES_PROPERTY;
@@ -29,7 +29,7 @@ unsafe internal partial class Module
 	}
 
 	/// <summary>The next numRows rows as object[] rows of typed values in column order; none at the end.</summary>
-	public static object ev(UMMapiFolder * c, int numRows) {
+	public static object GetRows(UMMapiFolder * c, int numRows) {
 		_SRowSet * rows = null;
 		int hr = c->m_pContentsTable->QueryRows(numRows, 0, &rows);
 		if (hr < 0)
@@ -43,11 +43,11 @@ unsafe internal partial class Module
 
 	// Items
 
-	public static string fd(UMMapiItem * c, uint uPropId) {
+	public static string GetStringProp(UMMapiItem * c, uint uPropId) {
 		return GetProp(c->m_pMessage, uPropId) as string;
 	}
 
-	public static MapiAttachment[] ff(UMMapiItem * c, int maxAttachments) {
+	public static MapiAttachment[] GetAttachments(UMMapiItem * c, int maxAttachments) {
 		IMAPITable * table = null;
 		int hr = c->m_pMessage->GetAttachmentTable(0, &table);
 		if (hr < 0)
@@ -71,7 +71,7 @@ unsafe internal partial class Module
 	}
 
 	/// <summary>The attachment's data read as text, or null when it can't be read.</summary>
-	public static string fg(UMMapiItem * c, int attachmentNum) {
+	public static string GetAttachmentBody(UMMapiItem * c, int attachmentNum) {
 		IMAPIProp * attach = null;
 		if (c->m_pMessage->OpenAttach((uint)attachmentNum, null, 0, &attach) < 0)
 			return null;
@@ -89,7 +89,7 @@ unsafe internal partial class Module
 	}
 
 	/// <summary>Deletes the item from its folder for good, not into Deleted Items.</summary>
-	public static void fk(UMMapiItem * c) {
+	public static void DeleteFromFolder(UMMapiItem * c) {
 		string parent = GetProp(c->m_pMessage, PR_PARENT_ENTRYID) as string;
 		string store = GetProp(c->m_pMessage, PR_STORE_ENTRYID) as string;
 		if (parent == null || store == null)
@@ -119,7 +119,7 @@ unsafe internal partial class Module
 			throw new MapiException("Could not set a property of the message", hr);
 	}
 
-	public static void fu(UMMapiMail * c) {
+	public static void Send(UMMapiMail * c) {
 		int hr = c->m_pMessage->SubmitMessage(0);
 		if (hr < 0)
 			throw new MapiException("Could not send the message", hr);
@@ -132,8 +132,8 @@ namespace MapiLib
 	{
 		unsafe public MapiSession()
 		{
-			m_UMMapiSession = Module.fw((UMMapiSession *)Module.@new((uint)sizeof(UMMapiSession)));
-			m_UMMapiSession->m_pStoreCache = Module.hg((UMMapiStoreCache *)Module.@new((uint)sizeof(UMMapiStoreCache)), null);
+			m_UMMapiSession = Module.InitSession((UMMapiSession *)Module.@new((uint)sizeof(UMMapiSession)));
+			m_UMMapiSession->m_pStoreCache = Module.InitStoreCache((UMMapiStoreCache *)Module.@new((uint)sizeof(UMMapiStoreCache)), null);
 		}
 
 		unsafe public void Logon()
@@ -170,11 +170,11 @@ namespace MapiLib
 		unsafe public MapiFolder GetFolderFromId(string storeId, string entryId)
 		{
 			IMAPIFolder * pFolder = (IMAPIFolder *)Module.OpenEntry(m_UMMapiSession, storeId, entryId, Module.MAPI_FOLDER);
-			UMMapiFolder * folder = Module.ep((UMMapiFolder *)Module.@new((uint)sizeof(UMMapiFolder)), pFolder);
+			UMMapiFolder * folder = Module.InitFolder((UMMapiFolder *)Module.@new((uint)sizeof(UMMapiFolder)), pFolder);
 			IMAPITable * table = null;
 			int hr = pFolder->GetContentsTable(0, &table);
 			if (hr < 0) {
-				Module.eo(folder, 1u);
+				Module.DeleteFolder(folder, 1u);
 				throw new MapiException("Could not open the folder's contents", hr);
 			}
 			folder->m_pContentsTable = table;
@@ -185,9 +185,9 @@ namespace MapiLib
 		{
 			UMMapiEntryId * id = Module.NewEntryId(storeId);
 			try {
-				return new MapiStore(Module.gk(m_UMMapiSession, id->m_cbEntryID, id->m_lpEntryID));
+				return new MapiStore(Module.OpenStore(m_UMMapiSession, id->m_cbEntryID, id->m_lpEntryID));
 			} finally {
-				Module.fc(id, 1u);
+				Module.DeleteEntryId(id, 1u);
 			}
 		}
 
@@ -243,7 +243,7 @@ namespace MapiLib
 		{
 			unsafe {
 				if (!m_disposed && m_pFolder != null)
-					Module.eo(m_pFolder, 1u);
+					Module.DeleteFolder(m_pFolder, 1u);
 				m_pFolder = null;
 			}
 			m_disposed = true;
@@ -320,7 +320,7 @@ namespace MapiLib
 		{
 			unsafe {
 				if (!m_disposed && m_pItem != null)
-					Module.ez(m_pItem, 1u);
+					Module.DeleteItem(m_pItem, 1u);
 				m_pItem = null;
 			}
 			m_disposed = true;
@@ -362,7 +362,7 @@ namespace MapiLib
 		{
 			unsafe {
 				if (!m_disposed && m_pMail != null)
-					Module.fo(m_pMail, 1u);
+					Module.DeleteMail(m_pMail, 1u);
 				m_pMail = null;
 			}
 			m_disposed = true;
@@ -381,7 +381,7 @@ namespace MapiLib
 		{
 			unsafe {
 				if (!m_disposed && m_pStore != null)
-					Module.hj(m_pStore->m_pCache, m_pStore);
+					Module.ReleaseCachedStore(m_pStore->m_pCache, m_pStore);
 				m_pStore = null;
 			}
 			m_disposed = true;

@@ -16,10 +16,10 @@ unsafe internal partial class Module
 	// Entry ids
 
 	/// <summary>
-	/// Turns a hex entry id into its bytes, in a buffer 4 bytes longer than the id, as en's copy
-	/// expects.
+	/// Turns a hex entry id into its bytes, in a buffer 4 bytes longer than the id, as InitEntryId's
+	/// copy expects.
 	/// </summary>
-	public static void fl(string pEntryId, uint * cbEntryId, ENTRYID ** lpEntryID) {
+	public static void HexToEntryId(string pEntryId, uint * cbEntryId, ENTRYID ** lpEntryID) {
 		uint cb = (uint)(pEntryId.Length / 2);
 		byte * bytes = (byte *)@new(cb + 4u);
 		memset(bytes, 0, cb + 4u);
@@ -32,7 +32,7 @@ unsafe internal partial class Module
 	internal static UMMapiEntryId * NewEntryId(string hex) {
 		UMMapiEntryId * id = (UMMapiEntryId *)@new((uint)sizeof(UMMapiEntryId));
 		id->m_lpEntryID = null;
-		return en(id, hex);
+		return InitEntryId(id, hex);
 	}
 
 	// Property values
@@ -115,9 +115,9 @@ unsafe internal partial class Module
 
 	// Session
 
-	public static void fx(UMMapiSession * c) {
+	public static void DestroySession(UMMapiSession * c) {
 		if (c->m_pStoreCache != null) {
-			fy(c->m_pStoreCache, 1u);
+			DeleteStoreCache(c->m_pStoreCache, 1u);
 			c->m_pStoreCache = null;
 		}
 		@delete(c->m_pszTmpUsername);
@@ -131,9 +131,9 @@ unsafe internal partial class Module
 	}
 
 	/// <summary>Hands back every cached store, then logs off and releases the MAPI session.</summary>
-	public static void ga(UMMapiSession * c) {
+	public static void Logoff(UMMapiSession * c) {
 		if (c->m_pStoreCache != null)
-			hl(c->m_pStoreCache);
+			DeleteCachedStores(c->m_pStoreCache);
 		if (c->m_pSession != null) {
 			c->m_pSession->Logoff(0, 0, 0);
 			UlRelease(c->m_pSession);
@@ -145,7 +145,7 @@ unsafe internal partial class Module
 	}
 
 	/// <summary>Fills the cached user name and address from the session's identity.</summary>
-	public static void ge(UMMapiSession * c) {
+	public static void LoadIdentity(UMMapiSession * c) {
 		string name = null, email = null;
 		IMAPIProp * identity = null;
 		if (c->m_pSession != null && c->m_pSession->QueryIdentity(&identity) >= 0) {
@@ -160,12 +160,12 @@ unsafe internal partial class Module
 		c->m_pszTmpUserEmail = NewString(email ?? string.Empty);
 	}
 
-	public static string gh(UMMapiSession * c) {
+	public static string GetProfileName(UMMapiSession * c) {
 		return (c->m_pSession == null ? null : GetProp(c->m_pSession, PR_PROFILE_NAME_A) as string) ?? string.Empty;
 	}
 
 	/// <summary>A new message in the default store's Outbox, or null when none can be made.</summary>
-	public static UMMapiMail * gi(UMMapiSession * c) {
+	public static UMMapiMail * CreateMessage(UMMapiSession * c) {
 		IMAPIProp * store = null;
 		IMAPIFolder * outbox = null;
 		IMessage * message = null;
@@ -189,10 +189,10 @@ unsafe internal partial class Module
 			Logger.Log(Logger.LoggerLevel.LOGLEV_ERROR, string.Format("MapiLib: could not create a message (0x{0:X8})", hr));
 			return null;
 		}
-		return fp((UMMapiMail *)@new((uint)sizeof(UMMapiMail)), message, c);
+		return InitMail((UMMapiMail *)@new((uint)sizeof(UMMapiMail)), message, c);
 	}
 
-	public static MapiError gp(UMMapiSession * c, int hr) {
+	public static MapiError GetMapiError(UMMapiSession * c, int hr) {
 		_MAPIERROR * err = null;
 		if (c->m_pSession == null || c->m_pSession->GetLastError(hr, 0, &err) < 0)
 			return new MapiError(null);
@@ -203,33 +203,33 @@ unsafe internal partial class Module
 
 	// Stores
 
-	public static void gt(UMMapiStore * c) {
+	public static void DestroyStore(UMMapiStore * c) {
 		if (c->m_pStore != null) {
 			UlRelease(c->m_pStore);
 			c->m_pStore = null;
 		}
-		hb(&c->m_entryId);
+		DestroyEntryId(&c->m_entryId);
 	}
 
 	/// <summary>
 	/// The cached store with this entry id, its reference count raised, or the store opened and
 	/// added to the cache.
 	/// </summary>
-	public static UMMapiStore * hi(UMMapiStoreCache * c, uint entryIdSize, ENTRYID * pEntryId) {
+	public static UMMapiStore * GetCachedStore(UMMapiStoreCache * c, uint entryIdSize, ENTRYID * pEntryId) {
 		SafeLock lk;
-		hc(&lk, (_RTL_CRITICAL_SECTION *)c);
+		EnterLock(&lk, (_RTL_CRITICAL_SECTION *)c);
 		try {
 			for (int i = 0; i < c->m_item; i++) {
 				UMMapiStore * cached = c->m_pTable[i];
 				if (cached->m_entryId.m_cbEntryID == entryIdSize && memcmp(cached->m_entryId.m_lpEntryID, pEntryId, entryIdSize) == 0) {
-					gu(cached);
+					AddRefStore(cached);
 					return cached;
 				}
 			}
 			IMAPIProp * pStore = null;
 			int hr = c->m_pSession->OpenMsgStore(entryIdSize, pEntryId, &pStore);
 			if (hr < 0) {
-				he(&lk);
+				Unlock(&lk);
 				throw new MapiException("Could not open the message store", hr);
 			}
 			UMMapiStore * store = (UMMapiStore *)@new((uint)sizeof(UMMapiStore));
@@ -249,26 +249,26 @@ unsafe internal partial class Module
 			c->m_pTable[c->m_item++] = store;
 			return store;
 		} finally {
-			hd(&lk);
+			LeaveLock(&lk);
 		}
 	}
 
 	/// <summary>Hands a store back: its count drops, and it stays cached until the session ends.</summary>
-	public static void hj(UMMapiStoreCache * c, UMMapiStore * pStore) {
+	public static void ReleaseCachedStore(UMMapiStoreCache * c, UMMapiStore * pStore) {
 		if (pStore != null)
 			InterlockedDecrement(&pStore->m_refCount);
 	}
 
 	/// <summary>Destroys every cached store.</summary>
-	public static void hl(UMMapiStoreCache * c) {
+	public static void DeleteCachedStores(UMMapiStoreCache * c) {
 		SafeLock lk;
-		hc(&lk, (_RTL_CRITICAL_SECTION *)c);
+		EnterLock(&lk, (_RTL_CRITICAL_SECTION *)c);
 		try {
 			for (int i = 0; i < c->m_item; i++)
-				hk(c->m_pTable[i], 1u);
+				DeleteStore(c->m_pTable[i], 1u);
 			c->m_item = 0;
 		} finally {
-			hd(&lk);
+			LeaveLock(&lk);
 		}
 	}
 
@@ -278,7 +278,7 @@ unsafe internal partial class Module
 		UMMapiEntryId * entry = NewEntryId(entryId);
 		UMMapiStore * pStore = null;
 		try {
-			pStore = gk(c, store->m_cbEntryID, store->m_lpEntryID);
+			pStore = OpenStore(c, store->m_cbEntryID, store->m_lpEntryID);
 			void * unk = null;
 			uint objType = 0;
 			int hr = pStore->m_pStore->OpenEntry(entry->m_cbEntryID, entry->m_lpEntryID, &objType, &unk);
@@ -291,9 +291,9 @@ unsafe internal partial class Module
 			return unk;
 		} finally {
 			if (pStore != null)
-				gl(c, pStore);
-			fc(store, 1u);
-			fc(entry, 1u);
+				CloseStore(c, pStore);
+			DeleteEntryId(store, 1u);
+			DeleteEntryId(entry, 1u);
 		}
 	}
 }

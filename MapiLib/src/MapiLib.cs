@@ -11,7 +11,7 @@ unsafe internal partial class Module
 {
 
 	[SpecialName]
-	public static UMMapiEntryId * en(UMMapiEntryId * c, UMMapiEntryId * orig) {
+	public static UMMapiEntryId * InitEntryId(UMMapiEntryId * c, UMMapiEntryId * orig) {
 		// Any buffer c already holds is freed first, so c must be fully initialized, never raw
 		// memory. Copying an entry id onto itself frees orig's buffer before it is read.
 		if (c->m_lpEntryID != null) {
@@ -31,8 +31,8 @@ unsafe internal partial class Module
 	/// Runs the folder cleanup, then frees the object itself only when bit 0 of s is set. A value
 	/// of 0 cleans up an object whose memory the caller still owns.
 	/// </summary>
-	public static void * eo(UMMapiFolder * c, uint s) {
-		Module.eq(c);
+	public static void * DeleteFolder(UMMapiFolder * c, uint s) {
+		Module.DestroyFolder(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -41,7 +41,7 @@ unsafe internal partial class Module
 	}
 
 	[SpecialName]
-	public static UMMapiFolder * ep(UMMapiFolder * c, IMAPIFolder * pFolder) {
+	public static UMMapiFolder * InitFolder(UMMapiFolder * c, IMAPIFolder * pFolder) {
 		c->m_pFolder = pFolder;
 		c->m_pContentsTable = null;
 		c->m_ptaCols = null;
@@ -54,7 +54,7 @@ unsafe internal partial class Module
 	/// Resources are released in a set order: the column buffer through MAPIFreeBuffer, then the
 	/// contents table, then the folder. Each pointer is nulled, so a second call does nothing.
 	/// </summary>
-	public static void eq(UMMapiFolder * c) {
+	public static void DestroyFolder(UMMapiFolder * c) {
 		if (c->m_ptaCols != null) {
 			Module.MAPIFreeBuffer((void *)c->m_ptaCols);
 			c->m_ptaCols = null;
@@ -69,8 +69,8 @@ unsafe internal partial class Module
 		}
 	}
 
-	public static void * ez(UMMapiItem * c, uint s) {
-		Module.fb(c);
+	public static void * DeleteItem(UMMapiItem * c, uint s) {
+		Module.DestroyItem(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -78,7 +78,7 @@ unsafe internal partial class Module
 		return (void *)result;
 	}
 
-	public static void fb(UMMapiItem * c) {
+	public static void DestroyItem(UMMapiItem * c) {
 		if (c->m_pMessage != null) {
 			Module.UlRelease((void *)c->m_pMessage);
 			c->m_pMessage = null;
@@ -87,7 +87,7 @@ unsafe internal partial class Module
 		if (c->m_pEntryId != null) {
 			UMMapiEntryId * entryId = c->m_pEntryId;
 			if (entryId != null) {
-				Module.fc(entryId, 1u);
+				Module.DeleteEntryId(entryId, 1u);
 			}
 			c->m_pEntryId = null;
 		}
@@ -96,8 +96,8 @@ unsafe internal partial class Module
 	/// <summary>
 	/// Frees only the entry-id buffer. The object itself is deleted only when bit 0 of s is set.
 	/// </summary>
-	public static void * fc(UMMapiEntryId * c, uint s) {
-		Module.hb(c);
+	public static void * DeleteEntryId(UMMapiEntryId * c, uint s) {
+		Module.DestroyEntryId(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -109,8 +109,8 @@ unsafe internal partial class Module
 		return 0;
 	}
 
-	public static void * fo(UMMapiMail * c, uint s) {
-		Module.fq(c);
+	public static void * DeleteMail(UMMapiMail * c, uint s) {
+		Module.DestroyMail(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -119,21 +119,21 @@ unsafe internal partial class Module
 	}
 
 	[SpecialName]
-	public static UMMapiMail * fp(UMMapiMail * c, IMessage * pMessage, UMMapiSession * pSession) {
+	public static UMMapiMail * InitMail(UMMapiMail * c, IMessage * pMessage, UMMapiSession * pSession) {
 		c->m_pMessage = pMessage;
 		c->m_pSession = pSession;
 		return c;
 	}
 
-	public static void fq(UMMapiMail * c) {
+	public static void DestroyMail(UMMapiMail * c) {
 		if (c->m_pMessage != null) {
 			Module.UlRelease((void *)c->m_pMessage);
 			c->m_pMessage = null;
 		}
 	}
 
-	public static void * fv(UMMapiSession * c, uint s) {
-		Module.fx(c);
+	public static void * DeleteSession(UMMapiSession * c, uint s) {
+		Module.DestroySession(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -142,15 +142,15 @@ unsafe internal partial class Module
 	}
 
 	[SpecialName]
-	public static UMMapiSession * fw(UMMapiSession * c) {
+	public static UMMapiSession * InitSession(UMMapiSession * c) {
 		c->m_pSession = null;
 		c->m_pszTmpUserEmail = null;
 		c->m_pszTmpUsername = null;
 		return c;
 	}
 
-	public static void * fy(UMMapiStoreCache * c, uint s) {
-		Module.hh(c);
+	public static void * DeleteStoreCache(UMMapiStoreCache * c, uint s) {
+		Module.DestroyStoreCache(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -158,64 +158,64 @@ unsafe internal partial class Module
 		return (void *)result;
 	}
 
-	public static void gb(UMMapiSession * c, UMMapiStore * pStore) {
-		Module.hj(c->m_pStoreCache, pStore);
+	public static void ReleaseStore(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.ReleaseCachedStore(c->m_pStoreCache, pStore);
 	}
 
-	public static string gf(UMMapiSession * c) {
+	public static string GetUserName(UMMapiSession * c) {
 		// Lazily fills the cached name and address on first use. The string is then built from the
 		// ANSI buffer.
 		if (c->m_pszTmpUsername == null) {
-			Module.ge(c);
+			Module.LoadIdentity(c);
 		}
 		return new string((sbyte *)c->m_pszTmpUsername);
 	}
 
-	public static string gg(UMMapiSession * c) {
+	public static string GetUserEmail(UMMapiSession * c) {
 		if (c->m_pszTmpUserEmail == null) {
-			Module.ge(c);
+			Module.LoadIdentity(c);
 		}
 		return new string((sbyte *)c->m_pszTmpUserEmail);
 	}
 
-	public static UMMapiStore * gk(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
-		UMMapiStore * result = Module.hi(c->m_pStoreCache, entryIdSize, pEntryId);
+	public static UMMapiStore * OpenStore(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
+		UMMapiStore * result = Module.GetCachedStore(c->m_pStoreCache, entryIdSize, pEntryId);
 		return result;
 	}
 
 	/// <summary>
-	/// Does the same as gb: it hands the store back to the session's store cache.
+	/// Does the same as ReleaseStore: it hands the store back to the session's store cache.
 	/// </summary>
-	public static void gl(UMMapiSession * c, UMMapiStore * pStore) {
-		Module.hj(c->m_pStoreCache, pStore);
+	public static void CloseStore(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.ReleaseCachedStore(c->m_pStoreCache, pStore);
 	}
 
-	public static void gr() {
+	public static void TrimWorkingSet() {
 		// Passing (SIZE_T)-1 for both minimum and maximum asks Windows to trim the process working
 		// set. It frees no memory itself.
 		Module.SetProcessWorkingSetSize(Module.GetCurrentProcess(), unchecked((nuint)(-1)), unchecked((nuint)(-1)));
 	}
 
-	public static void gu(UMMapiStore * c) {
+	public static void AddRefStore(UMMapiStore * c) {
 		// Increments the store's reference count, with an interlocked call so that concurrent
 		// callers do not lose counts.
 		Module.InterlockedIncrement(&c->m_refCount);
 	}
 
-	public static int gz(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
+	public static int GetStoreProp(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
 		int result = Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
 		return result;
 	}
 
 	[SpecialName]
-	public static UMMapiEntryId * en(UMMapiEntryId * c, string pEntryId) {
+	public static UMMapiEntryId * InitEntryId(UMMapiEntryId * c, string pEntryId) {
 		// The struct pointer c doubles as the address of the size field, so m_cbEntryID must stay
 		// the first field of UMMapiEntryId.
-		Module.fl(pEntryId, (uint * /* cbEntryId */)c, &c->m_lpEntryID);
+		Module.HexToEntryId(pEntryId, (uint * /* cbEntryId */)c, &c->m_lpEntryID);
 		return c;
 	}
 
-	public static void hb(UMMapiEntryId * c) {
+	public static void DestroyEntryId(UMMapiEntryId * c) {
 		if (c->m_lpEntryID != null) {
 			Module.@delete((void *)c->m_lpEntryID);
 			c->m_lpEntryID = null;
@@ -223,30 +223,30 @@ unsafe internal partial class Module
 	}
 
 	[SpecialName]
-	public static SafeLock * hc(SafeLock * c, _RTL_CRITICAL_SECTION * @lock) {
+	public static SafeLock * EnterLock(SafeLock * c, _RTL_CRITICAL_SECTION * @lock) {
 		c->m_lock = @lock;
 		Module.EnterCriticalSection(c->m_lock);
 		c->m_fLock = true;
 		return c;
 	}
 
-	public static void hd(SafeLock * c) {
+	public static void LeaveLock(SafeLock * c) {
 		if (c->m_fLock) {
 			Module.LeaveCriticalSection(c->m_lock);
 		}
 	}
 
 	/// <summary>
-	/// Releases the lock early and clears m_fLock first, so a later hd call does not leave the
+	/// Releases the lock early and clears m_fLock first, so a later LeaveLock call does not leave the
 	/// section a second time.
 	/// </summary>
-	public static void he(SafeLock * c) {
+	public static void Unlock(SafeLock * c) {
 		c->m_fLock = false;
 		Module.LeaveCriticalSection(c->m_lock);
 	}
 
 	[SpecialName]
-	public static UMMapiStoreCache * hg(UMMapiStoreCache * c, IMAPISession * pSession) {
+	public static UMMapiStoreCache * InitStoreCache(UMMapiStoreCache * c, IMAPISession * pSession) {
 		// The store cache is cast straight to a critical section, so the lock must stay the first
 		// field of UMMapiStoreCache.
 		Module.InitializeCriticalSection((_RTL_CRITICAL_SECTION *)c);
@@ -260,16 +260,16 @@ unsafe internal partial class Module
 		return c;
 	}
 
-	public static void hh(UMMapiStoreCache * c) {
-		// The cached stores are handled before the pointer table is deleted, because hl still
-		// needs the table.
-		Module.hl(c);
+	public static void DestroyStoreCache(UMMapiStoreCache * c) {
+		// The cached stores are handled before the pointer table is deleted, because
+		// DeleteCachedStores still needs the table.
+		Module.DeleteCachedStores(c);
 		Module.@delete((void *)c->m_pTable);
 		c->m_pTable = null;
 	}
 
-	public static void * hk(UMMapiStore * c, uint s) {
-		Module.gt(c);
+	public static void * DeleteStore(UMMapiStore * c, uint s) {
+		Module.DestroyStore(c);
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
@@ -524,7 +524,7 @@ public class MapiAttachment
 				// The attachment body is fetched once, by attachment number, and then cached.
 				// AttachmentNum must therefore be set before the first read.
 				if (m_body == null) {
-					m_body = Module.fg(m_item, m_attachmentNum);
+					m_body = Module.GetAttachmentBody(m_item, m_attachmentNum);
 				}
 				string temp= m_body;
 				return temp;
@@ -555,19 +555,19 @@ public class MapiAttachment
 		public  DateTime Restrict {
 			set {
 				unsafe {
-					Module.eu(m_pFolder, value);
+					Module.Restrict(m_pFolder, value);
 				}
 			}
 		}
 
 		unsafe public void GoToFirst()
 		{
-			Module.et(m_pFolder);
+			Module.GoToFirst(m_pFolder);
 		}
 
 		unsafe public object GetRows(int numRows)
 		{
-			return Module.ev(m_pFolder, numRows);
+			return Module.GetRows(m_pFolder, numRows);
 		}
 	}
 
@@ -645,19 +645,19 @@ public class MapiAttachment
 		[IndexerName("Attachments")]
 		public unsafe MapiAttachment[] this[int maxAttachments] {
 			get {
-				return Module.ff(m_pItem, maxAttachments);
+				return Module.GetAttachments(m_pItem, maxAttachments);
 			}
 		}
 
 		unsafe public void Delete()
 		{
-			Module.fk(m_pItem);
+			Module.DeleteFromFolder(m_pItem);
 		}
 
 		unsafe private string GetStringProperty(uint uPropId)
 		{
 			string p = null;
-			p = Module.fd(m_pItem, uPropId);
+			p = Module.GetStringProp(m_pItem, uPropId);
 			// Missing properties come back as null and are mapped to an empty string, so callers
 			// never see null.
 			if (p == null) {
@@ -689,7 +689,7 @@ public class MapiAttachment
 
 		unsafe public void Send ()
 		{
-			Module.fu(m_pMail);
+			Module.Send(m_pMail);
 		}
 	}
 
@@ -767,7 +767,7 @@ public partial class MapiSession
 	unsafe public MapiMail CreateMessage()
 	{
 		// A null native mail becomes a null result, not an exception.
-		UMMapiMail * pMail = Module.gi(m_UMMapiSession);
+		UMMapiMail * pMail = Module.CreateMessage(m_UMMapiSession);
 		MapiMail result;
 		if (pMail != null) {
 			result = new MapiMail(pMail);
@@ -779,21 +779,21 @@ public partial class MapiSession
 
 	public unsafe string CurrentProfileName {
 			get {
-				string temp = Module.gh(m_UMMapiSession);
+				string temp = Module.GetProfileName(m_UMMapiSession);
 				return temp;
 			}
 		}
 
 		public unsafe string CurrentUserName {
 			get {
-				string temp = Module.gf(m_UMMapiSession);
+				string temp = Module.GetUserName(m_UMMapiSession);
 				return temp;
 			}
 		}
 
 		public unsafe string CurrentUserEmail {
 			get {
-				string temp = Module.gg(m_UMMapiSession);
+				string temp = Module.GetUserEmail(m_UMMapiSession);
 				return temp;
 			}
 		}
@@ -802,18 +802,18 @@ public partial class MapiSession
 		{
 			// The native store goes back to the session cache before the wrapper is detached.
 			// Using the wrapper afterwards finds a null pointer.
-			Module.gb(m_UMMapiSession, pStore.get_UMStore());
+			Module.ReleaseStore(m_UMMapiSession, pStore.get_UMStore());
 			pStore.Detach();
 		}
 		unsafe public MapiError GetMapiError (int hr)
 		{
-			MapiError result = Module.gp(m_UMMapiSession, hr);
+			MapiError result = Module.GetMapiError(m_UMMapiSession, hr);
 			return result;
 	}
 
 	unsafe private void Logoff()
 	{
-		Module.ga(m_UMMapiSession);
+		Module.Logoff(m_UMMapiSession);
 	}
 }
 
