@@ -21,8 +21,7 @@ unsafe internal partial class Module
 		// Allocates 4 bytes beyond the copied size, and the copy also reads 4 bytes past orig's
 		// m_cbEntryID, so orig's buffer must have at least that many bytes readable. Example: a
 		// 22-byte entry id allocates and copies 26 bytes.
-		ENTRYID * num = (ENTRYID *)@new((uint)(c->m_cbEntryID + 4u));
-		c->m_lpEntryID = num;
+		c->m_lpEntryID = (ENTRYID *)@new((uint)(c->m_cbEntryID + 4u));
 		memcpy((void *)c->m_lpEntryID, (void *)orig->m_lpEntryID, (uint)(c->m_cbEntryID + 4u));
 		return c;
 	}
@@ -36,8 +35,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiFolder * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	[SpecialName]
@@ -74,8 +72,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiItem * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	public static void DestroyItem(UMMapiItem * c) {
@@ -101,8 +98,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiEntryId * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	public static int main() {
@@ -114,8 +110,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiMail * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	[SpecialName]
@@ -137,8 +132,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiSession * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	[SpecialName]
@@ -154,8 +148,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiStoreCache * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 	public static void ReleaseStore(UMMapiSession * c, UMMapiStore * pStore) {
@@ -179,8 +172,7 @@ unsafe internal partial class Module
 	}
 
 	public static UMMapiStore * OpenStore(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
-		UMMapiStore * result = Module.GetCachedStore(c->m_pStoreCache, entryIdSize, pEntryId);
-		return result;
+		return Module.GetCachedStore(c->m_pStoreCache, entryIdSize, pEntryId);
 	}
 
 	/// <summary>
@@ -203,8 +195,7 @@ unsafe internal partial class Module
 	}
 
 	public static int GetStoreProp(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
-		int result = Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
-		return result;
+		return Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
 	}
 
 	[SpecialName]
@@ -273,8 +264,7 @@ unsafe internal partial class Module
 		if ((s & 1u) != 0) {
 			Module.@delete((void *)c);
 		}
-		UMMapiStore * result = c;
-		return (void *)result;
+		return (void *)c;
 	}
 
 }
@@ -326,34 +316,29 @@ public class MapiError
 	}
 	public int Version {
 			get {
-				int temp= m_version;
-				return temp;
+				return m_version;
 			}
 		}
 		public string Error {
 			get {
-				string temp= m_error;
-				return temp;
+				return m_error;
 			}
 		}
 		public string Component {
 			get {
-				string temp= m_component;
-				return temp;
+				return m_component;
 			}
 		}
 
 		public int lowLevelError {
 			get {
-				int temp= m_lowLevelError;
-				return temp;
+				return m_lowLevelError;
 			}
 		}
 
 		public int context {
 			get {
-				int temp= m_context;
-				return temp;
+				return m_context;
 			}
 		}
 	}
@@ -462,8 +447,7 @@ public class MapiAttachment
 	}
 	public string Name {
 			get {
-				string temp= m_name;
-				return temp;
+				return m_name;
 			}
 			set {
 				m_name = value;
@@ -471,8 +455,7 @@ public class MapiAttachment
 		}
 		public string Filename {
 			get {
-				string temp= m_filename;
-				return temp;
+				return m_filename;
 			}
 			set {
 				m_filename = value;
@@ -485,8 +468,7 @@ public class MapiAttachment
 			// Returns the extension without its leading dot, or an empty string when there is no
 			// filename. For example, "a.txt" gives "txt". Exceptions from invalid path characters
 			// are swallowed and the empty string is returned.
-			string extension = null;
-			extension = string.Empty;
+			string extension = string.Empty;
 			try {
 				if (m_filename != null) {
 					extension = Path.GetExtension(m_filename);
@@ -496,15 +478,13 @@ public class MapiAttachment
 				}
 			} catch (System.Exception) {
 			}
-			string result = extension;
-			return result;
+			return extension;
 		}
 	}
 
 	public int Size {
 			get {
-				int temp= m_size;
-				return temp;
+				return m_size;
 			}
 			set {
 				m_size = value;
@@ -512,8 +492,7 @@ public class MapiAttachment
 		}
 		public int AttachmentNum {
 			get {
-				int temp= m_attachmentNum;
-				return temp;
+				return m_attachmentNum;
 			}
 			set {
 				m_attachmentNum = value;
@@ -526,8 +505,7 @@ public class MapiAttachment
 				if (m_body == null) {
 					m_body = Module.GetAttachmentBody(m_item, m_attachmentNum);
 				}
-				string temp= m_body;
-				return temp;
+				return m_body;
 			}
 		}
 }
@@ -656,8 +634,7 @@ public class MapiAttachment
 
 		unsafe private string GetStringProperty(uint uPropId)
 		{
-			string p = null;
-			p = Module.GetStringProp(m_pItem, uPropId);
+			string p = Module.GetStringProp(m_pItem, uPropId);
 			// Missing properties come back as null and are mapped to an empty string, so callers
 			// never see null.
 			if (p == null) {
@@ -721,8 +698,7 @@ public class MapiAttachment
 
 		unsafe public UMMapiStore* get_UMStore()
 		{
-			UMMapiStore* temp = m_pStore;
-			return temp;
+			return m_pStore;
 		}
 	}
 
@@ -734,16 +710,14 @@ public partial class MapiSession
 
 	public static MapiSession CurrentSession {
 		get {
-			MapiSession currentSession = null;
 			// The first access creates the session and logs it on. If Logon throws, nothing is
 			// cached, and the next access tries again.
 			if (m_CurrentGlobalMapiSession == null) {
-				currentSession = new MapiSession();
+				MapiSession currentSession = new MapiSession();
 				currentSession.Logon();
 				m_CurrentGlobalMapiSession = currentSession;
 			}
-			MapiSession result = m_CurrentGlobalMapiSession;
-			return result;
+			return m_CurrentGlobalMapiSession;
 		}
 	}
 	public static Outlook.Application ApplicationObject {
@@ -779,22 +753,19 @@ public partial class MapiSession
 
 	public unsafe string CurrentProfileName {
 			get {
-				string temp = Module.GetProfileName(m_UMMapiSession);
-				return temp;
+				return Module.GetProfileName(m_UMMapiSession);
 			}
 		}
 
 		public unsafe string CurrentUserName {
 			get {
-				string temp = Module.GetUserName(m_UMMapiSession);
-				return temp;
+				return Module.GetUserName(m_UMMapiSession);
 			}
 		}
 
 		public unsafe string CurrentUserEmail {
 			get {
-				string temp = Module.GetUserEmail(m_UMMapiSession);
-				return temp;
+				return Module.GetUserEmail(m_UMMapiSession);
 			}
 		}
 
@@ -807,8 +778,7 @@ public partial class MapiSession
 		}
 		unsafe public MapiError GetMapiError (int hr)
 		{
-			MapiError result = Module.GetMapiError(m_UMMapiSession, hr);
-			return result;
+			return Module.GetMapiError(m_UMMapiSession, hr);
 	}
 
 	unsafe private void Logoff()
