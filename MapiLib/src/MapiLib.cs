@@ -15,14 +15,14 @@ unsafe internal partial class Module
 		// Any buffer c already holds is freed first, so c must be fully initialized, never raw
 		// memory. Copying an entry id onto itself frees orig's buffer before it is read.
 		if (c->m_lpEntryID != null) {
-			@delete((void *)c->m_lpEntryID);
+			@delete(c->m_lpEntryID);
 		}
 		c->m_cbEntryID = orig->m_cbEntryID;
 		// Allocates 4 bytes beyond the copied size, and the copy also reads 4 bytes past orig's
 		// m_cbEntryID, so orig's buffer must have at least that many bytes readable. Example: a
 		// 22-byte entry id allocates and copies 26 bytes.
-		c->m_lpEntryID = (ENTRYID *)@new((uint)(c->m_cbEntryID + 4u));
-		memcpy((void *)c->m_lpEntryID, (void *)orig->m_lpEntryID, (uint)(c->m_cbEntryID + 4u));
+		c->m_lpEntryID = (ENTRYID *)@new(c->m_cbEntryID + 4u);
+		memcpy(c->m_lpEntryID, orig->m_lpEntryID, c->m_cbEntryID + 4u);
 		return c;
 	}
 
@@ -33,9 +33,9 @@ unsafe internal partial class Module
 	public static void * DeleteFolder(UMMapiFolder * c, uint s) {
 		Module.DestroyFolder(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	[SpecialName]
@@ -54,15 +54,15 @@ unsafe internal partial class Module
 	/// </summary>
 	public static void DestroyFolder(UMMapiFolder * c) {
 		if (c->m_ptaCols != null) {
-			Module.MAPIFreeBuffer((void *)c->m_ptaCols);
+			Module.MAPIFreeBuffer(c->m_ptaCols);
 			c->m_ptaCols = null;
 		}
 		if (c->m_pContentsTable != null) {
-			Module.UlRelease((void *)c->m_pContentsTable);
+			Module.UlRelease(c->m_pContentsTable);
 			c->m_pContentsTable = null;
 		}
 		if (c->m_pFolder != null) {
-			Module.UlRelease((void *)c->m_pFolder);
+			Module.UlRelease(c->m_pFolder);
 			c->m_pFolder = null;
 		}
 	}
@@ -70,14 +70,14 @@ unsafe internal partial class Module
 	public static void * DeleteItem(UMMapiItem * c, uint s) {
 		Module.DestroyItem(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	public static void DestroyItem(UMMapiItem * c) {
 		if (c->m_pMessage != null) {
-			Module.UlRelease((void *)c->m_pMessage);
+			Module.UlRelease(c->m_pMessage);
 			c->m_pMessage = null;
 		}
 		// The entry id is deleted with flag 1, so both its buffer and the object are freed.
@@ -96,9 +96,9 @@ unsafe internal partial class Module
 	public static void * DeleteEntryId(UMMapiEntryId * c, uint s) {
 		Module.DestroyEntryId(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	public static int main() {
@@ -108,9 +108,9 @@ unsafe internal partial class Module
 	public static void * DeleteMail(UMMapiMail * c, uint s) {
 		Module.DestroyMail(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	[SpecialName]
@@ -122,7 +122,7 @@ unsafe internal partial class Module
 
 	public static void DestroyMail(UMMapiMail * c) {
 		if (c->m_pMessage != null) {
-			Module.UlRelease((void *)c->m_pMessage);
+			Module.UlRelease(c->m_pMessage);
 			c->m_pMessage = null;
 		}
 	}
@@ -130,9 +130,9 @@ unsafe internal partial class Module
 	public static void * DeleteSession(UMMapiSession * c, uint s) {
 		Module.DestroySession(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	[SpecialName]
@@ -146,9 +146,9 @@ unsafe internal partial class Module
 	public static void * DeleteStoreCache(UMMapiStoreCache * c, uint s) {
 		Module.DestroyStoreCache(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 	public static void ReleaseStore(UMMapiSession * c, UMMapiStore * pStore) {
@@ -161,14 +161,14 @@ unsafe internal partial class Module
 		if (c->m_pszTmpUsername == null) {
 			Module.LoadIdentity(c);
 		}
-		return new string((sbyte *)c->m_pszTmpUsername);
+		return new string(c->m_pszTmpUsername);
 	}
 
 	public static string GetUserEmail(UMMapiSession * c) {
 		if (c->m_pszTmpUserEmail == null) {
 			Module.LoadIdentity(c);
 		}
-		return new string((sbyte *)c->m_pszTmpUserEmail);
+		return new string(c->m_pszTmpUserEmail);
 	}
 
 	public static UMMapiStore * OpenStore(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
@@ -195,7 +195,7 @@ unsafe internal partial class Module
 	}
 
 	public static int GetStoreProp(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
-		return Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
+		return Module.HrGetOneProp(c->m_pStore, ulPropTag, ppprop);
 	}
 
 	[SpecialName]
@@ -208,7 +208,7 @@ unsafe internal partial class Module
 
 	public static void DestroyEntryId(UMMapiEntryId * c) {
 		if (c->m_lpEntryID != null) {
-			Module.@delete((void *)c->m_lpEntryID);
+			Module.@delete(c->m_lpEntryID);
 			c->m_lpEntryID = null;
 		}
 	}
@@ -255,16 +255,16 @@ unsafe internal partial class Module
 		// The cached stores are handled before the pointer table is deleted, because
 		// DeleteCachedStores still needs the table.
 		Module.DeleteCachedStores(c);
-		Module.@delete((void *)c->m_pTable);
+		Module.@delete(c->m_pTable);
 		c->m_pTable = null;
 	}
 
 	public static void * DeleteStore(UMMapiStore * c, uint s) {
 		Module.DestroyStore(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		return (void *)c;
+		return c;
 	}
 
 }
@@ -302,13 +302,13 @@ public class MapiError
 		m_component = string.Empty;
 		m_lowLevelError = 0;
 		m_context = 0;
-		if ((_MAPIERROR *) err != (_MAPIERROR *) null) {
+		if (err != null) {
 			m_version = (int)err->ulVersion;
-			if ((sbyte *) err->lpszError != (sbyte *) null) {
-				m_error = new string ((sbyte*)err->lpszError);
+			if (err->lpszError != null) {
+				m_error = new string (err->lpszError);
 			}
-			if ((sbyte *) err->lpszComponent != (sbyte *) null) {
-				m_component = new string ((sbyte*)err->lpszComponent);
+			if (err->lpszComponent != null) {
+				m_component = new string (err->lpszComponent);
 			}
 			m_lowLevelError = (int)err->ulLowLevelError;
 			m_context = (int)err->ulContext;
@@ -693,7 +693,7 @@ public class MapiAttachment
 		{
 			// Clears the native pointer after the session has taken the store back, so this
 			// wrapper no longer refers to it.
-			m_pStore = (UMMapiStore*) 0;
+			m_pStore = null;
 		}
 
 		unsafe public UMMapiStore* get_UMStore()
