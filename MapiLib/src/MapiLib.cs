@@ -575,7 +575,7 @@ public class MapiAttachment
 					// These are MAPI property tags: the upper 16 bits are the property id and the
 					// lower 16 bits are the type. All six getters here use a low word of 0x001E,
 					// the ANSI string type.
-					return GetStringProperty(235143198u);
+					return GetStringProperty(Module.PR_DISPLAY_TO_A);
 				}
 			}
 		}
@@ -615,7 +615,7 @@ public class MapiAttachment
 		public  string Subject {
 			get {
 				unsafe {
-					return GetStringProperty(3604510u);
+					return GetStringProperty(Module.PR_SUBJECT_A);
 				}
 			}
 		}
