@@ -43,8 +43,8 @@ unsafe internal partial class Module
 
 	// Items
 
-	public static string GetStringProp(UMMapiItem * c, uint uPropId) {
-		return GetProp(c->m_pMessage, uPropId) as string;
+	public static string GetStringProp(UMMapiItem * c, uint ulPropTag) {
+		return GetProp(c->m_pMessage, ulPropTag) as string;
 	}
 
 	public static MapiAttachment[] GetAttachments(UMMapiItem * c, int maxAttachments) {

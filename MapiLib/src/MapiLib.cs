@@ -420,12 +420,12 @@ public class MapiException : System.ApplicationException
 		/// <summary>
 		/// The message always goes to the console as well, whether or not a log function is set.
 		/// </summary>
-		public static void Log(Logger.LoggerLevel lev, string ptr)
+		public static void Log(Logger.LoggerLevel lev, string pMsg)
 		{
 			if (m_pLogFunc != null) {
-				m_pLogFunc(lev, ptr);
+				m_pLogFunc(lev, pMsg);
 			}
-			System.Console.WriteLine(ptr);
+			System.Console.WriteLine(pMsg);
 		}
 	}
 public class MapiAttachment
@@ -632,9 +632,9 @@ public class MapiAttachment
 			Module.DeleteFromFolder(m_pItem);
 		}
 
-		unsafe private string GetStringProperty(uint uPropId)
+		unsafe private string GetStringProperty(uint ulPropTag)
 		{
-			string p = Module.GetStringProp(m_pItem, uPropId);
+			string p = Module.GetStringProp(m_pItem, ulPropTag);
 			// Missing properties come back as null and are mapped to an empty string, so callers
 			// never see null.
 			if (p == null) {
@@ -678,9 +678,9 @@ public class MapiAttachment
 	{
 		private bool m_disposed;
 		private unsafe UMMapiStore* m_pStore;
-		unsafe public MapiStore(UMMapiStore* pItem)
+		unsafe public MapiStore(UMMapiStore* pStore)
 		{
-			this.m_pStore = pItem;
+			this.m_pStore = pStore;
 			m_disposed = false;
 		}
 		public virtual void Dispose()
