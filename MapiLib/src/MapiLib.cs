@@ -11,19 +11,18 @@ unsafe internal partial class Module
 {
 
 	[SpecialName]
-	public static UMMapiEntryId * en(UMMapiEntryId * c, UMMapiEntryId * orig) {
+	public static UMMapiEntryId * InitEntryId(UMMapiEntryId * c, UMMapiEntryId * orig) {
 		// Any buffer c already holds is freed first, so c must be fully initialized, never raw
 		// memory. Copying an entry id onto itself frees orig's buffer before it is read.
 		if (c->m_lpEntryID != null) {
-			@delete((void *)c->m_lpEntryID);
+			@delete(c->m_lpEntryID);
 		}
 		c->m_cbEntryID = orig->m_cbEntryID;
 		// Allocates 4 bytes beyond the copied size, and the copy also reads 4 bytes past orig's
 		// m_cbEntryID, so orig's buffer must have at least that many bytes readable. Example: a
 		// 22-byte entry id allocates and copies 26 bytes.
-		ENTRYID * num = (ENTRYID *)@new((uint)(c->m_cbEntryID + 4u));
-		c->m_lpEntryID = num;
-		memcpy((void *)c->m_lpEntryID, (void *)orig->m_lpEntryID, (uint)(c->m_cbEntryID + 4u));
+		c->m_lpEntryID = (ENTRYID *)@new(c->m_cbEntryID + 4u);
+		memcpy(c->m_lpEntryID, orig->m_lpEntryID, c->m_cbEntryID + 4u);
 		return c;
 	}
 
@@ -31,17 +30,16 @@ unsafe internal partial class Module
 	/// Runs the folder cleanup, then frees the object itself only when bit 0 of s is set. A value
 	/// of 0 cleans up an object whose memory the caller still owns.
 	/// </summary>
-	public static void * eo(UMMapiFolder * c, uint s) {
-		Module.eq(c);
+	public static void * DeleteFolder(UMMapiFolder * c, uint s) {
+		Module.DestroyFolder(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiFolder * result = c;
-		return (void *)result;
+		return c;
 	}
 
 	[SpecialName]
-	public static UMMapiFolder * ep(UMMapiFolder * c, IMAPIFolder * pFolder) {
+	public static UMMapiFolder * InitFolder(UMMapiFolder * c, IMAPIFolder * pFolder) {
 		c->m_pFolder = pFolder;
 		c->m_pContentsTable = null;
 		c->m_ptaCols = null;
@@ -54,40 +52,39 @@ unsafe internal partial class Module
 	/// Resources are released in a set order: the column buffer through MAPIFreeBuffer, then the
 	/// contents table, then the folder. Each pointer is nulled, so a second call does nothing.
 	/// </summary>
-	public static void eq(UMMapiFolder * c) {
+	public static void DestroyFolder(UMMapiFolder * c) {
 		if (c->m_ptaCols != null) {
-			Module.MAPIFreeBuffer((void *)c->m_ptaCols);
+			Module.MAPIFreeBuffer(c->m_ptaCols);
 			c->m_ptaCols = null;
 		}
 		if (c->m_pContentsTable != null) {
-			Module.UlRelease((void *)c->m_pContentsTable);
+			Module.UlRelease(c->m_pContentsTable);
 			c->m_pContentsTable = null;
 		}
 		if (c->m_pFolder != null) {
-			Module.UlRelease((void *)c->m_pFolder);
+			Module.UlRelease(c->m_pFolder);
 			c->m_pFolder = null;
 		}
 	}
 
-	public static void * ez(UMMapiItem * c, uint s) {
-		Module.fb(c);
+	public static void * DeleteItem(UMMapiItem * c, uint s) {
+		Module.DestroyItem(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiItem * result = c;
-		return (void *)result;
+		return c;
 	}
 
-	public static void fb(UMMapiItem * c) {
+	public static void DestroyItem(UMMapiItem * c) {
 		if (c->m_pMessage != null) {
-			Module.UlRelease((void *)c->m_pMessage);
+			Module.UlRelease(c->m_pMessage);
 			c->m_pMessage = null;
 		}
 		// The entry id is deleted with flag 1, so both its buffer and the object are freed.
 		if (c->m_pEntryId != null) {
 			UMMapiEntryId * entryId = c->m_pEntryId;
 			if (entryId != null) {
-				Module.fc(entryId, 1u);
+				Module.DeleteEntryId(entryId, 1u);
 			}
 			c->m_pEntryId = null;
 		}
@@ -96,157 +93,151 @@ unsafe internal partial class Module
 	/// <summary>
 	/// Frees only the entry-id buffer. The object itself is deleted only when bit 0 of s is set.
 	/// </summary>
-	public static void * fc(UMMapiEntryId * c, uint s) {
-		Module.hb(c);
+	public static void * DeleteEntryId(UMMapiEntryId * c, uint s) {
+		Module.DestroyEntryId(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiEntryId * result = c;
-		return (void *)result;
+		return c;
 	}
 
 	public static int main() {
 		return 0;
 	}
 
-	public static void * fo(UMMapiMail * c, uint s) {
-		Module.fq(c);
+	public static void * DeleteMail(UMMapiMail * c, uint s) {
+		Module.DestroyMail(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiMail * result = c;
-		return (void *)result;
+		return c;
 	}
 
 	[SpecialName]
-	public static UMMapiMail * fp(UMMapiMail * c, IMessage * pMessage, UMMapiSession * pSession) {
+	public static UMMapiMail * InitMail(UMMapiMail * c, IMessage * pMessage, UMMapiSession * pSession) {
 		c->m_pMessage = pMessage;
 		c->m_pSession = pSession;
 		return c;
 	}
 
-	public static void fq(UMMapiMail * c) {
+	public static void DestroyMail(UMMapiMail * c) {
 		if (c->m_pMessage != null) {
-			Module.UlRelease((void *)c->m_pMessage);
+			Module.UlRelease(c->m_pMessage);
 			c->m_pMessage = null;
 		}
 	}
 
-	public static void * fv(UMMapiSession * c, uint s) {
-		Module.fx(c);
+	public static void * DeleteSession(UMMapiSession * c, uint s) {
+		Module.DestroySession(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiSession * result = c;
-		return (void *)result;
+		return c;
 	}
 
 	[SpecialName]
-	public static UMMapiSession * fw(UMMapiSession * c) {
+	public static UMMapiSession * InitSession(UMMapiSession * c) {
 		c->m_pSession = null;
 		c->m_pszTmpUserEmail = null;
 		c->m_pszTmpUsername = null;
 		return c;
 	}
 
-	public static void * fy(UMMapiStoreCache * c, uint s) {
-		Module.hh(c);
+	public static void * DeleteStoreCache(UMMapiStoreCache * c, uint s) {
+		Module.DestroyStoreCache(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiStoreCache * result = c;
-		return (void *)result;
+		return c;
 	}
 
-	public static void gb(UMMapiSession * c, UMMapiStore * pStore) {
-		Module.hj(c->m_pStoreCache, pStore);
+	public static void ReleaseStore(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.ReleaseCachedStore(c->m_pStoreCache, pStore);
 	}
 
-	public static string gf(UMMapiSession * c) {
+	public static string GetUserName(UMMapiSession * c) {
 		// Lazily fills the cached name and address on first use. The string is then built from the
 		// ANSI buffer.
 		if (c->m_pszTmpUsername == null) {
-			Module.ge(c);
+			Module.LoadIdentity(c);
 		}
-		return new string((sbyte *)c->m_pszTmpUsername);
+		return new string(c->m_pszTmpUsername);
 	}
 
-	public static string gg(UMMapiSession * c) {
+	public static string GetUserEmail(UMMapiSession * c) {
 		if (c->m_pszTmpUserEmail == null) {
-			Module.ge(c);
+			Module.LoadIdentity(c);
 		}
-		return new string((sbyte *)c->m_pszTmpUserEmail);
+		return new string(c->m_pszTmpUserEmail);
 	}
 
-	public static UMMapiStore * gk(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
-		UMMapiStore * result = Module.hi(c->m_pStoreCache, entryIdSize, pEntryId);
-		return result;
+	public static UMMapiStore * OpenStore(UMMapiSession * c, uint entryIdSize, ENTRYID * pEntryId) {
+		return Module.GetCachedStore(c->m_pStoreCache, entryIdSize, pEntryId);
 	}
 
 	/// <summary>
-	/// Does the same as gb: it hands the store back to the session's store cache.
+	/// Does the same as ReleaseStore: it hands the store back to the session's store cache.
 	/// </summary>
-	public static void gl(UMMapiSession * c, UMMapiStore * pStore) {
-		Module.hj(c->m_pStoreCache, pStore);
+	public static void CloseStore(UMMapiSession * c, UMMapiStore * pStore) {
+		Module.ReleaseCachedStore(c->m_pStoreCache, pStore);
 	}
 
-	public static void gr() {
+	public static void TrimWorkingSet() {
 		// Passing (SIZE_T)-1 for both minimum and maximum asks Windows to trim the process working
 		// set. It frees no memory itself.
 		Module.SetProcessWorkingSetSize(Module.GetCurrentProcess(), unchecked((nuint)(-1)), unchecked((nuint)(-1)));
 	}
 
-	public static void gu(UMMapiStore * c) {
+	public static void AddRefStore(UMMapiStore * c) {
 		// Increments the store's reference count, with an interlocked call so that concurrent
 		// callers do not lose counts.
 		Module.InterlockedIncrement(&c->m_refCount);
 	}
 
-	public static int gz(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
-		int result = Module.HrGetOneProp((IMAPIProp *)c->m_pStore, ulPropTag, ppprop);
-		return result;
+	public static int GetStoreProp(UMMapiStore * c, uint ulPropTag, _SPropValue ** ppprop) {
+		return Module.HrGetOneProp(c->m_pStore, ulPropTag, ppprop);
 	}
 
 	[SpecialName]
-	public static UMMapiEntryId * en(UMMapiEntryId * c, string pEntryId) {
+	public static UMMapiEntryId * InitEntryId(UMMapiEntryId * c, string pEntryId) {
 		// The struct pointer c doubles as the address of the size field, so m_cbEntryID must stay
 		// the first field of UMMapiEntryId.
-		Module.fl(pEntryId, (uint * /* cbEntryId */)c, &c->m_lpEntryID);
+		Module.HexToEntryId(pEntryId, (uint * /* cbEntryId */)c, &c->m_lpEntryID);
 		return c;
 	}
 
-	public static void hb(UMMapiEntryId * c) {
+	public static void DestroyEntryId(UMMapiEntryId * c) {
 		if (c->m_lpEntryID != null) {
-			Module.@delete((void *)c->m_lpEntryID);
+			Module.@delete(c->m_lpEntryID);
 			c->m_lpEntryID = null;
 		}
 	}
 
 	[SpecialName]
-	public static SafeLock * hc(SafeLock * c, _RTL_CRITICAL_SECTION * @lock) {
+	public static SafeLock * EnterLock(SafeLock * c, _RTL_CRITICAL_SECTION * @lock) {
 		c->m_lock = @lock;
 		Module.EnterCriticalSection(c->m_lock);
 		c->m_fLock = true;
 		return c;
 	}
 
-	public static void hd(SafeLock * c) {
+	public static void LeaveLock(SafeLock * c) {
 		if (c->m_fLock) {
 			Module.LeaveCriticalSection(c->m_lock);
 		}
 	}
 
 	/// <summary>
-	/// Releases the lock early and clears m_fLock first, so a later hd call does not leave the
+	/// Releases the lock early and clears m_fLock first, so a later LeaveLock call does not leave the
 	/// section a second time.
 	/// </summary>
-	public static void he(SafeLock * c) {
+	public static void Unlock(SafeLock * c) {
 		c->m_fLock = false;
 		Module.LeaveCriticalSection(c->m_lock);
 	}
 
 	[SpecialName]
-	public static UMMapiStoreCache * hg(UMMapiStoreCache * c, IMAPISession * pSession) {
+	public static UMMapiStoreCache * InitStoreCache(UMMapiStoreCache * c, IMAPISession * pSession) {
 		// The store cache is cast straight to a critical section, so the lock must stay the first
 		// field of UMMapiStoreCache.
 		Module.InitializeCriticalSection((_RTL_CRITICAL_SECTION *)c);
@@ -260,21 +251,20 @@ unsafe internal partial class Module
 		return c;
 	}
 
-	public static void hh(UMMapiStoreCache * c) {
-		// The cached stores are handled before the pointer table is deleted, because hl still
-		// needs the table.
-		Module.hl(c);
-		Module.@delete((void *)c->m_pTable);
+	public static void DestroyStoreCache(UMMapiStoreCache * c) {
+		// The cached stores are handled before the pointer table is deleted, because
+		// DeleteCachedStores still needs the table.
+		Module.DeleteCachedStores(c);
+		Module.@delete(c->m_pTable);
 		c->m_pTable = null;
 	}
 
-	public static void * hk(UMMapiStore * c, uint s) {
-		Module.gt(c);
+	public static void * DeleteStore(UMMapiStore * c, uint s) {
+		Module.DestroyStore(c);
 		if ((s & 1u) != 0) {
-			Module.@delete((void *)c);
+			Module.@delete(c);
 		}
-		UMMapiStore * result = c;
-		return (void *)result;
+		return c;
 	}
 
 }
@@ -312,13 +302,13 @@ public class MapiError
 		m_component = string.Empty;
 		m_lowLevelError = 0;
 		m_context = 0;
-		if ((_MAPIERROR *) err != (_MAPIERROR *) null) {
+		if (err != null) {
 			m_version = (int)err->ulVersion;
-			if ((sbyte *) err->lpszError != (sbyte *) null) {
-				m_error = new string ((sbyte*)err->lpszError);
+			if (err->lpszError != null) {
+				m_error = new string (err->lpszError);
 			}
-			if ((sbyte *) err->lpszComponent != (sbyte *) null) {
-				m_component = new string ((sbyte*)err->lpszComponent);
+			if (err->lpszComponent != null) {
+				m_component = new string (err->lpszComponent);
 			}
 			m_lowLevelError = (int)err->ulLowLevelError;
 			m_context = (int)err->ulContext;
@@ -326,34 +316,29 @@ public class MapiError
 	}
 	public int Version {
 			get {
-				int temp= m_version;
-				return temp;
+				return m_version;
 			}
 		}
 		public string Error {
 			get {
-				string temp= m_error;
-				return temp;
+				return m_error;
 			}
 		}
 		public string Component {
 			get {
-				string temp= m_component;
-				return temp;
+				return m_component;
 			}
 		}
 
 		public int lowLevelError {
 			get {
-				int temp= m_lowLevelError;
-				return temp;
+				return m_lowLevelError;
 			}
 		}
 
 		public int context {
 			get {
-				int temp= m_context;
-				return temp;
+				return m_context;
 			}
 		}
 	}
@@ -435,12 +420,12 @@ public class MapiException : System.ApplicationException
 		/// <summary>
 		/// The message always goes to the console as well, whether or not a log function is set.
 		/// </summary>
-		public static void Log(Logger.LoggerLevel lev, string ptr)
+		public static void Log(Logger.LoggerLevel lev, string pMsg)
 		{
 			if (m_pLogFunc != null) {
-				m_pLogFunc(lev, ptr);
+				m_pLogFunc(lev, pMsg);
 			}
-			System.Console.WriteLine(ptr);
+			System.Console.WriteLine(pMsg);
 		}
 	}
 public class MapiAttachment
@@ -462,8 +447,7 @@ public class MapiAttachment
 	}
 	public string Name {
 			get {
-				string temp= m_name;
-				return temp;
+				return m_name;
 			}
 			set {
 				m_name = value;
@@ -471,8 +455,7 @@ public class MapiAttachment
 		}
 		public string Filename {
 			get {
-				string temp= m_filename;
-				return temp;
+				return m_filename;
 			}
 			set {
 				m_filename = value;
@@ -485,8 +468,7 @@ public class MapiAttachment
 			// Returns the extension without its leading dot, or an empty string when there is no
 			// filename. For example, "a.txt" gives "txt". Exceptions from invalid path characters
 			// are swallowed and the empty string is returned.
-			string extension = null;
-			extension = string.Empty;
+			string extension = string.Empty;
 			try {
 				if (m_filename != null) {
 					extension = Path.GetExtension(m_filename);
@@ -496,15 +478,13 @@ public class MapiAttachment
 				}
 			} catch (System.Exception) {
 			}
-			string result = extension;
-			return result;
+			return extension;
 		}
 	}
 
 	public int Size {
 			get {
-				int temp= m_size;
-				return temp;
+				return m_size;
 			}
 			set {
 				m_size = value;
@@ -512,8 +492,7 @@ public class MapiAttachment
 		}
 		public int AttachmentNum {
 			get {
-				int temp= m_attachmentNum;
-				return temp;
+				return m_attachmentNum;
 			}
 			set {
 				m_attachmentNum = value;
@@ -524,10 +503,9 @@ public class MapiAttachment
 				// The attachment body is fetched once, by attachment number, and then cached.
 				// AttachmentNum must therefore be set before the first read.
 				if (m_body == null) {
-					m_body = Module.fg(m_item, m_attachmentNum);
+					m_body = Module.GetAttachmentBody(m_item, m_attachmentNum);
 				}
-				string temp= m_body;
-				return temp;
+				return m_body;
 			}
 		}
 }
@@ -555,19 +533,19 @@ public class MapiAttachment
 		public  DateTime Restrict {
 			set {
 				unsafe {
-					Module.eu(m_pFolder, value);
+					Module.Restrict(m_pFolder, value);
 				}
 			}
 		}
 
 		unsafe public void GoToFirst()
 		{
-			Module.et(m_pFolder);
+			Module.GoToFirst(m_pFolder);
 		}
 
 		unsafe public object GetRows(int numRows)
 		{
-			return Module.ev(m_pFolder, numRows);
+			return Module.GetRows(m_pFolder, numRows);
 		}
 	}
 
@@ -597,7 +575,7 @@ public class MapiAttachment
 					// These are MAPI property tags: the upper 16 bits are the property id and the
 					// lower 16 bits are the type. All six getters here use a low word of 0x001E,
 					// the ANSI string type.
-					return GetStringProperty(235143198u);
+					return GetStringProperty(Module.PR_DISPLAY_TO_A);
 				}
 			}
 		}
@@ -637,7 +615,7 @@ public class MapiAttachment
 		public  string Subject {
 			get {
 				unsafe {
-					return GetStringProperty(3604510u);
+					return GetStringProperty(Module.PR_SUBJECT_A);
 				}
 			}
 		}
@@ -645,19 +623,18 @@ public class MapiAttachment
 		[IndexerName("Attachments")]
 		public unsafe MapiAttachment[] this[int maxAttachments] {
 			get {
-				return Module.ff(m_pItem, maxAttachments);
+				return Module.GetAttachments(m_pItem, maxAttachments);
 			}
 		}
 
 		unsafe public void Delete()
 		{
-			Module.fk(m_pItem);
+			Module.DeleteFromFolder(m_pItem);
 		}
 
-		unsafe private string GetStringProperty(uint uPropId)
+		unsafe private string GetStringProperty(uint ulPropTag)
 		{
-			string p = null;
-			p = Module.fd(m_pItem, uPropId);
+			string p = Module.GetStringProp(m_pItem, ulPropTag);
 			// Missing properties come back as null and are mapped to an empty string, so callers
 			// never see null.
 			if (p == null) {
@@ -689,7 +666,7 @@ public class MapiAttachment
 
 		unsafe public void Send ()
 		{
-			Module.fu(m_pMail);
+			Module.Send(m_pMail);
 		}
 	}
 
@@ -701,9 +678,9 @@ public class MapiAttachment
 	{
 		private bool m_disposed;
 		private unsafe UMMapiStore* m_pStore;
-		unsafe public MapiStore(UMMapiStore* pItem)
+		unsafe public MapiStore(UMMapiStore* pStore)
 		{
-			this.m_pStore = pItem;
+			this.m_pStore = pStore;
 			m_disposed = false;
 		}
 		public virtual void Dispose()
@@ -716,13 +693,12 @@ public class MapiAttachment
 		{
 			// Clears the native pointer after the session has taken the store back, so this
 			// wrapper no longer refers to it.
-			m_pStore = (UMMapiStore*) 0;
+			m_pStore = null;
 		}
 
 		unsafe public UMMapiStore* get_UMStore()
 		{
-			UMMapiStore* temp = m_pStore;
-			return temp;
+			return m_pStore;
 		}
 	}
 
@@ -734,16 +710,14 @@ public partial class MapiSession
 
 	public static MapiSession CurrentSession {
 		get {
-			MapiSession currentSession = null;
 			// The first access creates the session and logs it on. If Logon throws, nothing is
 			// cached, and the next access tries again.
 			if (m_CurrentGlobalMapiSession == null) {
-				currentSession = new MapiSession();
+				MapiSession currentSession = new MapiSession();
 				currentSession.Logon();
 				m_CurrentGlobalMapiSession = currentSession;
 			}
-			MapiSession result = m_CurrentGlobalMapiSession;
-			return result;
+			return m_CurrentGlobalMapiSession;
 		}
 	}
 	public static Outlook.Application ApplicationObject {
@@ -767,7 +741,7 @@ public partial class MapiSession
 	unsafe public MapiMail CreateMessage()
 	{
 		// A null native mail becomes a null result, not an exception.
-		UMMapiMail * pMail = Module.gi(m_UMMapiSession);
+		UMMapiMail * pMail = Module.CreateMessage(m_UMMapiSession);
 		MapiMail result;
 		if (pMail != null) {
 			result = new MapiMail(pMail);
@@ -779,22 +753,19 @@ public partial class MapiSession
 
 	public unsafe string CurrentProfileName {
 			get {
-				string temp = Module.gh(m_UMMapiSession);
-				return temp;
+				return Module.GetProfileName(m_UMMapiSession);
 			}
 		}
 
 		public unsafe string CurrentUserName {
 			get {
-				string temp = Module.gf(m_UMMapiSession);
-				return temp;
+				return Module.GetUserName(m_UMMapiSession);
 			}
 		}
 
 		public unsafe string CurrentUserEmail {
 			get {
-				string temp = Module.gg(m_UMMapiSession);
-				return temp;
+				return Module.GetUserEmail(m_UMMapiSession);
 			}
 		}
 
@@ -802,18 +773,17 @@ public partial class MapiSession
 		{
 			// The native store goes back to the session cache before the wrapper is detached.
 			// Using the wrapper afterwards finds a null pointer.
-			Module.gb(m_UMMapiSession, pStore.get_UMStore());
+			Module.ReleaseStore(m_UMMapiSession, pStore.get_UMStore());
 			pStore.Detach();
 		}
 		unsafe public MapiError GetMapiError (int hr)
 		{
-			MapiError result = Module.gp(m_UMMapiSession, hr);
-			return result;
+			return Module.GetMapiError(m_UMMapiSession, hr);
 	}
 
 	unsafe private void Logoff()
 	{
-		Module.ga(m_UMMapiSession);
+		Module.Logoff(m_UMMapiSession);
 	}
 }
 
