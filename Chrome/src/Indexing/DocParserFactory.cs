@@ -13,8 +13,7 @@ namespace Chrome.Indexing
 		{
 			// FileInfo.Extension keeps the leading dot, so it is stripped to match the bare case
 			// labels; a file with no extension yields an empty string and gets the binary parser.
-			string extension = fileinfo.Extension.TrimStart('.');
-			return Create(extension);
+			return Create(fileinfo.Extension.TrimStart('.'));
 		}
 
 		/// <summary>
@@ -25,8 +24,7 @@ namespace Chrome.Indexing
 		{
       IDocParser result   = null;
       // Lowercased so "TXT" and "txt" pick the same parser.
-      string     lower    = extension.ToLower();
-      switch (lower)
+      switch (extension.ToLower())
 			{
         case "txt":
           result = new DocParserText();

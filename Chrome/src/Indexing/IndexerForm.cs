@@ -637,15 +637,13 @@ namespace Chrome.Indexing
 				// Floor keeps the bar from reading 100% before the work is done. For example,
 				// Value 199 with Maximum 200 gives 99.5, which shows as 99%.
 				double pct	= Math.Floor(100*(double)progressBar.Value/progressBar.Maximum);
-				string text = pct.ToString("##0") + "%";
-				progressBar.Text = text;
+				progressBar.Text = pct.ToString("##0") + "%";
 			}
 			if (totalProgress != -1)
 			{
 				progressBarTotal.Value = totalProgress;
 				double pct		= Math.Floor(100*(double)progressBarTotal.Value/progressBarTotal.Maximum);
-				string text = pct.ToString("##0") + "% Complete";
-				progressBarTotal.Text = text;
+				progressBarTotal.Text = pct.ToString("##0") + "% Complete";
 			}
 		}
 		#endregion

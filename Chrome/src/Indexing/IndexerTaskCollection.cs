@@ -29,9 +29,7 @@ namespace Chrome.Indexing
         {
             get
             {
-                IndexerTask obj = (IndexerTask)List[index];
-
-                return obj;
+                return (IndexerTask)List[index];
             }
             set
             {
@@ -44,16 +42,12 @@ namespace Chrome.Indexing
         /// </summary>
         public int Add(IndexerTask value)
         {
-            int index = List.Add(value);
-
-            return index;
+            return List.Add(value);
         }
 
         public int IndexOf(IndexerTask value)
         {
-            int tempIndex = List.IndexOf(value);
-
-            return tempIndex;
+            return List.IndexOf(value);
         }
 
         public void Insert(int index, IndexerTask value)
@@ -72,8 +66,7 @@ namespace Chrome.Indexing
 
         public bool Contains(IndexerTask value)
         {
-            bool contains = List.Contains(value);
-            return contains;
+            return List.Contains(value);
         }
 
         /// <summary>

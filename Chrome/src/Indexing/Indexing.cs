@@ -256,19 +256,16 @@ namespace Chrome.Indexing
 			QueryParserEx qp = new QueryParserEx(SearchFields, new ChromeAnalyzer(useStemming, true));
 			// All query words must match unless the query says otherwise.
 			qp.SetOperator(QueryParser.DEFAULT_OPERATOR_AND);
-			Query q = qp.ParseEx(searchQuery);
-			return q;
+			return qp.ParseEx(searchQuery);
 		}
 
 		public Hits Search(Query query) {
 			OpenSearcher();
-			Hits result = indexSearcher.Search(query);
-			return result;
+			return indexSearcher.Search(query);
 		}
 
 		public Hits Search(string searchQuery) {
-			Query q = Parse(searchQuery);
-			return Search(q);		
+			return Search(Parse(searchQuery));
 		}
 
 		public void CloseSearch() { CloseSearcher(); }

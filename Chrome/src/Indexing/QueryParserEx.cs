@@ -45,8 +45,7 @@ namespace Chrome.Indexing
 			    // Both ends are the same date, so the range covers just yesterday. The "d" format
 			    // follows the current culture's short date pattern.
 			    DateTime d = DateTime.Now.Date - new TimeSpan(1,0,0,0,0);
-			    DateTime d2 = d;
-			    string range = string.Format(":[{0} TO {1}]", d2.ToString("d"), d.ToString("d"));
+			    string range = string.Format(":[{0} TO {1}]", d.ToString("d"), d.ToString("d"));
 			    query = query.Replace(":yesterday", range);
 			}
 

@@ -16,8 +16,7 @@ namespace Chrome.Indexing
             get
             {
                 // The cast cannot fail, because every stored item passed the IViewer checks below.
-                IViewer c = (IViewer)List[index];
-                return c;
+                return (IViewer)List[index];
             }
             set
             {
@@ -29,14 +28,12 @@ namespace Chrome.Indexing
         {
             // Returns the zero-based position of the new viewer, for example 0 for the first one
             // added.
-            int c = List.Add(value);
-            return c;
+            return List.Add(value);
         }
 
         public int IndexOf(IViewer value)
         {
-            int c = List.IndexOf(value);
-            return c;
+            return List.IndexOf(value);
         }
 
         public void Insert(int index, IViewer value)
@@ -55,8 +52,7 @@ namespace Chrome.Indexing
 
         public bool Contains(IViewer value)
         {
-            bool c = List.Contains(value);
-            return c;
+            return List.Contains(value);
         }
 
         /// <summary>

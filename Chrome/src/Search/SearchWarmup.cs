@@ -15,8 +15,7 @@ namespace Chrome.Search {
 
         public SearchWarmup(Options options) {
             this.options = options;
-            ThreadStart ts = new ThreadStart(SearchWarmupThread);
-            Thread st = new Thread(ts);
+            Thread st = new Thread(new ThreadStart(SearchWarmupThread));
             st.Name = this.GetType().Name;
             // As a background thread it does not keep the process alive at exit, and its lowest
             // priority keeps it from slowing the mail client.

@@ -751,8 +751,7 @@ namespace Chrome.UI
 
 		private bool GetStartStopButton()
 		{
-			bool value = (bool) buttonStartStop.Tag;
-			return value;
+			return (bool) buttonStartStop.Tag;
 		}
 
 
@@ -800,8 +799,7 @@ namespace Chrome.UI
 		private string Plural(string s, int i)
 		{
 			// Only counts above one get an "s", so zero stays singular.
-			string ss = i > 1 ? s + "s" : s;
-			return ss;
+			return i > 1 ? s + "s" : s;
 		}
 		#endregion
 

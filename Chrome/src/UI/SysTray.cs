@@ -99,8 +99,7 @@ public class SysTray : System.Windows.Forms.Form
 
     public bool CheckForUpdates ( )
     {
-        bool rc = appNetworkUpdate.CheckForUpdates ();
-        return rc;
+        return appNetworkUpdate.CheckForUpdates ();
     }
 
     private string UserGuid
@@ -109,8 +108,7 @@ public class SysTray : System.Windows.Forms.Form
         {
             string     email = NameSpace.Current.CurrentUserAddress;
             MD5Hash  emailHash = new MD5Hash (email);
-            string   hexString = emailHash.HexString;
-            return (hexString);
+            return (emailHash.HexString);
         }
     }
 
