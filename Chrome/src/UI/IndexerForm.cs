@@ -286,7 +286,7 @@ namespace Chrome.UI
 
 				// add new items
 				int ilv = index - m_minTask;
-				IndexerTask it = (IndexerTask) sender.Tasks[index];
+				IndexerTask it = sender.Tasks[index];
 				// Indexes can skip ahead, so blank rows fill the gap up to this task's position
 				// before it is set.
 				for (int i = listViewTasks.Items.Count; i <= ilv; i++)
@@ -440,7 +440,7 @@ namespace Chrome.UI
 			Log.Debug("Clicked linkLabelBugReport");
 
 			// get messages
-			IList msg = (IList) Indexer.CurrentIndexer.Messages;
+			IList msg = Indexer.CurrentIndexer.Messages;
 			string[] ss = new string[msg.Count];
 			for (int i = 0; i < ss.Length; i++)
 			{

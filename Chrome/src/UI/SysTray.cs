@@ -89,7 +89,7 @@ public class SysTray : System.Windows.Forms.Form
         this.Visible = false ;
         if (UICleanup.UICleanupObj != null)
         {
-            UICleanup.UICleanupObj.Cleanup += new global::Chrome.UI.UICleanup.UICleanupHandler(UICleanup_Cleanup);
+            UICleanup.UICleanupObj.Cleanup += new UICleanup.UICleanupHandler(UICleanup_Cleanup);
         }
         else 
         {
