@@ -108,15 +108,15 @@ namespace Chrome.Indexing
 					// Joins in 25 ms slices and pumps window messages in between, so the form
 					// stays responsive while the worker finishes. The thread reference and stop
 					// flag are cleared only once the thread has ended.
-					bool nogo = false ;		// no timeout
-					DateTime end = DateTime.Now ;
-					DateTime now = end ;
-					while (!nogo && (now - end).Seconds < 5) {
+					bool joined = false ;		// no timeout
+					DateTime start = DateTime.Now ;
+					DateTime now = start ;
+					while (!joined && (now - start).Seconds < 5) {
 						// Allow others to run through DoEvents
 						// each one waiting for 25 milliseconds.
 						TimeSpan  wait = new TimeSpan(0, 0, 0, 0, 25);
 						if (thread.Join(wait)) {
-							nogo = true;
+							joined = true;
 							thread = null ;
 							stoprequest = false ;
 						} else {
@@ -158,16 +158,16 @@ namespace Chrome.Indexing
 		/// Add and remove are synchronized because handlers may be attached from the UI thread
 		/// while the worker is running.
 		/// </summary>
-		private FinishedEventHandler m ;
+		private FinishedEventHandler finished ;
 		public event FinishedEventHandler Finished {
 			[MethodImpl (MethodImplOptions.Synchronized)]  
 			add {
-				m += value ;
+				finished += value ;
 			}
 
 			[MethodImpl (MethodImplOptions.Synchronized)]  
 			remove {
-				m -= value ;
+				finished -= value ;
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace Chrome.Indexing
 		/// themselves.
 		/// </summary>
 		protected void OnFinished(FinishedEventArgs e) {
-			FinishedEventHandler handler = m;
+			FinishedEventHandler handler = finished;
 			if (handler != null)
 				handler(this, e);
 		}
@@ -461,8 +461,8 @@ namespace Chrome.Indexing
 
                 StringBuilder sb;
                 string message ;
-				string retro ;
-				Term doc;
+				string skipRest ;
+				Term term;
                 int processed;
 				double pct;
 				string pcts;
@@ -506,9 +506,9 @@ namespace Chrome.Indexing
 							Log.Debug("Caught exception while processing message \""                +
 							           message	+ "\""  + cce.ToString());
                             if (consecutiveFailures >= DefaultMaxConsecutiveFailures) {
-                                retro = string.Format("Exceeded {0} indexing failures.  Skipping remainder of folder.",
+                                skipRest = string.Format("Exceeded {0} indexing failures.  Skipping remainder of folder.",
 									DefaultMaxConsecutiveFailures);
-                                this.Warning(retro);
+                                this.Warning(skipRest);
                                 // Returning here skips saving the high-water mark, so the folder
                                 // is retried from the old mark next run.
                                 return;
@@ -523,10 +523,10 @@ namespace Chrome.Indexing
 						// and search for it and delete that way, but Lucene actually does this
 						// internally anyway, so we'll just teach it how to do the delete manually
 						// instead.
-						doc = new Term("docid", o.id);
+						term = new Term("docid", o.id);
 						// Deleting by docid before adding means a changed item replaces its old
 						// entry instead of duplicating it.
-						this.index.DelDocument(doc);
+						this.index.DelDocument(term);
 
 						// Add the document
 						index.AddDocument(o);            // Documentex is a subclass of Lucene Document

@@ -285,30 +285,30 @@ namespace Chrome.UI
 
 
 				// add new items
-				int ilv = index - m_minTask;
-				IndexerTask it = sender.Tasks[index];
+				int row = index - m_minTask;
+				IndexerTask task = sender.Tasks[index];
 				// Indexes can skip ahead, so blank rows fill the gap up to this task's position
 				// before it is set.
-				for (int i = listViewTasks.Items.Count; i <= ilv; i++)
+				for (int i = listViewTasks.Items.Count; i <= row; i++)
 				{
 					listViewTasks.Items.Add(new ListViewItem());
 				}
 
-				SetTaskItem(ilv, it);
+				SetTaskItem(row, task);
 				// While the user has focus in the list, the selection and scrolling are left alone
 				// and the detail label follows only the selected row.
 				if (!listViewTasks.Focused)
 				{
-					listViewTasks.EnsureVisible(ilv);
-					if (!listViewTasks.Items[ilv].Selected)
+					listViewTasks.EnsureVisible(row);
+					if (!listViewTasks.Items[row].Selected)
 					{
-						listViewTasks.Items[ilv].Selected = true;
+						listViewTasks.Items[row].Selected = true;
 					}
-					labelTaskDetail.Text = it.Details;
+					labelTaskDetail.Text = task.Details;
 				}
-				else if (listViewTasks.Items[ilv].Selected)
+				else if (listViewTasks.Items[row].Selected)
 				{
-					labelTaskDetail.Text = it.Details;
+					labelTaskDetail.Text = task.Details;
 				}
 				CheckUpdate();
 			}
@@ -440,20 +440,20 @@ namespace Chrome.UI
 			Log.Debug("Clicked linkLabelBugReport");
 
 			// get messages
-			IList msg = Indexer.CurrentIndexer.Messages;
-			string[] ss = new string[msg.Count];
-			for (int i = 0; i < ss.Length; i++)
+			IList messages = Indexer.CurrentIndexer.Messages;
+			string[] lines = new string[messages.Count];
+			for (int i = 0; i < lines.Length; i++)
 			{
-				ss[i] = msg[i].ToString();
+				lines[i] = messages[i].ToString();
 			}
 			
 			if (Indexer.CurrentIndexer.OverallTask.Errors > 0)
 			{
-				BugReport.Send(768, "Indexing Errors", ss);
+				BugReport.Send(768, "Indexing Errors", lines);
 			}
 			else
 			{
-				BugReport.Send(769, "Indexing Message", ss);
+				BugReport.Send(769, "Indexing Message", lines);
 			}
 
 		}
@@ -796,10 +796,10 @@ namespace Chrome.UI
 			item.Tag = task.Details;
 		}
 
-		private string Plural(string s, int i)
+		private string Plural(string word, int count)
 		{
 			// Only counts above one get an "s", so zero stays singular.
-			return i > 1 ? s + "s" : s;
+			return count > 1 ? word + "s" : word;
 		}
 		#endregion
 
