@@ -99,7 +99,7 @@ namespace Chrome.Indexing
 			}
 		}
 
-		public bool NotifyWhenCompete
+		public bool NotifyWhenComplete
 		{
 			get
 			{
@@ -558,7 +558,7 @@ namespace Chrome.Indexing
 
 		private void NotifyIndexComplete()
 		{
-			if (this.NotifyWhenCompete) 
+			if (this.NotifyWhenComplete) 
 			{
 				if (notifyForm == null)
 				{
@@ -572,7 +572,7 @@ namespace Chrome.Indexing
 
 				// The notification is one-shot. It must be requested again before the next
 				// completion will show it.
-				this.NotifyWhenCompete = false;
+				this.NotifyWhenComplete = false;
 			}
 		}
 

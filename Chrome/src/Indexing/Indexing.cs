@@ -448,9 +448,9 @@ namespace Chrome.Indexing
 					fsWatch = new FileSystemWatcher();
 					fsWatch.Path = Path.GetDirectoryName(filename);
 					fsWatch.Filter = Path.GetFileName(filename);
-					fsWatch.Created += new FileSystemEventHandler(myWatch_Changed);
-					fsWatch.Deleted += new FileSystemEventHandler(myWatch_Changed);
-					fsWatch.Changed += new FileSystemEventHandler(myWatch_Changed);
+					fsWatch.Created += new FileSystemEventHandler(fsWatch_Changed);
+					fsWatch.Deleted += new FileSystemEventHandler(fsWatch_Changed);
+					fsWatch.Changed += new FileSystemEventHandler(fsWatch_Changed);
 					fsWatch.EnableRaisingEvents = true;
 				} catch (Exception e) {
 					Log.Debug("Could not watch indexstatus events: {0}", e.Message);
@@ -463,7 +463,7 @@ namespace Chrome.Indexing
 		/// Creating, changing or deleting the status file reloads all three fields from disk, then
 		/// raises Changed on the watcher's thread.
 		/// </summary>
-		private void myWatch_Changed(object sender, FileSystemEventArgs e) {
+		private void fsWatch_Changed(object sender, FileSystemEventArgs e) {
 			string fullname = e.FullPath;
 			IndexStatus newStatus = IndexStatus.Load(fullname);
 			this.fullyIndexed = newStatus.fullyIndexed;

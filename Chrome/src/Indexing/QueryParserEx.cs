@@ -69,8 +69,8 @@ namespace Chrome.Indexing
 
 				 if (query.LastIndexOf(":lastyear") > 0) {
 					 DateTime d = DateTime.Now.Date ;
-					 DateTime thirtydaysago = d - new TimeSpan(365,0,0,0,0);
-					 string range = string.Format(":[{0} TO {1}]", thirtydaysago.ToString("d"), d.ToString("d"));
+					 DateTime oneyearago = d - new TimeSpan(365,0,0,0,0);
+					 string range = string.Format(":[{0} TO {1}]", oneyearago.ToString("d"), d.ToString("d"));
 					 query = query.Replace(":lastyear", range);
 				 }
 			}

@@ -71,12 +71,12 @@ namespace Chrome.Support
 				// class.
 				StackFrame f = t.GetFrame(0);
 				MethodBase mb = f.GetMethod();
-				string uclass = mb.DeclaringType.Namespace;
-				string umethod = mb.Name;
+				string callerNamespace = mb.DeclaringType.Namespace;
+				string callerMethod = mb.Name;
 				// Same namespace, method and exception type give the same hash, which is logged in
 				// hex as [H:...] and passed to BugReport.Send. String.GetHashCode is not stable
 				// across runtimes, so the value only matches within one platform.
-				int hash = (uclass.GetHashCode() ^ umethod.GetHashCode());
+				int hash = (callerNamespace.GetHashCode() ^ callerMethod.GetHashCode());
 
 				if (exception != null) {
 					hash ^= exception.GetType().Name.GetHashCode();

@@ -416,15 +416,15 @@ public class SysTray : System.Windows.Forms.Form
             BeginNotify ();
 
             // Verify MD5 if no error
-            string   downloadFileXML = "";
+            string   downloadMD5 = "";
             if (e.UpdateSucceeded)
             {
                 try
                 {
-                    downloadFileXML = SignedXmlHelper.ComputeMD5 (e.NewFile);
+                    downloadMD5 = SignedXmlHelper.ComputeMD5 (e.NewFile);
                 }
                 catch (System.IO.IOException) { }
-                if (downloadFileXML != patchMD5)
+                if (downloadMD5 != patchMD5)
                 {
                     Log.Error ("Patch download did NOT match expected MD5.  Upgrade failed");
                     e.UpdateSucceeded = false;
