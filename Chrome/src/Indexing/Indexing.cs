@@ -111,11 +111,11 @@ namespace Chrome.Indexing
 			Token token = input.Next();
 			if (token == null) return null;
             
-			string ss = stemmer.Stem(token.TermText());
+			string stem = stemmer.Stem(token.TermText());
 			// A stem equal to the word is not emitted again, which avoids a duplicate term at one
 			// position.
-			if(ss != token.TermText()) {
-				lookasideToken = new Token(ss, token.StartOffset(), token.EndOffset(), token.Type());
+			if(stem != token.TermText()) {
+				lookasideToken = new Token(stem, token.StartOffset(), token.EndOffset(), token.Type());
 				lookasideToken.SetPositionIncrement(0);
 			}
 			return token;

@@ -10,7 +10,7 @@ namespace Chrome.Indexing
     /// gives "e" and "mail".
     /// </summary>
     public class WordTokenizer : CharTokenizer {
-        public WordTokenizer(TextReader lct) : base(lct) {
+        public WordTokenizer(TextReader reader) : base(reader) {
         }
 
         protected override Boolean IsTokenChar(char c) {

@@ -15,13 +15,13 @@ namespace Chrome.Search {
 
         public SearchWarmup(Options options) {
             this.options = options;
-            Thread st = new Thread(new ThreadStart(SearchWarmupThread));
-            st.Name = this.GetType().Name;
+            Thread thread = new Thread(new ThreadStart(SearchWarmupThread));
+            thread.Name = this.GetType().Name;
             // As a background thread it does not keep the process alive at exit, and its lowest
             // priority keeps it from slowing the mail client.
-            st.IsBackground = true;
-            st.Priority = ThreadPriority.Lowest;
-            st.Start();
+            thread.IsBackground = true;
+            thread.Priority = ThreadPriority.Lowest;
+            thread.Start();
         }
 
         private void SearchWarmupThread() {
