@@ -345,10 +345,10 @@ public class SysTray : System.Windows.Forms.Form
                     " Would you like to download it now?", vm.AvailableVersion, AddIn.Me.Info.Name, vm.NewVersionComment);
                 notifyForm.linkLabelRelNotes.Text = "Release Notes";
                 notifyForm.linkLabelRelNotes.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelRelNotes_LinkClicked);
-                notifyForm.button1.Text = "&Yes";
-                notifyForm.button1.Click += new System.EventHandler(this.Download_Click);
-                notifyForm.button.Text = "&No";
-                notifyForm.button.Click += new System.EventHandler(this.Cancel_Click);
+                notifyForm.buttonAccept.Text = "&Yes";
+                notifyForm.buttonAccept.Click += new System.EventHandler(this.Download_Click);
+                notifyForm.buttonDismiss.Text = "&No";
+                notifyForm.buttonDismiss.Click += new System.EventHandler(this.Cancel_Click);
                 notifyForm.Reveal ();
             }
             else if (vm.NoticeMessage != null && vm.NoticeMessage.Length > 0)
@@ -384,10 +384,10 @@ public class SysTray : System.Windows.Forms.Form
                         notifyForm.linkLabelRelNotes.Text = vm.NoticeLinkText;
                         linkNotice = vm.NoticeLink;
                         notifyForm.linkLabelRelNotes.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelNoticeLink_LinkClicked);
-                        notifyForm.button1.Visible = false;
-                        notifyForm.button.Text = "&OK";
-                        notifyForm.button.Click += new System.EventHandler(this.Cancel_Click);
-                        notifyForm.button.Visible = true;
+                        notifyForm.buttonAccept.Visible = false;
+                        notifyForm.buttonDismiss.Text = "&OK";
+                        notifyForm.buttonDismiss.Click += new System.EventHandler(this.Cancel_Click);
+                        notifyForm.buttonDismiss.Visible = true;
                         notifyForm.Reveal ();
                     }
                 }
@@ -438,9 +438,9 @@ public class SysTray : System.Windows.Forms.Form
                 notifyForm.labelMessage.Text = string.Format ("{0} Download Complete.\n\n"+
                     "Installation will complete the next time you start Outlook.",
                     AddIn.Me.Info.Name);
-                notifyForm.button1.Text = "&Ok";
-                notifyForm.button1.Click += new EventHandler (Cancel_Click);
-                notifyForm.button.Visible = false;
+                notifyForm.buttonAccept.Text = "&Ok";
+                notifyForm.buttonAccept.Click += new EventHandler (Cancel_Click);
+                notifyForm.buttonDismiss.Visible = false;
                 notifyForm.linkLabelRelNotes.Visible = false;
             }
             else
@@ -452,8 +452,8 @@ public class SysTray : System.Windows.Forms.Form
                 notifyForm.labelMessage.Text = string.Format (
                     "{0} download Failed {1}. Will reattempt the next time you start Outlook.\n\n", 
                     AddIn.Me.Info.Name, errorDesc);
-                notifyForm.button.Visible = false;
-                notifyForm.button1.Visible = false;
+                notifyForm.buttonDismiss.Visible = false;
+                notifyForm.buttonAccept.Visible = false;
                 notifyForm.linkLabelRelNotes.Visible = false;
                 Log.Debug ("Systray: upgrade failure "+errorDesc);
                 if (e.FailureException != null) Log.Debug ("Systray: upgrade failure was "+e.FailureException.ToString ());
@@ -538,8 +538,8 @@ public class SysTray : System.Windows.Forms.Form
             BeginNotify ();
             this.Text = "Downloading...";
             notifyForm.labelMessage.Text = "I'll get started downloading and let you know as soon as I'm done.  It should take just a few minutes.  In the meantime, feel free to use Outlook normally.";
-            notifyForm.button.Visible = false;
-            notifyForm.button1.Visible = false;
+            notifyForm.buttonDismiss.Visible = false;
+            notifyForm.buttonAccept.Visible = false;
             notifyForm.linkLabelRelNotes.Visible = false;
             notifyForm.Show ();
         }

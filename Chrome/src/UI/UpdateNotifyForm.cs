@@ -16,8 +16,8 @@ namespace Chrome.UI
 		internal System.Windows.Forms.Label labelMessage;
 		private System.Windows.Forms.Panel panelBottom;
 		internal System.Windows.Forms.LinkLabel linkLabelRelNotes;
-		internal System.Windows.Forms.Button button1;
-		internal System.Windows.Forms.Button button;
+		internal System.Windows.Forms.Button buttonAccept;
+		internal System.Windows.Forms.Button buttonDismiss;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -53,8 +53,8 @@ namespace Chrome.UI
             labelMessage = new System.Windows.Forms.Label();
             panelBottom = new System.Windows.Forms.Panel();
             linkLabelRelNotes = new System.Windows.Forms.LinkLabel();
-            button1 = new System.Windows.Forms.Button();
-            button = new System.Windows.Forms.Button();
+            buttonAccept = new System.Windows.Forms.Button();
+            buttonDismiss = new System.Windows.Forms.Button();
             panelBottom.SuspendLayout();
             SuspendLayout();
             // 
@@ -87,8 +87,8 @@ namespace Chrome.UI
             // 
             panelBottom.BackColor = System.Drawing.Color.Transparent;
             panelBottom.Controls.Add(linkLabelRelNotes);
-            panelBottom.Controls.Add(button1);
-            panelBottom.Controls.Add(button);
+            panelBottom.Controls.Add(buttonAccept);
+            panelBottom.Controls.Add(buttonDismiss);
             panelBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
             {
                 panelBottom.Location = new System.Drawing.Point(3, 131);
@@ -115,31 +115,31 @@ namespace Chrome.UI
             linkLabelRelNotes.Text = "Release Notes";
             linkLabelRelNotes.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             // 
-            // button1
+            // buttonAccept
             // 
-            button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            buttonAccept.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             {
-                button1.Location = new System.Drawing.Point(44, 24);
+                buttonAccept.Location = new System.Drawing.Point(44, 24);
             }
-            button1.Name = "button1";
+            buttonAccept.Name = "buttonAccept";
             {
-                button1.Size = new System.Drawing.Size(56, 26);
+                buttonAccept.Size = new System.Drawing.Size(56, 26);
             }
-            button1.TabIndex = 14;
-            button1.Text = "button1";
+            buttonAccept.TabIndex = 14;
+            buttonAccept.Text = "button1";
             // 
-            // button
+            // buttonDismiss
             // 
-            button.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            buttonDismiss.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             {
-                button.Location = new System.Drawing.Point(108, 24);
+                buttonDismiss.Location = new System.Drawing.Point(108, 24);
             }
-            button.Name = "button";
+            buttonDismiss.Name = "buttonDismiss";
             {
-                button.Size = new System.Drawing.Size(56, 26);
+                buttonDismiss.Size = new System.Drawing.Size(56, 26);
             }
-            button.TabIndex = 13;
-            button.Text = "button";
+            buttonDismiss.TabIndex = 13;
+            buttonDismiss.Text = "button";
             // 
             // UpdateNotifyForm
             // 
