@@ -60,25 +60,17 @@ namespace Chrome.UI
             // 
             // panelHeader
             // 
-            {
-                panelHeader.Location = new System.Drawing.Point(3, 3);
-            }
+            panelHeader.Location = new System.Drawing.Point(3, 3);
             panelHeader.Name = "panelHeader";
-            {
-                panelHeader.Size = new System.Drawing.Size(208, 21);
-            }
+            panelHeader.Size = new System.Drawing.Size(208, 21);
             // 
             // labelMessage
             // 
             labelMessage.BackColor = System.Drawing.Color.Transparent;
             labelMessage.Dock = System.Windows.Forms.DockStyle.Fill;
-            {
-                labelMessage.Location = new System.Drawing.Point(3, 24);
-            }
+            labelMessage.Location = new System.Drawing.Point(3, 24);
             labelMessage.Name = "labelMessage";
-            {
-                labelMessage.Size = new System.Drawing.Size(208, 107);
-            }
+            labelMessage.Size = new System.Drawing.Size(208, 107);
             labelMessage.TabIndex = 1;
             labelMessage.Text = "labelMessage";
             labelMessage.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
@@ -90,26 +82,18 @@ namespace Chrome.UI
             panelBottom.Controls.Add(buttonAccept);
             panelBottom.Controls.Add(buttonDismiss);
             panelBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
-            {
-                panelBottom.Location = new System.Drawing.Point(3, 131);
-            }
+            panelBottom.Location = new System.Drawing.Point(3, 131);
             panelBottom.Name = "panelBottom";
-            {
-                panelBottom.Size = new System.Drawing.Size(208, 56);
-            }
+            panelBottom.Size = new System.Drawing.Size(208, 56);
             panelBottom.TabIndex = 13;
             // 
             // linkLabelRelNotes
             // 
             linkLabelRelNotes.BackColor = System.Drawing.Color.Transparent;
             linkLabelRelNotes.Dock = System.Windows.Forms.DockStyle.Top;
-            {
-                linkLabelRelNotes.Location = new System.Drawing.Point(0, 0);
-            }
+            linkLabelRelNotes.Location = new System.Drawing.Point(0, 0);
             linkLabelRelNotes.Name = "linkLabelRelNotes";
-            {
-                linkLabelRelNotes.Size = new System.Drawing.Size(208, 17);
-            }
+            linkLabelRelNotes.Size = new System.Drawing.Size(208, 17);
             linkLabelRelNotes.TabIndex = 15;
             linkLabelRelNotes.TabStop = true;
             linkLabelRelNotes.Text = "Release Notes";
@@ -118,35 +102,25 @@ namespace Chrome.UI
             // buttonAccept
             // 
             buttonAccept.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            {
-                buttonAccept.Location = new System.Drawing.Point(44, 24);
-            }
+            buttonAccept.Location = new System.Drawing.Point(44, 24);
             buttonAccept.Name = "buttonAccept";
-            {
-                buttonAccept.Size = new System.Drawing.Size(56, 26);
-            }
+            buttonAccept.Size = new System.Drawing.Size(56, 26);
             buttonAccept.TabIndex = 14;
             buttonAccept.Text = "button1";
             // 
             // buttonDismiss
             // 
             buttonDismiss.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            {
-                buttonDismiss.Location = new System.Drawing.Point(108, 24);
-            }
+            buttonDismiss.Location = new System.Drawing.Point(108, 24);
             buttonDismiss.Name = "buttonDismiss";
-            {
-                buttonDismiss.Size = new System.Drawing.Size(56, 26);
-            }
+            buttonDismiss.Size = new System.Drawing.Size(56, 26);
             buttonDismiss.TabIndex = 13;
             buttonDismiss.Text = "button";
             // 
             // UpdateNotifyForm
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 14);
-            {
-                ClientSize = new System.Drawing.Size(214, 190);
-            }
+            ClientSize = new System.Drawing.Size(214, 190);
             Controls.Add(labelMessage);
             Controls.Add(panelBottom);
             DockPadding.All = 3;
