@@ -111,11 +111,11 @@ namespace Chrome.Indexing
 			Token token = input.Next();
 			if (token == null) return null;
             
-			string ss = stemmer.Stem(token.TermText());
+			string stem = stemmer.Stem(token.TermText());
 			// A stem equal to the word is not emitted again, which avoids a duplicate term at one
 			// position.
-			if(ss != token.TermText()) {
-				lookasideToken = new Token(ss, token.StartOffset(), token.EndOffset(), token.Type());
+			if(stem != token.TermText()) {
+				lookasideToken = new Token(stem, token.StartOffset(), token.EndOffset(), token.Type());
 				lookasideToken.SetPositionIncrement(0);
 			}
 			return token;
@@ -256,19 +256,16 @@ namespace Chrome.Indexing
 			QueryParserEx qp = new QueryParserEx(SearchFields, new ChromeAnalyzer(useStemming, true));
 			// All query words must match unless the query says otherwise.
 			qp.SetOperator(QueryParser.DEFAULT_OPERATOR_AND);
-			Query q = qp.ParseEx(searchQuery);
-			return q;
+			return qp.ParseEx(searchQuery);
 		}
 
 		public Hits Search(Query query) {
 			OpenSearcher();
-			Hits result = indexSearcher.Search(query);
-			return result;
+			return indexSearcher.Search(query);
 		}
 
 		public Hits Search(string searchQuery) {
-			Query q = Parse(searchQuery);
-			return Search(q);		
+			return Search(Parse(searchQuery));
 		}
 
 		public void CloseSearch() { CloseSearcher(); }
@@ -451,9 +448,9 @@ namespace Chrome.Indexing
 					fsWatch = new FileSystemWatcher();
 					fsWatch.Path = Path.GetDirectoryName(filename);
 					fsWatch.Filter = Path.GetFileName(filename);
-					fsWatch.Created += new FileSystemEventHandler(myWatch_Changed);
-					fsWatch.Deleted += new FileSystemEventHandler(myWatch_Changed);
-					fsWatch.Changed += new FileSystemEventHandler(myWatch_Changed);
+					fsWatch.Created += new FileSystemEventHandler(fsWatch_Changed);
+					fsWatch.Deleted += new FileSystemEventHandler(fsWatch_Changed);
+					fsWatch.Changed += new FileSystemEventHandler(fsWatch_Changed);
 					fsWatch.EnableRaisingEvents = true;
 				} catch (Exception e) {
 					Log.Debug("Could not watch indexstatus events: {0}", e.Message);
@@ -466,7 +463,7 @@ namespace Chrome.Indexing
 		/// Creating, changing or deleting the status file reloads all three fields from disk, then
 		/// raises Changed on the watcher's thread.
 		/// </summary>
-		private void myWatch_Changed(object sender, FileSystemEventArgs e) {
+		private void fsWatch_Changed(object sender, FileSystemEventArgs e) {
 			string fullname = e.FullPath;
 			IndexStatus newStatus = IndexStatus.Load(fullname);
 			this.fullyIndexed = newStatus.fullyIndexed;

@@ -89,7 +89,7 @@ public class SysTray : System.Windows.Forms.Form
         this.Visible = false ;
         if (UICleanup.UICleanupObj != null)
         {
-            UICleanup.UICleanupObj.Cleanup += new global::Chrome.UI.UICleanup.UICleanupHandler(UICleanup_Cleanup);
+            UICleanup.UICleanupObj.Cleanup += new UICleanup.UICleanupHandler(UICleanup_Cleanup);
         }
         else 
         {
@@ -99,8 +99,7 @@ public class SysTray : System.Windows.Forms.Form
 
     public bool CheckForUpdates ( )
     {
-        bool rc = appNetworkUpdate.CheckForUpdates ();
-        return rc;
+        return appNetworkUpdate.CheckForUpdates ();
     }
 
     private string UserGuid
@@ -109,8 +108,7 @@ public class SysTray : System.Windows.Forms.Form
         {
             string     email = NameSpace.Current.CurrentUserAddress;
             MD5Hash  emailHash = new MD5Hash (email);
-            string   hexString = emailHash.HexString;
-            return (hexString);
+            return (emailHash.HexString);
         }
     }
 
@@ -347,10 +345,10 @@ public class SysTray : System.Windows.Forms.Form
                     " Would you like to download it now?", vm.AvailableVersion, AddIn.Me.Info.Name, vm.NewVersionComment);
                 notifyForm.linkLabelRelNotes.Text = "Release Notes";
                 notifyForm.linkLabelRelNotes.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelRelNotes_LinkClicked);
-                notifyForm.button1.Text = "&Yes";
-                notifyForm.button1.Click += new System.EventHandler(this.Download_Click);
-                notifyForm.button.Text = "&No";
-                notifyForm.button.Click += new System.EventHandler(this.Cancel_Click);
+                notifyForm.buttonAccept.Text = "&Yes";
+                notifyForm.buttonAccept.Click += new System.EventHandler(this.Download_Click);
+                notifyForm.buttonDismiss.Text = "&No";
+                notifyForm.buttonDismiss.Click += new System.EventHandler(this.Cancel_Click);
                 notifyForm.Reveal ();
             }
             else if (vm.NoticeMessage != null && vm.NoticeMessage.Length > 0)
@@ -386,10 +384,10 @@ public class SysTray : System.Windows.Forms.Form
                         notifyForm.linkLabelRelNotes.Text = vm.NoticeLinkText;
                         linkNotice = vm.NoticeLink;
                         notifyForm.linkLabelRelNotes.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelNoticeLink_LinkClicked);
-                        notifyForm.button1.Visible = false;
-                        notifyForm.button.Text = "&OK";
-                        notifyForm.button.Click += new System.EventHandler(this.Cancel_Click);
-                        notifyForm.button.Visible = true;
+                        notifyForm.buttonAccept.Visible = false;
+                        notifyForm.buttonDismiss.Text = "&OK";
+                        notifyForm.buttonDismiss.Click += new System.EventHandler(this.Cancel_Click);
+                        notifyForm.buttonDismiss.Visible = true;
                         notifyForm.Reveal ();
                     }
                 }
@@ -418,15 +416,15 @@ public class SysTray : System.Windows.Forms.Form
             BeginNotify ();
 
             // Verify MD5 if no error
-            string   downloadFileXML = "";
+            string   downloadMD5 = "";
             if (e.UpdateSucceeded)
             {
                 try
                 {
-                    downloadFileXML = SignedXmlHelper.ComputeMD5 (e.NewFile);
+                    downloadMD5 = SignedXmlHelper.ComputeMD5 (e.NewFile);
                 }
                 catch (System.IO.IOException) { }
-                if (downloadFileXML != patchMD5)
+                if (downloadMD5 != patchMD5)
                 {
                     Log.Error ("Patch download did NOT match expected MD5.  Upgrade failed");
                     e.UpdateSucceeded = false;
@@ -440,9 +438,9 @@ public class SysTray : System.Windows.Forms.Form
                 notifyForm.labelMessage.Text = string.Format ("{0} Download Complete.\n\n"+
                     "Installation will complete the next time you start Outlook.",
                     AddIn.Me.Info.Name);
-                notifyForm.button1.Text = "&Ok";
-                notifyForm.button1.Click += new EventHandler (Cancel_Click);
-                notifyForm.button.Visible = false;
+                notifyForm.buttonAccept.Text = "&Ok";
+                notifyForm.buttonAccept.Click += new EventHandler (Cancel_Click);
+                notifyForm.buttonDismiss.Visible = false;
                 notifyForm.linkLabelRelNotes.Visible = false;
             }
             else
@@ -454,8 +452,8 @@ public class SysTray : System.Windows.Forms.Form
                 notifyForm.labelMessage.Text = string.Format (
                     "{0} download Failed {1}. Will reattempt the next time you start Outlook.\n\n", 
                     AddIn.Me.Info.Name, errorDesc);
-                notifyForm.button.Visible = false;
-                notifyForm.button1.Visible = false;
+                notifyForm.buttonDismiss.Visible = false;
+                notifyForm.buttonAccept.Visible = false;
                 notifyForm.linkLabelRelNotes.Visible = false;
                 Log.Debug ("Systray: upgrade failure "+errorDesc);
                 if (e.FailureException != null) Log.Debug ("Systray: upgrade failure was "+e.FailureException.ToString ());
@@ -540,8 +538,8 @@ public class SysTray : System.Windows.Forms.Form
             BeginNotify ();
             this.Text = "Downloading...";
             notifyForm.labelMessage.Text = "I'll get started downloading and let you know as soon as I'm done.  It should take just a few minutes.  In the meantime, feel free to use Outlook normally.";
-            notifyForm.button.Visible = false;
-            notifyForm.button1.Visible = false;
+            notifyForm.buttonDismiss.Visible = false;
+            notifyForm.buttonAccept.Visible = false;
             notifyForm.linkLabelRelNotes.Visible = false;
             notifyForm.Show ();
         }

@@ -16,8 +16,8 @@ namespace Chrome.UI
 		internal System.Windows.Forms.Label labelMessage;
 		private System.Windows.Forms.Panel panelBottom;
 		internal System.Windows.Forms.LinkLabel linkLabelRelNotes;
-		internal System.Windows.Forms.Button button1;
-		internal System.Windows.Forms.Button button;
+		internal System.Windows.Forms.Button buttonAccept;
+		internal System.Windows.Forms.Button buttonDismiss;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -53,32 +53,24 @@ namespace Chrome.UI
             labelMessage = new System.Windows.Forms.Label();
             panelBottom = new System.Windows.Forms.Panel();
             linkLabelRelNotes = new System.Windows.Forms.LinkLabel();
-            button1 = new System.Windows.Forms.Button();
-            button = new System.Windows.Forms.Button();
+            buttonAccept = new System.Windows.Forms.Button();
+            buttonDismiss = new System.Windows.Forms.Button();
             panelBottom.SuspendLayout();
             SuspendLayout();
             // 
             // panelHeader
             // 
-            {
-                panelHeader.Location = new System.Drawing.Point(3, 3);
-            }
+            panelHeader.Location = new System.Drawing.Point(3, 3);
             panelHeader.Name = "panelHeader";
-            {
-                panelHeader.Size = new System.Drawing.Size(208, 21);
-            }
+            panelHeader.Size = new System.Drawing.Size(208, 21);
             // 
             // labelMessage
             // 
             labelMessage.BackColor = System.Drawing.Color.Transparent;
             labelMessage.Dock = System.Windows.Forms.DockStyle.Fill;
-            {
-                labelMessage.Location = new System.Drawing.Point(3, 24);
-            }
+            labelMessage.Location = new System.Drawing.Point(3, 24);
             labelMessage.Name = "labelMessage";
-            {
-                labelMessage.Size = new System.Drawing.Size(208, 107);
-            }
+            labelMessage.Size = new System.Drawing.Size(208, 107);
             labelMessage.TabIndex = 1;
             labelMessage.Text = "labelMessage";
             labelMessage.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
@@ -87,66 +79,48 @@ namespace Chrome.UI
             // 
             panelBottom.BackColor = System.Drawing.Color.Transparent;
             panelBottom.Controls.Add(linkLabelRelNotes);
-            panelBottom.Controls.Add(button1);
-            panelBottom.Controls.Add(button);
+            panelBottom.Controls.Add(buttonAccept);
+            panelBottom.Controls.Add(buttonDismiss);
             panelBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
-            {
-                panelBottom.Location = new System.Drawing.Point(3, 131);
-            }
+            panelBottom.Location = new System.Drawing.Point(3, 131);
             panelBottom.Name = "panelBottom";
-            {
-                panelBottom.Size = new System.Drawing.Size(208, 56);
-            }
+            panelBottom.Size = new System.Drawing.Size(208, 56);
             panelBottom.TabIndex = 13;
             // 
             // linkLabelRelNotes
             // 
             linkLabelRelNotes.BackColor = System.Drawing.Color.Transparent;
             linkLabelRelNotes.Dock = System.Windows.Forms.DockStyle.Top;
-            {
-                linkLabelRelNotes.Location = new System.Drawing.Point(0, 0);
-            }
+            linkLabelRelNotes.Location = new System.Drawing.Point(0, 0);
             linkLabelRelNotes.Name = "linkLabelRelNotes";
-            {
-                linkLabelRelNotes.Size = new System.Drawing.Size(208, 17);
-            }
+            linkLabelRelNotes.Size = new System.Drawing.Size(208, 17);
             linkLabelRelNotes.TabIndex = 15;
             linkLabelRelNotes.TabStop = true;
             linkLabelRelNotes.Text = "Release Notes";
             linkLabelRelNotes.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             // 
-            // button1
+            // buttonAccept
             // 
-            button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            {
-                button1.Location = new System.Drawing.Point(44, 24);
-            }
-            button1.Name = "button1";
-            {
-                button1.Size = new System.Drawing.Size(56, 26);
-            }
-            button1.TabIndex = 14;
-            button1.Text = "button1";
+            buttonAccept.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            buttonAccept.Location = new System.Drawing.Point(44, 24);
+            buttonAccept.Name = "buttonAccept";
+            buttonAccept.Size = new System.Drawing.Size(56, 26);
+            buttonAccept.TabIndex = 14;
+            buttonAccept.Text = "button1";
             // 
-            // button
+            // buttonDismiss
             // 
-            button.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            {
-                button.Location = new System.Drawing.Point(108, 24);
-            }
-            button.Name = "button";
-            {
-                button.Size = new System.Drawing.Size(56, 26);
-            }
-            button.TabIndex = 13;
-            button.Text = "button";
+            buttonDismiss.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            buttonDismiss.Location = new System.Drawing.Point(108, 24);
+            buttonDismiss.Name = "buttonDismiss";
+            buttonDismiss.Size = new System.Drawing.Size(56, 26);
+            buttonDismiss.TabIndex = 13;
+            buttonDismiss.Text = "button";
             // 
             // UpdateNotifyForm
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 14);
-            {
-                ClientSize = new System.Drawing.Size(214, 190);
-            }
+            ClientSize = new System.Drawing.Size(214, 190);
             Controls.Add(labelMessage);
             Controls.Add(panelBottom);
             DockPadding.All = 3;
